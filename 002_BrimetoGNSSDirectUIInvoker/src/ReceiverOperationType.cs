@@ -1,0 +1,14 @@
+namespace Brimeto.GNSSDirectUIInvoker
+{
+    /// <summary>
+    /// Values are chosen from the last "operation" argument, matched case-insensitively.
+    /// </summary>
+    public enum ReceiverOperationType
+    {
+        InstallOption,
+        PowerDown,
+        Reset,
+        NMEA,
+        NMEAOnConnectedPort
+    }
+}

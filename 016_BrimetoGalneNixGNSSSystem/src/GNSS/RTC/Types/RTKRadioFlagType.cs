@@ -1,0 +1,11 @@
+namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
+{
+    /// <summary>
+    /// Not marked as Flags, so the values do not combine.
+    /// </summary>
+    public enum RTKRadioFlagType
+    {
+        DontRestartRoverRTK = 0,
+        UseCMRFromStationOnly,
+    }
+}
