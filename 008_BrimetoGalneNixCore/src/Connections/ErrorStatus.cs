@@ -8,6 +8,10 @@ namespace Brimeto.GalneNix.Core.Connections
     public enum ErrorStatus
     {
         /// <summary>
+        /// The error status has not been checked yet.
+        /// </summary>
+        Unknown = -1,
+        /// <summary>
         /// There is no error status to report.
         /// </summary>
         None = 0x00,

@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.Core.Connections
         /// <summary>
         /// The current idle status is unknown
         /// </summary>
-        eUnknown,
+        Unknown,
         /// <summary>
         /// The connection is idle, no data is either being read or written.
         /// </summary>

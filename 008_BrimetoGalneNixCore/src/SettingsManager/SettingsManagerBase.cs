@@ -203,6 +203,24 @@ namespace Brimeto.GalneNix.Core.SettingsManager
 		/// Read value from value cache
 		/// or store.
 		/// </summary>
+		protected bool GetBoolValue(string name)
+		{
+			if (!this._valueCache.ContainsKey(name))
+			{
+				var defaultValue = this._defaults.ContainsKey(name)
+					? (bool)this._defaults[name]
+					: false;
+
+				this._valueCache[name] = this._store.Load(name, defaultValue);
+			}
+
+			return (bool)this._valueCache[name];
+		}
+
+		/// <summary>
+		/// Read value from value cache
+		/// or store.
+		/// </summary>
 		protected int GetIntValue(string name)
 		{
 			// ContainsKey is used instead of checking the value, because a cached value may
