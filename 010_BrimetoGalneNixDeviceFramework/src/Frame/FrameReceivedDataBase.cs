@@ -153,6 +153,9 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
         #region methods
 
         /// <inheritdoc/>
+        public abstract FrameReceivedState Build(byte data);
+
+        /// <inheritdoc/>
         public override void Complete()
         {
             // Counts every completion over the object's lifetime; Reset does not clear it.
