@@ -1,6 +1,5 @@
 using System;
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Logging;
 using Brimeto.GalneNix.GNSS.System.Core;
 
 namespace Brimeto.GalneNix.GNSS.System.DeviceDetection

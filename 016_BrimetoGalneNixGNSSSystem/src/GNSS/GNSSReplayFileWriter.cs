@@ -73,13 +73,13 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS
             
             {
                 // write the next segment bytes
-                ushort packet_size = ByteOrdering.Convert((ushort)data.Length, ByteOrderType.BigEndian);
+                ushort packet_size = ByteOrdering.Convert((ushort)data.Length, ByteOrderType.LittleEndian);
                 // The elapsed time is cast to 32 bits, which wraps after about 49.7 days of
                 // recording.
-                uint time_stamp = ByteOrdering.Convert((uint)elapsed_ms, ByteOrderType.BigEndian);
+                uint time_stamp = ByteOrdering.Convert((uint)elapsed_ms, ByteOrderType.LittleEndian);
                 // BitConverter uses the machine's byte order. Together with the conversion above,
-                // this yields big-endian bytes on a little-endian host. Each record header is 2
-                // bytes of size then 4 bytes of time, for 6 bytes in all.
+                // this yields little-endian bytes on any host, as the replay reader expects. Each
+                // record header is 2 bytes of size then 4 bytes of time, for 6 bytes in all.
                 byte[] bytes = BitConverter.GetBytes(packet_size);
                 BaseStream.Write(bytes, 0, bytes.Length);
                 bytes = BitConverter.GetBytes(time_stamp);

@@ -1,6 +1,5 @@
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Connections;
-using Brimeto.GalneNix.Core.Logging;
 using Brimeto.GalneNix.Device.Framework.Basic;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Device;

@@ -16,7 +16,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Algorithms
         /// </summary>   
         public PositionDithering(double horizPrecision, double vertPrecision)
         {
-            m_dither = new Core.Algorithms.PositionDithering(horizPrecision, vertPrecision);
+            m_dither = new Brimeto.GalneNix.GNSS.Core.Algorithms.PositionDithering(horizPrecision, vertPrecision);
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Algorithms
         #endregion
 
         #region Private Member Variables
-        private Core.Algorithms.PositionDithering m_dither;
+        private Brimeto.GalneNix.GNSS.Core.Algorithms.PositionDithering m_dither;
         #endregion
     }
     #endregion

@@ -21,6 +21,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		{
 			None = 0,
 			Connected = 1 << 0,
+			NMEAInput = Connected,
 			NMEAOutput = 1 << 1
 		}
 

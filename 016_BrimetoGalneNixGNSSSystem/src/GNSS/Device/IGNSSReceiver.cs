@@ -1,5 +1,4 @@
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Logging;
 using Brimeto.GalneNix.Device.Framework.Basic;
 using Brimeto.GalneNix.Device.Framework.Frame;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;

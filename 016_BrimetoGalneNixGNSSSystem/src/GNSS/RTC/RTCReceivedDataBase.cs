@@ -1,5 +1,6 @@
 using System;
 using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 
 namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC
 {

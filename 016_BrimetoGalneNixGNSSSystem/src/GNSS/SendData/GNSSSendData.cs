@@ -13,7 +13,12 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
     {
         None = 0,
         ResetReceiver,
+        ResetRequest = ResetReceiver,
         PowerDown,
+        PowerDownRequest = PowerDown,
+        DeviceNameString,
+        DeviceCompatibilityString,
+        DeviceFirmware,
     }
 
     /// <summary>
@@ -55,6 +60,8 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
     public enum ReceiverConfigurationDifference
     {
         Equal = 0,
+        None = Equal,
+        NoDifferences = Equal,
         ReceiverSettings = (1 << 0),
         RealtimeSettings = (1 << 1),
         All = (ReceiverSettings | RealtimeSettings)
@@ -85,10 +92,14 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
         public enum PositionFrequencyType : byte
         {
             None = 0,
+            Any = None,
             OneHz = 1,
             TwoHz = 2,
             FiveHz = 3,
-            TenHz = 4
+            TenHz = 4,
+            Hz10 = TenHz,
+            Hz_10 = TenHz,
+            Hz_20 = 5
         }
     }
 }

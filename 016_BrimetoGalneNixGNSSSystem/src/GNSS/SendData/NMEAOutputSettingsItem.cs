@@ -19,7 +19,22 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
             GST = 7,
             GNS = 8,
             GGK = 9,
-            GLL = 10
+            GLL = 10,
+            DTM = 11,
+            GBQ = 12,
+            GNQ = 13,
+            VLW = 14,
+            Positionllh = 15,
+            PositionECEF = 16,
+            PositionENU = 17,
+            PositionUTM = 18,
+            Velocity = 19,
+            DOPQAQCInfo = 20,
+            PPS = 21,
+            RTCMRawData = 22,
+            RawPosition = 23,
+            RTCMStatus = 24,
+            ReferencePosition = 25
         };
 
         private NMEAOutputType m_nmeaType;

@@ -3,7 +3,6 @@ using System;
 using System.Globalization;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.GNSS.System.GNSS.Shared.Constants;
 #endregion
 
 namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData

@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTCBackupSourceType
     {
         None = 0,
+        RTX = 1,
         SBAS = 2
     }
 }

@@ -10,6 +10,8 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
         /// existing ones unchanged.
         /// </summary>
         Off = 0,
+        None = Off,
+        SolutionOFF = Off,
         AutoTrack,
         VBS,
         XP,

@@ -9,6 +9,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
         UserSuppliedAPC, // Obsolete
         AutoInitialisedStatic,
         RealTimeFastStatic,
-        RealTimeOTF
+        RealTimeOTF,
+        NotSupported
     }
 }

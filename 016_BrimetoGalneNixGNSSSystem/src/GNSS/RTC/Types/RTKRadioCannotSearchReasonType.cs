@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTKRadioCannotSearchReasonType
     {
         Unknown = 0,
+        None = Unknown,
         RTK1CannotAutoInitialise,
         SearchDisabled,
         NotStatic,

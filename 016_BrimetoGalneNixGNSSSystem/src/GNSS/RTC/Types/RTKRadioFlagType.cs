@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTKRadioFlagType
     {
         DontRestartRoverRTK = 0,
+        NONE = DontRestartRoverRTK,
         UseCMRFromStationOnly,
     }
 }

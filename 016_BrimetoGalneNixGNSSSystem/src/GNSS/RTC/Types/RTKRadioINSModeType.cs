@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTKRadioINSModeType
     {
         RTK = 0,
+        NON_INERTIAL = RTK,
         INSRTK,
         INS
     }

@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTKRadioModeType
     {
         Static = 0,
+        BASE = Static,
         Roving
     }
 }

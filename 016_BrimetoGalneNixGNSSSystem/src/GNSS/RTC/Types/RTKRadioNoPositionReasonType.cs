@@ -6,6 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
     public enum RTKRadioNoPositionReasonType
     {
         RadioLinkDown = 0,
+        None = RadioLinkDown,
         DataNotSynced,
         LessThan4ComonSatellites,
         NoBaseCoordinates,

@@ -1,7 +1,7 @@
 namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
 {
     /// <summary>
-    /// The order runs from Disabled (0) up to Initialised (5).
+    /// The order runs from Disabled (0) up to InitializingWaitNextRound (6).
     /// </summary>
     public enum RTKRadioStateType
     {
@@ -10,6 +10,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types
         UnableToSearch,
         Searching,
         Propagating,
-        Initialised
+        Initialised,
+        InitializingWaitNextRound
     }
 }
