@@ -43,8 +43,8 @@ namespace Brimeto.GalneNix.Connections.Replay
                 throw new UriFormatException("The specified Connetion Uri is not well formed!");
             }
 
-            // Drops the leading slash of LocalPath, so a path of "/log.bin" opens "log.bin".
-            string path = connId.LocalPath.Substring(1);
+            // LocalPath is the file path the identifier names, so "replay:file=/log.bin" opens "/log.bin".
+            string path = connId.LocalPath;
 
             // FileMode.Open throws if the file is missing; the stream is handed over with the true
             // flag.

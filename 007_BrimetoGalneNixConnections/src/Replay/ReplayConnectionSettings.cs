@@ -1,5 +1,4 @@
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Protocols;
 using Brimeto.GalneNix.Core.Connections;
 
 

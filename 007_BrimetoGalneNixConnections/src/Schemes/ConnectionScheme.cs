@@ -33,7 +33,7 @@ namespace Brimeto.GalneNix.Connections.Schemes
 		{
 		}
 
-		public ConnectionScheme(string[] schemes)
+		public ConnectionScheme(params string[] schemes)
 		{
 			if (schemes == null)
 			{

@@ -20,7 +20,7 @@ namespace Brimeto.GalneNix.Connections.Streams
         /// </summary>
         private const int interval = 10000; // milliseconds
         private Thread _thread;
-        private EventWaitHandle _endOfThreadEvent;
+        private EventWaitHandle _endOfThreadEvent = new ManualResetEvent(false);
         private Stream _dataStream;
         private ConnectionStatus _connStatus;
         /// <summary>
@@ -28,7 +28,7 @@ namespace Brimeto.GalneNix.Connections.Streams
         /// connection is disposed; when false, the caller keeps ownership.
         /// </summary>
         private bool _streamOwnershipTransferRequested = false;
-        private EventWaitHandle _sleepEvent;
+        private EventWaitHandle _sleepEvent = new AutoResetEvent(false);
         #endregion
 
         #region Connection overrides

@@ -20,6 +20,8 @@ namespace Brimeto.GalneNix.Core.Connections
             set { idleStatus = value; }
         }
 
+        public const IdleStatus ConnectionIdleTimeoutStatus = IdleStatus.TimedOut;
+
         public ConnectionStatus()
         {
             ErrorStatus = ErrorStatus.Unknown;

@@ -23,5 +23,9 @@ namespace Brimeto.GalneNix.Core.Connections
         /// There was an error writing to the connection.
         /// </summary>
         WriteError = 0x02,
+        ReadErrors = ReadError,
+        WriteErrors = WriteError,
+        ConnectionFailed = ReadError,
+        ErrorIO = ReadError,
     }
 }

@@ -16,6 +16,8 @@ namespace Brimeto.GalneNix.Core.Connections
         /// <summary>
         /// The connection is NOT idle, data is either being read or written.
         /// </summary>
-        NotIdle
+        NotIdle,
+        None = NotIdle,
+        TimedOut = Idle
     }
 }

@@ -5,6 +5,8 @@ namespace Brimeto.GalneNix.Core.Connections
 {
     public static class UriParameters
     {
+        public const String Delimiter = "://";
+
         /// <summary>
         /// Host, port and path are joined by ':' and then split into one list. Bare items get
         /// ordinal keys "$1", "$2" and so on, while name=value items get lowercase names.

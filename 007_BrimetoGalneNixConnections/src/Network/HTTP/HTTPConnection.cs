@@ -24,6 +24,7 @@ namespace Brimeto.GalneNix.Connections.Network.HTTP
         protected static List<HttpStatusCode> goodResponseCodes;
         private HttpStatusCode lastStatusCode;
         private ConnectionStatus connectionStatus;
+        protected const int ReadBufferSize = 4096;
         public virtual event ProtectedEventHandler<HttpStatusCode> ResponseReceived
         {
             // Lock-free subscribe: retry the combine until no other thread swapped the delegate
