@@ -14,10 +14,6 @@ namespace Brimeto.GalneNix.Core.Connections
         /// </summary>
         Idle,
         /// <summary>
-        /// The connection reached its idle timeout (reported as Idle).
-        /// </summary>
-        TimedOut = Idle,
-        /// <summary>
         /// The connection is NOT idle, data is either being read or written.
         /// </summary>
         NotIdle,
