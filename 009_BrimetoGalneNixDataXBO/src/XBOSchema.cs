@@ -111,6 +111,38 @@ namespace Brimeto.GalneNix.Data.XBO
         }
 
         /// <summary>
+        /// Enumerates the tags that open a value record in XBO data.
+        /// </summary>
+        public enum UnitTag : Byte
+        {
+            /// <summary>
+            /// Opens a simple value: the tag, the 16 bit value index, then the value.
+            /// </summary>
+            PrimitiveTag = 192,
+
+            /// <summary>
+            /// Opens an object value: the tag, the 16 bit value index, then its child values.
+            /// </summary>
+            PrimitiveListTag = 192,
+        }
+
+        /// <summary>
+        /// Enumerates the tags that close a value record in XBO data.
+        /// </summary>
+        public enum PrimitiveTags : Byte
+        {
+            /// <summary>
+            /// Closes a simple value.
+            /// </summary>
+            PrimitiveEndTag = 222,
+
+            /// <summary>
+            /// Closes an object value after its child values.
+            /// </summary>
+            PrimitiveListEndTag = 222,
+        }
+
+        /// <summary>
         /// Provides the number of values within the schema.
         /// </summary>
         public int Count

@@ -137,10 +137,10 @@ namespace Brimeto.GalneNix.Data.XBO
             {
                 switch (value.Type)
                 {
-                    case XBOSchema.ValueType.ValuesArray:
+                    case XBOSchema.ValueType.ArrayValue:
                         break;
 
-                    case XBOSchema.ValueType.ValuesList:
+                    case XBOSchema.ValueType.ObjectValue:
                         // The header is written before the children so that their records sit
                         // between the header and the footer.
                         WriteListHeader(stream, value);
@@ -644,6 +644,7 @@ namespace Brimeto.GalneNix.Data.XBO
         private void WriteValue(Stream stream, UInt16 index, string value)
         {
             StreamAccessor.Write(stream, (byte)XBOSchema.UnitTag.PrimitiveTag);
+            StreamAccessor.Write(stream, index);
             // The string goes out with a one-byte count taken by StreamAccessor.
             StreamAccessor.WriteOneByteCount(stream, value);
 

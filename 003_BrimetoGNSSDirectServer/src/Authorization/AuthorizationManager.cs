@@ -108,13 +108,13 @@ namespace Brimeto.GNSSDirect.Server.Authorization
                         switch (featuresById.Value.ToLowerInvariant())
                         {
                             case "residual positions":
-                                xBODataSet.Add(new XBODataValue<bool>(XBODataSet.ValueType.Binary, "Residual Positions Support", value: true));
+                                xBODataSet.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "Residual Positions Support", valueObject: true));
                                 break;
                             case "multihz positions":
-                                xBODataSet.Add(new XBODataValue<bool>(XBODataSet.ValueType.Binary, "Multi-Hz Positions Support", value: true));
+                                xBODataSet.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "Multi-Hz Positions Support", valueObject: true));
                                 break;
                             case "receiver":
-                                authorizedFeatures.Add(new XBODataValue<bool>(XBODataSet.ValueType.Binary, "Restricted API Support", value: true));
+                                authorizedFeatures.Add(new XBODataValue<bool>(XBODataSet.ValueType.BoolValue, "Restricted API Support", valueObject: true));
                                 break;
                         }
                     }
