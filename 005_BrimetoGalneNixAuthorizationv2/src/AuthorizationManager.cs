@@ -1,4 +1,5 @@
 using System;
+using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Authorization;
 using Brimeto.GalneNix.Data.XBO;
 

@@ -106,8 +106,8 @@ namespace Brimeto.GalneNix.Authorization.v1
             }
             catch (Exception ex) { Log.Instance<ValidateAuthorization>().Error(ex.Message, ex); }
             validatedInfo = null;
-            rsa.Dispose(); rsa = null;
-            dsa.Dispose(); dsa = null;
+            rsa?.Dispose(); rsa = null;
+            dsa?.Dispose(); dsa = null;
             return false;
         }
 
