@@ -113,9 +113,7 @@ namespace Brimeto.GNSSDirectUIInvoker
             // Check the command-line for required arguments for an operation
             if (e.Args.Length < _requiredOperationArgsCount)
             {
-                // The doubled backslash yields a literal backslash-n in the text, not a line
-                // break.
-                MessageBox.Show("Not enough command line parameters have been supplied for the \"operation\" command:\\n\\n" + String.Join(" ", e.Args));
+                MessageBox.Show("Not enough command line parameters have been supplied for the \"operation\" command:\n\n" + String.Join(" ", e.Args));
                 Application.Current.Shutdown();
                 return;
             }
@@ -142,7 +140,7 @@ namespace Brimeto.GNSSDirectUIInvoker
             // Check the command-line for required arguments for a configuration
             if (e.Args.Length < _requiredConfigurationArgsCount)
             {
-                MessageBox.Show("Not enough command line parameters have been supplied for the \"config\" command:\\n\\n" + String.Join(" ", e.Args));
+                MessageBox.Show("Not enough command line parameters have been supplied for the \"config\" command:\n\n" + String.Join(" ", e.Args));
                 Application.Current.Shutdown();
                 return;
             }
