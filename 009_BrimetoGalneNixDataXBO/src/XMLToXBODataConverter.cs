@@ -322,13 +322,13 @@ namespace Brimeto.GalneNix.Data.XBO
         /// <returns></returns>
         private ResultType WriteInt8Value(Stream stream, XBOSchemaValue value, string valueString)
         {
-            char parsedValue;
-            if (!char.TryParse(valueString, out parsedValue))
+            sbyte parsedValue;
+            if (!sbyte.TryParse(valueString, out parsedValue))
             {
                 return ResultType.ValueFormatError;
             }
 
-            byte[] valueBytes = System.BitConverter.GetBytes(parsedValue);
+            byte[] valueBytes = { (byte)parsedValue };
             WriteValue(stream, value.Index, valueBytes);
 
             return ResultType.Success;
