@@ -8,6 +8,11 @@ namespace Brimeto.GalneNix.GNSS.Core.Algorithms
     public class DistanceConverter
     {
         /// <summary>
+        /// Factor converting degrees into radians.
+        /// </summary>
+        public const double Deg2Rad = Constants.GNSSConstants.GPS.DEG2RAD;
+
+        /// <summary>
         /// Calculates the distance (in kilometers) between two lat/longs
         /// </summary>
         /// <param name="latRadians1">The first point's latitude</param>

@@ -53,8 +53,8 @@ namespace Brimeto.GalneNix.GNSS.Core.Constants
             /// </summary>
             private static readonly SVFrequencyEntry[] _omniStarFrequencies;
             private static readonly SVFrequencyEntry[] _rtxFrequencies;
-            private static readonly System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> _omniStarFrequenciesReadOnly;
-            private static readonly System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> _rtxFrequenciesReadOnly;
+            private static readonly global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> _omniStarFrequenciesReadOnly;
+            private static readonly global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> _rtxFrequenciesReadOnly;
 
             static OmniSTAR()
             {
@@ -90,16 +90,16 @@ namespace Brimeto.GalneNix.GNSS.Core.Constants
                     new SVFrequencyEntry {Satellite = Data.OmniSTARSatelliteType._135, FrequencyHz = 1545100000, DataRate = 5}
                 };
 
-                _omniStarFrequenciesReadOnly = new System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry>(_omniStarFrequencies);
-                _rtxFrequenciesReadOnly = new System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry>(_rtxFrequencies);
+                _omniStarFrequenciesReadOnly = new global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry>(_omniStarFrequencies);
+                _rtxFrequenciesReadOnly = new global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry>(_rtxFrequencies);
             }
 
             /// <summary>
             /// The wrapper is built once in the static constructor, so every call returns the same
             /// shared instance.
             /// </summary>
-            public static System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> OmniSTARFrequencies { get { return _omniStarFrequenciesReadOnly; } }
-            public static System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> RTXFrequencies { get { return _rtxFrequenciesReadOnly; } }
+            public static global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> OmniSTARFrequencies { get { return _omniStarFrequenciesReadOnly; } }
+            public static global::System.Collections.ObjectModel.ReadOnlyCollection<SVFrequencyEntry> RTXFrequencies { get { return _rtxFrequenciesReadOnly; } }
         }
 
 

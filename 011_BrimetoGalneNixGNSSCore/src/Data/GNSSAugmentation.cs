@@ -36,7 +36,12 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             /// <summary>
             /// Carrier corrected and ambiguities resolved
             /// </summary>
-            CarrierFixed
+            CarrierFixed,
+
+            Stand_Alone = Uncorrected,
+            StandAlone = Uncorrected,
+            DGPS = CodeCorrected,
+            FloatPosition = CarrierFloat
         };
 
         /// <summary>
@@ -54,7 +59,14 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             SBAS,
             OmniSTAR,
             RTK,
-            WARTK
+            WARTK,
+            RTKLite,
+            RTXFast,
+            BasicGrade,
+            BlackwingWARTK,
+            RawDataRelay,
+            None_22_1_prd,
+            NoAugmentation = None
         }
 
         /// <summary>
@@ -70,7 +82,8 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             None = 0,
             L1 = 0x01,
             L2 = 0x02,
-            Unknown = 0x80
+            Unknown = 0x80,
+            Single = L1
         };
 
         /// <summary>
@@ -81,7 +94,9 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             None = 0,
             Local = 1,
             Regional = 2,
-            Global = 3
+            Global = 3,
+            Unknown = 4,
+            Private = 5
         };
 
         /// <summary>
@@ -92,7 +107,8 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             None = 0,
             Unknown,
             Static,
-            Kinematic
+            Kinematic,
+            NotApplicable = None
         };
 
         /// <summary>
@@ -106,7 +122,8 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             RangePoint = 3,
             FieldPoint = 4,
             ViewPoint = 5,
-            GVBS = 6
+            GVBS = 6,
+            RTXNone = None
         }
 
         /// <summary>
@@ -137,7 +154,19 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             /// <summary>
             /// Source is OmniSTAR- vector state-space or differential code corrections
             /// </summary>
-            OmniSTAR
+            OmniSTAR,
+
+            /// <summary>
+            /// Differential code corrections from a radio beacon
+            /// </summary>
+            Beacon,
+
+            /// <summary>
+            /// Corrections from a reference station
+            /// </summary>
+            Reference,
+
+            NotDefined = None
         };
 
         /// <summary>

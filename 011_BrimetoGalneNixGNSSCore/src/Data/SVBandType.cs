@@ -19,6 +19,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
         E6,
         B1,
         B2,
-        B3
+        B3,
+        L1C = L1
     }
 }

@@ -5,7 +5,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
     /// <summary>
     /// Define Collection of Satellite Objects
     /// </summary>
-    public interface ITrackingState : IEnumerable<SatelliteDetails>, System.ICloneable
+    public interface ITrackingState : IEnumerable<SatelliteDetails>, global::System.ICloneable
     {
         /// <summary>
         /// Gets Size of Collection of Satellite Objects

@@ -347,7 +347,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 	/// <summary>
 	/// This class represents a collection of details about any number of satellites that can be used as part of a position solution.
 	/// </summary>
-	public class TrackingState : System.Collections.Generic.IEnumerable<SatelliteDetails>, ICloneable, ITrackingState
+	public class TrackingState : global::System.Collections.Generic.IEnumerable<SatelliteDetails>, ICloneable, ITrackingState
 	{
 		#region Member variables
 		/// <summary>
@@ -355,7 +355,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 		/// </summary>
 		public static readonly TrackingState Empty = new TrackingState();
 
-		private System.Collections.Generic.Dictionary<SVID, SatelliteDetails> _dict = null;
+		private global::System.Collections.Generic.Dictionary<SVID, SatelliteDetails> _dict = null;
 		#endregion
 
 		#region Member properties
@@ -371,7 +371,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 		/// </summary>
 		public TrackingState()
 		{
-			_dict = new System.Collections.Generic.Dictionary<SVID, SatelliteDetails>();
+			_dict = new global::System.Collections.Generic.Dictionary<SVID, SatelliteDetails>();
 		}
 		/// <summary>
 		/// Provides an interface for setting, or replacing, the detail associated with a provided satellite identifier.
@@ -411,7 +411,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 			return (_dict[svID]);
 		}
 
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
+		global::System.Collections.IEnumerator global::System.Collections.IEnumerable.GetEnumerator()
 		{
 			foreach (var pair in _dict.Values)
 				yield return pair;
@@ -419,7 +419,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 		/// <summary>
 		/// Standard interface for enumerating objects of this type.
 		/// </summary>
-		public System.Collections.Generic.IEnumerator<SatelliteDetails> GetEnumerator()
+		public global::System.Collections.Generic.IEnumerator<SatelliteDetails> GetEnumerator()
 		{
 			foreach (var pair in _dict.Values)
 				yield return pair;
@@ -442,7 +442,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 				throw new ArgumentNullException("other");
 
 			if (null != other._dict)
-				_dict = new System.Collections.Generic.Dictionary<SVID, SatelliteDetails>(dictionary: other._dict);
+				_dict = new global::System.Collections.Generic.Dictionary<SVID, SatelliteDetails>(dictionary: other._dict);
 			else
 				throw new ArgumentNullException("other");
 		}

@@ -1,0 +1,45 @@
+using System;
+
+namespace Brimeto.GalneNix.GNSS.Core.Data
+{
+	/// <summary>
+	/// The UTC half of GPSDateTime: the GPS-UTC leap-second offset and the conversion back to UTC.
+	/// </summary>
+	public sealed partial class GPSDateTime
+	{
+		#region Static Properties
+		/// <summary>
+		/// Identifies the current GPS-UTC offset in seconds (leap seconds since GPSStartDate, 18 since 1 January 2017).
+		/// </summary>
+		public static ushort OffsetSeconds
+		{
+			get { return 18; }
+		}
+		/// <summary>
+		/// Identifies the current GPS-UTC offset in milliseconds.
+		/// </summary>
+		public static double OffsetMilliSeconds
+		{
+			get { return OffsetSeconds * (double) MsInSecond; }
+		}
+		/// <summary>
+		/// Returns the start of GPS system time as a UTC date/time, January 6 00:00:00 1980, when GPS time and UTC were equal.
+		/// </summary>
+		public static DateTime GPSStartDateUTC
+		{
+			get { return new DateTime(1980, 1, 6, 0, 0, 0, DateTimeKind.Utc); }
+		}
+		#endregion
+
+		#region Member Methods
+		/// <summary>
+		/// Converts the GPS date/time into UTC by removing this instance's UTC offset.
+		/// </summary>
+		/// <returns>System.DateTime of kind Utc.</returns>
+		public DateTime ToUTC()
+		{
+			return DateTime.SpecifyKind(ToDateTime().AddSeconds(-UTCOffsetSecs), DateTimeKind.Utc);
+		}
+		#endregion
+	}
+}
