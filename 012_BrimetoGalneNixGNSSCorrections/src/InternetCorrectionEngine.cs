@@ -11,7 +11,7 @@ using Brimeto.GalneNix.GNSS;
 using Brimeto.GalneNix.GNSS.Core;
 using Brimeto.GalneNix.GNSS.Core.CorrectionEngine;
 using Brimeto.GalneNix.GNSS.Core.Data;
-using Brimeto.GalneNix.GNSS.Core.Data.Augmentation;
+using static Brimeto.GalneNix.GNSS.Core.Data.Augmentation;
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Corrections;
 

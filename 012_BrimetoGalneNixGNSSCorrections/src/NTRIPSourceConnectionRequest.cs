@@ -11,7 +11,7 @@ using System.Net;
 namespace Brimeto.GalneNix.GNSS.Corrections
 {
     /// <summary>
-    /// Sends an NTRIP SOURCE request over a caller-supplied connection and hands that connection on
+    /// Sends an NTRIP stream request over a caller-supplied connection and hands that connection on
     /// once the caster's first status line arrives. Events are raised from a thread-pool thread or
     /// the connection's receive callback, not from the caller of Start.
     /// </summary>
@@ -300,8 +300,8 @@ namespace Brimeto.GalneNix.GNSS.Corrections
             }
 
             headerString
-                = "SOURCE " + m_MountPoint + " /\r\n"
-                + "Source-Agent: NTRIP Brimeto/1.0\r\n"
+                = "GET /" + m_MountPoint + " HTTP/1.0\r\n"
+                + "User-Agent: NTRIP Brimeto/1.0\r\n"
                 ;
 
             // The Authorization line is added only when both username and password are non-empty.
@@ -376,10 +376,12 @@ namespace Brimeto.GalneNix.GNSS.Corrections
         private Boolean HandleLine(String line)
         {
             Log.Instance<NTRIPSourceConnectionRequest>(this).TraceFormat("HandleLine: {0}", line);
-            // Only an empty or whitespace-only first line counts as acceptance and returns true.
-            // Any text line is passed to ProcessResponseLine and returns false.
+            // The caster's "ICY 200 OK", or an empty or whitespace-only first line, counts as
+            // acceptance and returns true. Any other text line is passed to ProcessResponseLine
+            // and returns false.
             switch (line.Trim().ToLower(CultureInfo.InvariantCulture))
             {
+                case "icy 200 ok":
                 case "":
                     return true;
 

@@ -307,7 +307,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			{
 				return;
 			}
-			string s = "SOURCETABLE 200 OK\r\nContent-Type: text/plain\r\nContent-Length: 39367\r\nICY 200 OK\r\n";
+			string s = "GET / HTTP/1.0\r\nUser-Agent: NTRIP Brimeto/1.0\r\n\r\n";
 			((IConnection)connection).SendData(Encoding.ASCII.GetBytes(s));
 		}
 
