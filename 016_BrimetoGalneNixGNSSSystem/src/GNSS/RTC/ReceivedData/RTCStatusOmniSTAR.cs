@@ -1,6 +1,7 @@
 using System;
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.GNSS.Core.Constants;
+using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 
 namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData

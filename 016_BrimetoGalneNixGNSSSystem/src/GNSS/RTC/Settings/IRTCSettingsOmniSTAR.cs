@@ -1,5 +1,6 @@
 using System;
 using Brimeto.GalneNix.GNSS.Core.Constants;
+using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 
 namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings
