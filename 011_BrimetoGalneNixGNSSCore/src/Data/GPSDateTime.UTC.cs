@@ -23,11 +23,12 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			get { return OffsetSeconds * (double) MsInSecond; }
 		}
 		/// <summary>
-		/// Returns the start of GPS system time as a UTC date/time, January 6 00:00:00 1980, when GPS time and UTC were equal.
+		/// Returns the start of GPS system time on today's UTC scale: GPSStartDate less the current
+		/// offset, so UTC minus this date is the elapsed GPS time.
 		/// </summary>
 		public static DateTime GPSStartDateUTC
 		{
-			get { return new DateTime(1980, 1, 6, 0, 0, 0, DateTimeKind.Utc); }
+			get { return GPSStartDate.AddSeconds(-OffsetSeconds); }
 		}
 		#endregion
 

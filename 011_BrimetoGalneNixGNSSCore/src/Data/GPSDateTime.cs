@@ -311,8 +311,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		/// <returns>Provides a new GPSDateTime instance containing the GPS date and time of week details.</returns>
 		public static GPSDateTime FromSystemUTC()
 		{
-			// Unlike the DateTime constructor, no leap-second offset is added to the elapsed time;
-			// the offset is only stored.
+			// GPSStartDateUTC already holds the leap-second offset, so the elapsed span is GPS time.
 			TimeSpan span = (DateTime.UtcNow - GPSStartDateUTC);
 			double daysInWholeWeeks = span.Days % 7;
 			uint msInExtraDays = (uint)(MsInDay * daysInWholeWeeks);

@@ -25,6 +25,7 @@ namespace GNSSDirect.Tests.GNSSCore
 
             // ToUTC removes the offset the instance carries, not the current one.
             Assert.Equal(utc.AddSeconds(1), new GPSDateTime(2087, 8000, 17).ToUTC());
+            Assert.InRange((GPSDateTime.FromSystemUTC().ToUTC() - DateTime.UtcNow).TotalSeconds, -2.0, 0.5);
         }
 
         [Fact]
