@@ -25,6 +25,8 @@ namespace Brimeto.GalneNix.Core.Connections
             set { idleStatus = value; }
         }
 
+        public const IdleStatus ConnectionIdleTimeoutStatus = IdleStatus.TimedOut;
+
         public ConnectionStatus()
         {
             ErrorStatus = ErrorStatus.Unknown;
