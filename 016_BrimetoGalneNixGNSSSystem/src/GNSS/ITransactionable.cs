@@ -6,7 +6,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS
     public interface ITransactionable
     {
         /// <summary>
-        /// The transaction number; -1 when no transaction is assigned.
+        /// The number of the transaction that carries this data.
         /// </summary>
         int TransactionID { get; set; }
     }
