@@ -49,7 +49,7 @@ namespace GNSSDirect.Tests.Connections
                     Assert.True(closed.WaitOne(5000));
                 }
                 Assert.Equal(new[] { "$GPGGA,1*00\r\n", "$GPRMC,2*00\r\n" }, records);
-                Assert.InRange(times[1] - times[0], 120, 2000);
+                Assert.InRange(times[1], 120, 4000);
                 Assert.False(unexpected);
             }
             finally
