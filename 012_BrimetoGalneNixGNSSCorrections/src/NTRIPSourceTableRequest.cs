@@ -150,7 +150,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 		private void Read(INetworkConnection connection)
 		{
 			// Each request runs on a pool thread, and any failure releases the busy flag.
-			Log.Instance(this).TraceFormat("NTRIP Corrections Stream Exception next retry in {0} seconds.");
+			Log.Instance(this).Trace((object)"NTRIP Corrections Stream Exception next retry in {0} seconds.");
 			try
 			{
 				if (DoRead(connection))

@@ -18,7 +18,7 @@ namespace Brimeto.GalneNix.Connections.Network
         /// <summary>
         /// This field holds a value to hold the default connection scheme data.
         /// </summary>
-        private static ConnectionScheme connectionScheme = new ConnectionScheme(new string[] { "plgx", "pabx" });
+        private static ConnectionScheme connectionScheme = new ConnectionScheme(new string[] { "plgx", "pabx", "http" });
 
         /// <summary>
         /// This method retrieves the connection scheme data.
@@ -99,8 +99,13 @@ namespace Brimeto.GalneNix.Connections.Network
             {
                 throw new UriFormatException("Unsupported connection uri");
             }
-            // The URI goes through the parameter form so that both ToIdentifier overloads build
-            // the identifier the same way.
+            // The URI goes through the parameter form (host=port) so that both ToIdentifier
+            // overloads build the identifier the same way. The address form host:port, as in
+            // http://host:2101, is put into that form first.
+            if (!string.IsNullOrEmpty(connectionUri.Host))
+            {
+                return ToIdentifier(new Dictionary<string, string> { { connectionUri.Host, connectionUri.Port.ToString() } });
+            }
             return ToIdentifier(UriParameters.Parse(connectionUri));
         }
 

@@ -7,6 +7,8 @@ using System.Text;
 using System.Threading;
 using Brimeto.GalneNix.Connections.Network;
 using Brimeto.GalneNix.Core.Connections;
+using Brimeto.GalneNix.GNSS.Core.Data;
+using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Corrections;
 using Xunit;
 
@@ -120,7 +122,7 @@ namespace GNSSDirect.Tests.Corrections
                 Assert.True(done.WaitOne(5000));
 
                 Assert.StartsWith("GET / HTTP/1.0\r\nUser-Agent: NTRIP", caster.Received);
-                Assert.Equal(new[] { NTRIPRequestResponse.MountTableReceived }, outcome);
+                Assert.Equal(new List<NTRIPRequestResponse> { NTRIPRequestResponse.MountTableReceived }, outcome);
                 Assert.Equal(new[] { "NEAR", "FAR" }, table.Entries.Select(e => e.MountPoint));
                 NTRIPSourceTableEntry near = table.Entries[0];
                 Assert.Equal("RTCM 3.2", near.Format);
@@ -150,7 +152,7 @@ namespace GNSSDirect.Tests.Corrections
 
                 Assert.True(request.Start(connection));
                 Assert.True(done.WaitOne(5000));
-                Assert.Equal(new[] { NTRIPRequestResponse.ResponseParsingError }, outcome);
+                Assert.Equal(new List<NTRIPRequestResponse> { NTRIPRequestResponse.ResponseParsingError }, outcome);
                 Release(connection);
             }
 
@@ -169,8 +171,8 @@ namespace GNSSDirect.Tests.Corrections
 
                 Assert.True(request.Start(connection));
                 Assert.True(done.WaitOne(5000));
-                Assert.Equal(new[] { (HttpStatusCode)13 }, status);
-                Assert.Equal(new[] { NTRIPRequestResponse.ServiceUnavailable }, outcome);
+                Assert.Equal(new List<HttpStatusCode> { (HttpStatusCode)13 }, status);
+                Assert.Equal(new List<NTRIPRequestResponse> { NTRIPRequestResponse.ServiceUnavailable }, outcome);
                 Release(connection);
             }
         }
@@ -205,7 +207,7 @@ namespace GNSSDirect.Tests.Corrections
                 Assert.True(gotBytes.WaitOne(5000));
                 Assert.StartsWith("GET /NEAR HTTP/1.0\r\nUser-Agent: NTRIP", caster.Received);
                 Assert.Same(connection, handed);
-                Assert.Equal(new[] { NTRIPRequestResponse.Success }, outcome);
+                Assert.Equal(new List<NTRIPRequestResponse> { NTRIPRequestResponse.Success }, outcome);
                 Release(connection);
             }
 
@@ -223,10 +225,71 @@ namespace GNSSDirect.Tests.Corrections
 
                 Assert.True(request.Start(connection, "NEAR", "user", "wrong"));
                 Assert.True(done.WaitOne(5000));
-                Assert.Equal(new[] { HttpStatusCode.Unauthorized }, status);
-                Assert.Equal(new[] { NTRIPRequestResponse.Unexpected, NTRIPRequestResponse.FailureSystemIssue }, outcome);
+                Assert.Equal(new List<HttpStatusCode> { HttpStatusCode.Unauthorized }, status);
+                Assert.Equal(new List<NTRIPRequestResponse> { NTRIPRequestResponse.Unexpected, NTRIPRequestResponse.FailureSystemIssue }, outcome);
                 Assert.False(handed);
                 Release(connection);
+            }
+        }
+        private static List<InternetCorrectionEngine.Status> RunEngine(TestCaster caster, string password, Func<List<InternetCorrectionEngine.Status>, List<byte>, bool> until)
+        {
+            var statuses = new List<InternetCorrectionEngine.Status>();
+            var bytes = new List<byte>();
+            var engine = (InternetCorrectionEngine)new CorrectionEngineFactory(new NetworkConnectionFactory()).Create();
+            try
+            {
+                engine.StatusReceived += s => { lock (statuses) statuses.Add(s); };
+                engine.DataBufferReceived += data => { lock (bytes) bytes.AddRange(data); };
+                engine.ConfigureNTRIP(caster.Uri, SourceBaseType.Auto, new NTRIPSourceTableEntry("NEAR") { RequiresPosition = true }, "user", password);
+                // An RTK fix, as a receiver would send it a few times a second.
+                var position = new PositionSolution
+                {
+                    WeekTime = new GPSDateTime(2087, 8000, 18),
+                    SolutionMode = PositionSolutionModeType.RTK,
+                    Position = new Position3D(0.9, 0.2, 50.0, true),
+                    DOPInfo = new DOPInfo { HDOP = 1.0 },
+                    Augmentation = new Augmentation(Augmentation.SolutionType.CarrierFixed, Augmentation.EngineType.RTK, Augmentation.SourceType.SBAS,
+                        Augmentation.OccupationType.Unknown, Augmentation.FrequencyType.L1, Augmentation.NetworkType.None, Augmentation.RTXType.None),
+                    Satellites = new SVID[0]
+                };
+                for (int i = 0; i < 50; i++)
+                {
+                    lock (statuses) lock (bytes) if (until(statuses, bytes)) break;
+                    engine.OnPositionSolutionReceived(position);
+                    Thread.Sleep(100);
+                }
+            }
+            finally
+            {
+                engine.Dispose();
+            }
+            lock (bytes) statuses.Add(new InternetCorrectionEngine.Status(InternetServerType.None, false, InternetConnectionError.None, bytes.Count, 0));
+            return statuses;
+        }
+
+        [Fact]
+        public void EnginePassesCorrectionsOnSendsItsPositionAndReportsAWrongPassword()
+        {
+            string basic = "Authorization: Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("user:pass")) + "\r\n";
+            Func<string, string> answer = request => request.Contains(basic) ? "ICY 200 OK\r\n" : "HTTP/1.0 401 Unauthorized\r\n\r\n";
+            byte[] rtcm = { 0xD3, 0x00, 0x13, 0x3E, 0xD7, 0xD3, 0x02, 0x02 };
+
+            using (var caster = new TestCaster(answer, rtcm, 1500))
+            {
+                var statuses = RunEngine(caster, "pass", (s, b) => b.Count >= rtcm.Length && s.Any(x => x.IsConnected));
+                Assert.StartsWith("GET /NEAR HTTP/1.0\r\n", caster.Received);
+                // The position goes up the stream once it is open, because the entry asks for it.
+                Assert.Contains("\r\n\r\n$PTNL,GGK,", caster.Received);
+                Assert.Contains(statuses, x => x.Server == InternetServerType.NTRIP && x.IsConnected && x.ConnectionError == InternetConnectionError.NoError);
+                Assert.True(statuses.Last().BytesReceived >= rtcm.Length);
+            }
+
+            using (var caster = new TestCaster(answer))
+            {
+                var statuses = RunEngine(caster, "wrong", (s, b) => s.Any(x => x.ConnectionError == InternetConnectionError.AuthenticationFailed));
+                Assert.Contains(statuses, x => x.Server == InternetServerType.NTRIP && x.ConnectionError == InternetConnectionError.AuthenticationFailed);
+                Assert.Equal(0, statuses.Last().BytesReceived);
+                Assert.DoesNotContain("$PTNL", caster.Received);
             }
         }
     }
