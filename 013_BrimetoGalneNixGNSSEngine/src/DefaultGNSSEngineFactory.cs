@@ -7,18 +7,6 @@ namespace Brimeto.GalneNix.GNSS.Engine
     using global::System.Threading.Tasks;
     using global::System.IO;
     using Brimeto.GalneNix.GNSS.System.Protocols;
-    using Brimeto.GalneNix.GNSS.Core.Logging;
-    using Brimeto.GalneNix.GNSS.System.Engine;
-    using Brimeto.GalneNix.GNSS.System.Engine.Logging;
-    using Brimeto.GalneNix.System.UserFeedback;
-    using Brimeto.GalneNix.Core.UserFeedback;
-    using Brimeto.GalneNix.Core.Coordinates;
-    using Brimeto.GalneNix.GNSS.System.Protocols.NMEA;
-    using Brimeto.GalneNix.GNSS.System.Protocols.NMEA.Strings;
-    using Brimeto.GalneNix.GNSS.Core.Conversion;
-    using Brimeto.GalneNix.GNSS.Core.Navigation;
-    using Brimeto.GalneNix.System.Engine;
-    using Brimeto.GalneNix.System.Engine.Bluetooth;
 
     public class DefaultGNSSEngineFactory : IGNSSEngineFactory
     {

@@ -687,7 +687,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
         {
             // Only ports that accept NMEA input are configured; the others are skipped without a
             // message.
-            if ((settings.Port.PortCapabilities & PortCapabilities.NMEAInput) != PortCapabilities.NMEAInput)
+            if ((settings.Port.PortCapabilities & ReceiverPort.PortCapabilitiesType.NMEAInput) != ReceiverPort.PortCapabilitiesType.NMEAInput)
             {
                 return;
             }
@@ -710,7 +710,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
 
             engReceiver.Configure(settings);
 
-            if (((settings.Port.PortCapabilities & PortCapabilities.NMEAOutput) == PortCapabilities.NMEAOutput))
+            if (((settings.Port.PortCapabilities & ReceiverPort.PortCapabilitiesType.NMEAOutput) == ReceiverPort.PortCapabilitiesType.NMEAOutput))
             {
                 // A port that also outputs NMEA changes the incoming stream, so the engine waits
                 // for the receiver to finish and then schedules a disconnect with RefreshOutput

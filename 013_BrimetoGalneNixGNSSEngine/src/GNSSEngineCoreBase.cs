@@ -1,7 +1,7 @@
 namespace Brimeto.GalneNix.GNSS.Engine
 {
-    using System;
-    using System.Collections.ObjectModel;
+    using global::System;
+    using global::System.Collections.ObjectModel;
     using Brimeto.GalneNix.Core;
     using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
     using Brimeto.GalneNix.GNSS.System.GNSS.Data;

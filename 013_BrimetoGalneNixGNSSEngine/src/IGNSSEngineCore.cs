@@ -6,7 +6,6 @@ using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Epoch;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData;
-using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 

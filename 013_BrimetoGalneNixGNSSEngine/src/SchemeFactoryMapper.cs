@@ -104,7 +104,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
             // The scheme is lowercased with the invariant culture before lookup, so "TCP" and
             // "tcp" give the same key regardless of the machine's culture settings.
             if (!_schemeFactoryMap.TryGetValue(new ConnectionScheme(connectionUri.Scheme.ToLower(CultureInfo.InvariantCulture)), out entry))
-                throw new System.UriFormatException(String.Format("Connection Scheme {0} is not supported.", connectionUri.Scheme));
+                throw new global::System.UriFormatException(String.Format("Connection Scheme {0} is not supported.", connectionUri.Scheme));
             schemeEntry = entry;
         }
     }
@@ -174,7 +174,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
             {
                 connection = null;
                 gnssEngine = null;
-                throw new System.UriFormatException(String.Format("Connection Scheme {0} is not supported.", connectionUri.Scheme));
+                throw new global::System.UriFormatException(String.Format("Connection Scheme {0} is not supported.", connectionUri.Scheme));
             }
             // With "as", a resolved object that does not implement the expected factory interface
             // becomes null instead of throwing here.
