@@ -3,17 +3,10 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
-using Brimeto.GalneNix.Device.FrameWork;
 using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.Events;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.Tilt;
-using Brimeto.GalneNix.GNSS.System.NTRIP;
-using Brimeto.GalneNix.GNSS.System.Serial;
-using Brimeto.GalneNix.GNSS.System.Network;
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.GNSS.System.GNSS.Common.Utility;
 
 /// <summary>
 /// Derives a capability level, satellite-system and band masks, and port flags from a

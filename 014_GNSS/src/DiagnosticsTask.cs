@@ -3,13 +3,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
-using Brimeto.GalneNix.Device.FrameWork;
 using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.Events;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.Tilt;
 using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.Protocols.DCOL;
 
 /// <summary>
 /// Diagnostics view whose run method writes a debug log line before and after calling into
@@ -21,7 +19,7 @@ internal sealed class DiagnosticsTask : ViewBase
     /// The two log lines bracket the trace call, so a missing second line in the log means the
     /// trace call did not return normally.
     /// </summary>
-    public override void __n5af0acca57065538ce20fc86()
+    public override void Enter()
     {
         Log.Instance<DiagnosticsTask>(this).Debug(StringTable.GetString2(31296));
         TraceHelper.__n258cf5fc0db750e348b7ab62();

@@ -52,7 +52,7 @@ internal sealed class FrameParser2 : FrameDataBase
     /// Initializes a new instance of the <see cref="FrameParser2"/> class.
     /// </summary>
     /// <param name="frame">The Frame.</param>
-    public FrameParser2(IFrameSource frame) : base(frame, ReplyCode.General)
+    public FrameParser2(IFrameSource frame) : base(frame, (ReplyCode)(ushort)ConstantTable.Get(75))
     {
         // Failures in the type read or dispatch are logged and swallowed, so the instance is still
         // constructed, with Payload left null and no timestamp set.

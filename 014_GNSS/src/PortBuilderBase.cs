@@ -3,12 +3,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
-using Brimeto.GalneNix.Device.FrameWork;
 using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.Events;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.Tilt;
 
 /// <summary>
 /// Counts registered Bluetooth ports and ports with a given capability bit. Derived builders reset

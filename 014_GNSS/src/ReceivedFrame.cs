@@ -17,6 +17,15 @@ internal class ReceivedFrame : FrameReceivedDataBase, IFrameMessage, IPublishabl
     }
 
     /// <summary>
+    /// Takes one byte into the gathered payload. The frame is completed by SetFrameType, not here.
+    /// </summary>
+    public override FrameReceivedState Build(byte data)
+    {
+        this.Add(data);
+        return FrameReceivedState.ValidData;
+    }
+
+    /// <summary>
     /// Sets the frame type.
     /// </summary>
     /// <param name="messageid">The frame type.</param>

@@ -156,13 +156,13 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void OnVersionRecord(FrameDecoder2 message)
     {
-        Selector.Key = message.Record.Value;
+        Selector.Key = message.Record.Label;
     }
 
     private void OnAntennaStatus(StatusFrame frame)
     {
         AntennaStatus = frame;
-        Selector.IsNumeric = AntennaStatus.Status.IsExternal;
+        Selector.IsNumeric = AntennaStatus.Status.HasSecondFlag;
     }
 
     private void OnDecodedFrame(FrameDecoder3 decoder)
@@ -692,12 +692,12 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        pos.Velocity2D = new Axis2D(PendingPosition.Position.HorizontalSpeed, PendingPosition.Position.VerticalSpeed);
+        pos.Velocity2D = new Axis2D(PendingPosition.Position.Latitude, PendingPosition.Position.Height);
         // The heading is held against the previous one while LockHeading decides, so a slow or
         // stopped receiver does not show a jumping course.
         pos.Heading = new Heading(
-            GNSSAlgorithms.LockHeading(PendingPosition.Position.HorizontalSpeed, PendingPosition.Position.Course, LastHeading),
-            PendingPosition.Position.Course);
+            GNSSAlgorithms.LockHeading(PendingPosition.Position.Latitude, PendingPosition.Position.Longitude, LastHeading),
+            PendingPosition.Position.Longitude);
         LastHeading = pos.Heading;
     }
 
@@ -708,10 +708,10 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
             return;
         }
         pos.DOPInfo = new DOPInfo();
-        pos.DOPInfo.PDOP = PendingQuaternion.Data.Pdop;
-        pos.DOPInfo.HDOP = PendingQuaternion.Data.Hdop;
-        pos.DOPInfo.VDOP = PendingQuaternion.Data.Vdop;
-        pos.DOPInfo.TDOP = PendingQuaternion.Data.Tdop;
+        pos.DOPInfo.PDOP = PendingQuaternion.Data.W;
+        pos.DOPInfo.HDOP = PendingQuaternion.Data.X;
+        pos.DOPInfo.VDOP = PendingQuaternion.Data.Y;
+        pos.DOPInfo.TDOP = PendingQuaternion.Data.Z;
     }
 
     private void SetUsedSatellites(ITrackingState trackingState, IPositionSolution pos)
@@ -906,33 +906,33 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         PendingConfig = message;
         IHardwareStatus status = new HardwareStatus();
         var config = PendingConfig.Config;
-        if (config.IsExternalPower)
+        if (config.Inverted)
         {
-            status.IsCharging = config.ChargeState == 2;
-            status.PowerPercent = config.ExternalPowerLevel / ConstantTable.GetDouble(4);
+            status.IsCharging = config.Status == 2;
+            status.PowerPercent = config.Interval / ConstantTable.GetDouble(4);
             status.BatteryLowPercent = ConstantTable.GetDouble(5);
-            status.BatteryDeadPercent = config.ExternalDeadLevel / ConstantTable.GetDouble(4);
+            status.BatteryDeadPercent = config.Margin / ConstantTable.GetDouble(4);
         }
-        else if (config.HasInternalBattery)
+        else if (config.Enabled)
         {
-            status.IsCharging = config.ChargeState == 2;
-            status.PowerPercent = config.BatteryLevel / ConstantTable.GetDouble(4);
+            status.IsCharging = config.Status == 2;
+            status.PowerPercent = config.Gain / ConstantTable.GetDouble(4);
             status.BatteryLowPercent = ConstantTable.GetDouble(5);
-            status.BatteryDeadPercent = config.BatteryDeadLevel / ConstantTable.GetDouble(4);
+            status.BatteryDeadPercent = config.Limit / ConstantTable.GetDouble(4);
         }
-        else if (config.BatteryLevel == 0 && config.BatteryCount > 0)
+        else if (config.Gain == 0 && config.Offset > 0)
         {
             status.PowerPercent = ConstantTable.GetDouble(6);
         }
         else
         {
-            status.PowerPercent = config.BatteryLevel / ConstantTable.GetDouble(4);
+            status.PowerPercent = config.Gain / ConstantTable.GetDouble(4);
         }
         status.HighAccuracyEnabled = HighAccuracy;
         // The antenna is always reported as connected; only the external flag comes from the last
         // antenna status frame.
         status.AntennaConnected = true;
-        status.ExternalAntenna = AntennaStatus != null && AntennaStatus.Status != null && AntennaStatus.Status.IsExternal;
+        status.ExternalAntenna = AntennaStatus != null && AntennaStatus.Status != null && AntennaStatus.Status.HasSecondFlag;
         PublishHardwareStatus(status);
         PendingConfig = null;
     }
@@ -1119,14 +1119,14 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        var data = observation.Result.Solution;
+        var data = observation.Result.Measurements;
         double lat = data.Latitude / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(8)) * ConstantTable.GetDouble(2);
         double lon = data.Longitude / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(9)) * ConstantTable.GetDouble(2);
         double hgt = data.Height / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(10));
         pos.Position = new Position3D(lat, lon, hgt, true);
-        double velX = data.VelocityX / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
-        double velY = data.VelocityY / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
-        double velZ = data.VelocityZ / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
+        double velX = data.VelocityNorth / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
+        double velY = data.VelocityEast / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
+        double velZ = data.VelocityUp / Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(11));
         // Horizontal speed is the magnitude of the X and Y components; Z is kept as vertical.
         pos.Velocity2D = new Axis2D(Math.Sqrt(velY * velY + velX * velX), velZ);
         pos.Velocity3D = new Axis3D(velX, velY, velZ);
@@ -1140,7 +1140,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        var data = observation.Result.Solution;
+        var data = observation.Result.Measurements;
         double scale = ConstantTable.GetDouble(12);
         pos.DOPInfo = new DOPInfo();
         pos.DOPInfo.HDOP = Math.Abs(data.Hdop / scale);
@@ -1294,11 +1294,11 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        var data = observation.Result.Solution;
+        var data = observation.Result.Measurements;
         double scale = Math.Pow(ConstantTable.GetDouble(7), ConstantTable.GetDouble(13));
-        double hRMS = data.HorizontalRms / scale;
-        double vRMS = data.VerticalRms / scale;
-        double vlRMS = data.VelocityRms / scale;
+        double hRMS = data.Residual / scale;
+        double vRMS = data.Rms / scale;
+        double vlRMS = data.Fidelity / scale;
         pos.QAQCInfo = new Axis3D(hRMS, vRMS, vlRMS);
     }
 

@@ -3,12 +3,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
-using Brimeto.GalneNix.Device.FrameWork;
 using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.Events;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.Tilt;
 
 /// <summary>
 /// Read-only view over parsed capability frames. Each property reads one field of CoreBlock,

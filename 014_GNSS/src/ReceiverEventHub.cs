@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.Protocols.DCOL;
 using Brimeto.GalneNix.GNSS.System.Core;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 
@@ -35,7 +36,7 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
 
     public event ProtectedEventHandler Idle;
 
-    public ViewBase Session
+    public override ViewBase ActiveView
     {
         get
         {
@@ -47,15 +48,15 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
         }
     }
 
-    public void AttachSession(ViewBase view, ReceiveSettings settings)
+    public override void Transition(ViewBase view, ReceiveSettings settings)
     {
         // The outgoing stage gets Initialize before it is dropped. Passing a null view leaves no
         // session attached.
-        if (Session != null)
+        if (ActiveView != null)
         {
-            Session.Initialize();
+            ActiveView.Initialize();
         }
-        Session = null;
+        ActiveView = null;
         if (view == null)
         {
             return;
@@ -64,56 +65,56 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
         // activates.
         view.Content = settings;
         view.Label = this;
-        Session = view;
-        Session.Activate();
+        ActiveView = view;
+        ActiveView.Enter();
     }
 
-    public void RaiseStarted()
+    public override void SendStartRequest()
     {
         ProtectedEventHandlerExtensions.Publish(Started);
     }
 
-    public void RaiseVersionReceived(int index, IVersionInfo versionInfo)
+    public override void QueryPorts(int index, IVersionInfo versionInfo)
     {
         ProtectedEventHandlerExtensions.Publish(VersionReceived, index, versionInfo);
     }
 
-    public void RaiseStopped()
+    public override void RequestReceiverType()
     {
         ProtectedEventHandlerExtensions.Publish(Stopped);
     }
 
-    public void RaiseValueReceived(ushort value)
+    public override void SelectReceiverId(ushort value)
     {
         ProtectedEventHandlerExtensions.Publish(ValueReceived, value);
     }
 
-    public void RaiseDataReceived(byte[] data)
+    public override void RequestMode(byte[] data)
     {
         ProtectedEventHandlerExtensions.Publish(DataReceived, data);
     }
 
-    public void RaiseStatusChanged(ReceiverDataView status)
+    public override void RequestMessages(ReceiverDataView status)
     {
         ProtectedEventHandlerExtensions.Publish(StatusChanged, status);
     }
 
-    public void RaiseReset()
+    public override void RequestFirmwareInfo()
     {
         ProtectedEventHandlerExtensions.Publish(Reset);
     }
 
-    public void RaiseByteReceived(byte value)
+    public override void RequestSequence(byte value)
     {
         ProtectedEventHandlerExtensions.Publish(ByteReceived, value);
     }
 
-    public void RaiseFaulted()
+    public override void EnterIdle()
     {
         ProtectedEventHandlerExtensions.Publish(Faulted);
     }
 
-    public void RaiseReceiverInfoReceived(IReceiverInfo receiverInfo, IReceiverCapabilities receiverCapabilities)
+    public override void SetReceiverInfo(IReceiverInfo receiverInfo, IReceiverCapabilities receiverCapabilities)
     {
         ProtectedEventHandlerExtensions.Publish(ReceiverInfoReceived, receiverInfo, receiverCapabilities);
     }
@@ -123,10 +124,10 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
         ProtectedEventHandlerExtensions.Publish(Idle);
     }
 
-    public void StartPolling(int dueTime)
+    public override void StartTimeout(int dueTime)
     {
         // Needs an attached session. When its settings are invalid, no timer is created.
-        if (!Session.Content.IsValid)
+        if (!ActiveView.Content.IsValid)
         {
             return;
         }
@@ -135,10 +136,10 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
         _receiverDetailsTimer = new Timer(OnPollingTimer, this, dueTime, -1);
     }
 
-    public void StopPolling()
+    public override void StopTimeout()
     {
         // Does nothing when the settings are invalid, so a running timer is then kept.
-        if (!Session.Content.IsValid)
+        if (!ActiveView.Content.IsValid)
         {
             return;
         }
@@ -159,10 +160,10 @@ internal sealed class ReceiverEventHub : ReceiverBase, IDisposable
 
     private void TimerFinished()
     {
-        StopPolling();
+        StopTimeout();
         // Polling is stopped before the restart stage is attached, and that stage reuses the
         // current session's settings.
-        AttachSession(new RestartStage(), Session.Content);
+        Transition(new RestartStage(), ActiveView.Content);
     }
 
     private static void OnPollingTimer(object state)

@@ -2,6 +2,7 @@ using System;
 using System.IO.Ports;
 using System.Runtime;
 using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.Protocols.DCOL;
 using Brimeto.GalneNix.GNSS.System.Core;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 
@@ -35,7 +36,7 @@ internal sealed class ReceiverEventHub2 : IDisposable
 
 	public event Brimeto.GalneNix.Core.ProtectedEventHandler Closed;
 
-	public event Brimeto.GalneNix.Core.ProtectedEventHandler<IBasicDataSource> PacketReceived;
+	public event Brimeto.GalneNix.Core.ProtectedEventHandler<IBasicDataSource> Received;
 
 	private ReceiverEventHub Hub
 	{
@@ -51,7 +52,7 @@ internal sealed class ReceiverEventHub2 : IDisposable
 
 	public void Start(bool flag)
 	{
-		// The handlers are attached before AttachSession, so events raised while the session is
+		// The handlers are attached before Transition, so events raised while the session is
 		// being attached already reach subscribers.
 		ViewBase stage = new ReceiverStartStage();
 		Hub = new ReceiverEventHub();
@@ -72,7 +73,7 @@ internal sealed class ReceiverEventHub2 : IDisposable
 		ReceiveSettings settings = new ReceiveSettings(flag);
 		// The settings carry a reference back to this instance into the session.
 		settings.Header = this;
-		Hub.AttachSession(stage, settings);
+		Hub.Transition(stage, settings);
 	}
 
 	/// <summary>
@@ -182,11 +183,11 @@ internal sealed class ReceiverEventHub2 : IDisposable
 	}
 
 	/// <summary>
-	/// Start wires no hub event to this method, so PacketReceived is raised only when
+	/// Start wires no hub event to this method, so Received is raised only when
 	/// OnPacketReceived is called directly.
 	/// </summary>
 	public void OnPacketReceived(IBasicDataSource d)
 	{
-		Brimeto.GalneNix.Core.ProtectedEventHandlerExtensions.Publish<IBasicDataSource, IBasicDataSource>(this.PacketReceived, d);
+		Brimeto.GalneNix.Core.ProtectedEventHandlerExtensions.Publish<IBasicDataSource, IBasicDataSource>(this.Received, d);
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Brimeto.GalneNix.Core;
+using Brimeto.GalneNix.GNSS.Protocols.DCOL;
 using Brimeto.GalneNix.GNSS.System.Core;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 
@@ -52,7 +53,7 @@ internal sealed class ReceiverStartStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		// Only the text reply that reports the receiver is used. All other codes are ignored until
 		// the timeout fires.
 		if ((ushort)code == ConstantTable.Get(110)) {
@@ -89,7 +90,7 @@ internal sealed class PortDiscoveryStage : ViewBase
 		if (version == null)
 			version = Label.ActiveView.Content.Config.FirmwareVersion;
 
-		Label.QueryPorts(Label.ActiveView.Content.Config.Details.PortNumber, version);
+		Label.QueryPorts(Label.ActiveView.Content.Config.Details.Major, version);
 	}
 
 	public override void Initialize()
@@ -101,7 +102,7 @@ internal sealed class PortDiscoveryStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(75))
 			return;
 
@@ -152,7 +153,7 @@ internal sealed class ReceiverTypeCheckStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(182))
 			return;
 
@@ -165,7 +166,7 @@ internal sealed class ReceiverTypeCheckStage : ViewBase
 
 		// A single data byte picks the path: one value skips identifier and mode selection, any
 		// other value performs them.
-		if (handler.State.Data[ConstantTable.Get(1)] == ConstantTable.Get(0)) {
+		if (handler.State.Value[ConstantTable.Get(1)] == ConstantTable.Get(0)) {
 			Label.Transition(new MessageRouteStage(), Content);
 		} else {
 			Label.Transition(new ReceiverIdSelectStage(), Content);
@@ -202,7 +203,7 @@ internal sealed class ReceiverIdSelectStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(182))
 			return;
 
@@ -214,7 +215,7 @@ internal sealed class ReceiverIdSelectStage : ViewBase
 		}
 
 		// The reply data is kept as sent. ModeSelectStage passes it back unchanged in its request.
-		Label.ActiveView.Content.Payload = handler.State.Data;
+		Label.ActiveView.Content.Payload = handler.State.Value;
 		Label.Transition(new ModeSelectStage(), Content);
 	}
 }
@@ -241,7 +242,7 @@ internal sealed class ModeSelectStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(182))
 			return;
 
@@ -252,14 +253,14 @@ internal sealed class ModeSelectStage : ViewBase
 		}
 
 		// The phase is read from the same data index that ReceiverTypeCheckStage tests.
-		ParameterFrameHandler.Phase phase = (ParameterFrameHandler.Phase)handler.State.Data[ConstantTable.Get(1)];
+		ParameterFrameHandler.Phase phase = (ParameterFrameHandler.Phase)handler.State.Value[ConstantTable.Get(1)];
 		// Only Ready continues. Idle, Error and any undefined value all go to diagnostics.
 		switch (phase) {
 		case ParameterFrameHandler.Phase.Idle:
-		case ParameterFrameHandler.Phase.Error:
+		case ParameterFrameHandler.Phase.Started:
 			Label.Transition(new DiagnosticsTask(), Content);
 			break;
-		case ParameterFrameHandler.Phase.Ready:
+		case ParameterFrameHandler.Phase.Finished:
 			Label.Transition(new MessageRouteStage(), Content);
 			break;
 		default:
@@ -291,7 +292,7 @@ internal sealed class MessageRouteStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		// The codes are tested as offsets from a table base. Offset 1 is accepted and dropped, and
 		// codes outside the three offsets fall through to the data-frame check.
 		switch ((ushort)code - ConstantTable.Get(10)) {
@@ -363,7 +364,7 @@ internal sealed class FirmwareCheckStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(119))
 			return;
 
@@ -371,7 +372,7 @@ internal sealed class FirmwareCheckStage : ViewBase
 		FrameMessage.IFrameBody body = frame.Body;
 		// Frames are filtered by code, body type and channel. Non-matching frames are ignored
 		// while the stage keeps waiting under its timeout.
-		if (body.Type != ConstantTable.Get(160))
+		if (body.Tag != ConstantTable.Get(160))
 			return;
 
 		FrameMessage.ExtendedFrameBody extended = (object)body as FrameMessage.ExtendedFrameBody;
@@ -410,13 +411,13 @@ internal sealed class SequenceCheckStage : ViewBase
 
 	private void OnMessage(IBasicDataSource message)
 	{
-		ReplyCode code = message.Code;
+		ReplyCode code = message.FrameInfo;
 		if ((ushort)code != ConstantTable.Get(119))
 			return;
 
 		FrameMessage frame = (object)message as FrameMessage;
 		FrameMessage.IFrameBody body = frame.Body;
-		if (body.Type != ConstantTable.Get(160))
+		if (body.Tag != ConstantTable.Get(160))
 			return;
 
 		FrameMessage.ExtendedFrameBody extended = (object)body as FrameMessage.ExtendedFrameBody;
@@ -484,7 +485,7 @@ internal sealed class ReceiverInfoReportStage : ViewBase
 		Label.StopTimeout();
 
 		// The cast keeps only the low byte of the port number.
-		byte portNumber = (byte)Label.ActiveView.Content.Config.Details.PortNumber;
+		byte portNumber = (byte)Label.ActiveView.Content.Config.Details.Major;
 		ReceiverDataView session = Label.ActiveView.Content.Session;
 
 		var rxInfo = new ReceiverInfo();
@@ -514,16 +515,16 @@ internal sealed class ReceiverInfoReportStage : ViewBase
 		var capabilities = new ReceiverCapabilities();
 
 		capabilities.PowerLevelCapable = ConstantTable.Get(0) != 0;
-		capabilities.HasSmartBattery = Label.ActiveView.Content.DataFrame.Config.SmartBattery;
+		capabilities.HasSmartBattery = Label.ActiveView.Content.DataFrame.Config.Enabled;
 
 		// A missing or unavailable status frame gives both antenna flags the same table value.
 		// Otherwise the antenna flag sets them to opposite values.
-		if (Label.ActiveView.Content.AckFrame == null || Label.ActiveView.Content.AckFrame.Status.IsUnavailable) {
+		if (Label.ActiveView.Content.AckFrame == null || Label.ActiveView.Content.AckFrame.Status.HasFirstFlag) {
 			capabilities.HasInternalAntenna = ConstantTable.Get(0) != 0;
 			capabilities.HasExternalAntenna = ConstantTable.Get(0) != 0;
 		} else {
-			capabilities.HasExternalAntenna = (Label.ActiveView.Content.AckFrame.Status.AntennaFlag ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
-			capabilities.HasInternalAntenna = (!Label.ActiveView.Content.AckFrame.Status.AntennaFlag ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
+			capabilities.HasExternalAntenna = (Label.ActiveView.Content.AckFrame.Status.HasSecondFlag ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
+			capabilities.HasInternalAntenna = (!Label.ActiveView.Content.AckFrame.Status.HasSecondFlag ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
 		}
 
 		capabilities.ResetCapable = ConstantTable.Get(0) != 0;
@@ -567,7 +568,7 @@ internal sealed class ReceiverInfoReportStage : ViewBase
 		capabilities.LBandSettingsCapable = (capabilities.SupportedLBand != 0u ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
 		capabilities.DualRTXCapable = capabilities.RTXCapable;
 		// Both standard mode and a builder revision above the table entry are required.
-		capabilities.NMEAPortConfigCapable = (session.IsStandardMode && builder.Revision > (uint)ConstantTable.Get(1) ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
+		capabilities.NMEAPortConfigCapable = (session.IsStandardMode && builder.SecondaryPortCount > (uint)ConstantTable.Get(1) ? ConstantTable.Get(0) : ConstantTable.Get(1)) != 0;
 		capabilities.InstallOptionCapable = ConstantTable.Get(0) != 0;
 
 		// The records are handed over before logging. The log lines below only read them.

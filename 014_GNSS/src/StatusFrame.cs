@@ -6,7 +6,7 @@ internal sealed class StatusFrame : FrameDataBase
 {
     public StatusFlags Status { get; private set; }
 
-    public StatusFrame(IFrameSource frame) : base(frame, ReplyCode.Status)
+    public StatusFrame(IFrameSource frame) : base(frame, (ReplyCode)(ushort)(ConstantTable.Get(10) + 2))
     {
         try
         {

@@ -4,12 +4,9 @@ using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;
 using System.Runtime.Versioning;
 using System.Security.Cryptography;
-using Brimeto.GalneNix.Device.FrameWork;
 using Brimeto.GalneNix.GNSS.System.Core;
-using Brimeto.GalneNix.GNSS.System.Events;
 using Brimeto.GalneNix.GNSS.System.GNSS;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.Tilt;
 
 /// <summary>
 /// Same port layout as StandardPortBuilder, but elevated capabilities also require a minimum

@@ -9,7 +9,7 @@ namespace Brimeto.GalneNix.GNSS.Protocols.DCOL
 #pragma warning disable
 
     /// <summary>
-    /// Subclasses must implement Apply and may override Initialize, whose base version does
+    /// Subclasses must implement Enter and may override Initialize, whose base version does
     /// nothing.
     /// </summary>
     internal abstract class ViewBase
@@ -18,7 +18,7 @@ namespace Brimeto.GalneNix.GNSS.Protocols.DCOL
 
         private ReceiverBase receiver;
 
-        public abstract void Apply();
+        public abstract void Enter();
 
         public ReceiveSettings Content
         {

@@ -1,5 +1,4 @@
 using System;
-using Brimeto.GalneNix.Device.Framework.Device;
 using Brimeto.GalneNix.GNSS.Core.CorrectionEngine;
 
 namespace Brimeto.GalneNix.GNSS.System.Protocols.DCOL
