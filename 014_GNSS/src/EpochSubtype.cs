@@ -1,9 +1,11 @@
 /// <summary>
 /// Sub-record IDs of the multi-part epoch message (the first byte of a FrameReceiver frame).
 /// ReceivedDataFactory dispatches on the short names and each typed message checks its frame
-/// against the upper-case name, so each pair below names one record. The wire values are not in
-/// the first commit (several records are matched against ConstantTable values instead), so the
-/// members are numbered in order here and do not match a real receiver.
+/// against the upper-case name, so each pair below names one record. None, ReceiverStatus and
+/// Vector take the values ReceiverDataFactory switches on; Quaternion and Imu sit 1 and 4 after
+/// Position as there. The other wire values are hidden (several records are matched against
+/// ConstantTable values instead), so the remaining members are numbered on in order and do not
+/// match a real receiver.
 /// </summary>
 internal enum EpochSubtype
 {
@@ -16,9 +18,9 @@ internal enum EpochSubtype
     Quaternion = QUATERNION,
     POSITIONLLH = 5,
     Point = POSITIONLLH,
-    POSITIONVEND = 6,
+    POSITIONVEND = 7,
     Imu = POSITIONVEND,
-    EPVTTIME = 7,
-    SUNSATELINFO = 8,
-    SWEEPBATCH = 9
+    EPVTTIME = 8,
+    SUNSATELINFO = 9,
+    SWEEPBATCH = 10
 }
