@@ -4,7 +4,7 @@ namespace Brimeto.GNSSDirect.Server
     {
         public enum ResponseType
         {
-            NotAuthorised, Authorised, ClientTooOld
+            NotAuthorised, Authorised, ClientTooOld, ExceedsErgonomicConnectionLimitFailure
         }
 
         public ResponseType Response { get; private set; }

@@ -142,8 +142,8 @@ namespace Brimeto.GNSSDirect.Server
                             connectionFactory,
                             engineFactory,
                             createdNew,
-                            policy,
-                            configurationPolicy);
+                            configurationPolicy,
+                            policy);
 
                         // Register for time, tracking and position events
                         registeredWrapper.WeekTimeReceived += OnWeekTimeReceived;
@@ -345,7 +345,7 @@ namespace Brimeto.GNSSDirect.Server
                         // enumeration order; the caller gets null when none matches or on error.
                         ReceiverChangeRequest<T> change = receiver.GetRequestForUser(requestId);
                         if (change != null)
-                            return Pair.Create(receiver, change);
+                            return new Pair<IPolicy<T>, ReceiverChangeRequest<T>>(receiver, change);
                     }
                 }
             }

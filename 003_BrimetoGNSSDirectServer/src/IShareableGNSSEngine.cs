@@ -21,6 +21,9 @@ namespace Brimeto.GNSSDirect.Server
 		InstallOption,
 		Reset,
 		PowerDown,
+		SurveyPointLastChanged,
+		UpdateFirmware,
+		InitializingServices,
 	}
 
     /// <summary>

@@ -25,6 +25,10 @@ namespace Brimeto.GNSSDirect.Server
 		TimeoutOccurred,
 		NotAuthorized,
 		BadUri,
+		Inaccessible,
+		NonCompatibleReceiver,
+		PasswordIsRequiredAndNotProvided,
+		ExceedsDeviceSDKErgonomicLimit,
 	}
 
 	/// <summary>

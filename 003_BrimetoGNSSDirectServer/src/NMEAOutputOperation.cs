@@ -24,7 +24,7 @@ namespace Brimeto.GNSSDirect.Server
 
         #region Constructors
 
-        public NMEAOutputOperation(INMEAOutputSettings settings) : base(ReceiverOperationType.NMEAOutput, false)
+        public NMEAOutputOperation(INMEAOutputSettings settings) : base(ReceiverOperationType.NMEAOutputApplied, false)
         {
             _nmeaOutputSettings = settings;
         }

@@ -60,7 +60,7 @@ namespace Brimeto.GNSSDirect.Server
             get { return client.AuthorizationInfo.AppName; }
         }
 
-        internal IGNSSEngineClient Requestee
+        internal IGNSSEngineClient Requester
         {
             get { return client; }
         }
@@ -140,7 +140,7 @@ namespace Brimeto.GNSSDirect.Server
             }
 
             return string.Format(CultureInfo.InvariantCulture, "ReceiverChangeRequest [{0}]: {1} to {2}, affecting {3}, item {4}",
-                Identifier, Requestee, Receiver, String.Join(",", ids.ToArray()), Target);
+                Identifier, Requester, Receiver, String.Join(",", ids.ToArray()), Target);
         }
     }
 }

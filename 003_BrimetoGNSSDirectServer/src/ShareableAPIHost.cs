@@ -152,10 +152,10 @@ namespace Brimeto.GNSSDirect.Server
 
         private void RunSharedServices()
         {
-            NetworkClientConnectionManager.ServerShutdownReason reason = NetworkClientConnectionManager.ServerShutdownReason.Undefined;
-            // Loops until ManageConnections reports Closing; any other reason rebuilds the manager
+            NetworkClientConnectionManager.ServerShutdownReason reason = NetworkClientConnectionManager.ServerShutdownReason.None;
+            // Loops until ManageConnections reports ByRequest; any other reason rebuilds the manager
             // when restarting is enabled.
-            while (reason != NetworkClientConnectionManager.ServerShutdownReason.Closing)
+            while (reason != NetworkClientConnectionManager.ServerShutdownReason.ByRequest)
             {
                 // Re-read each pass because a restart below replaces the field.
                 NetworkClientConnectionManager myManager = this.connectionManager;
@@ -163,8 +163,8 @@ namespace Brimeto.GNSSDirect.Server
                 myManager.ManageConnections(myEngine, out reason);
 
                 if (!restartServer) return;
-                // Closing ends the loop through the while condition.
-                if (reason == NetworkClientConnectionManager.ServerShutdownReason.Closing) continue;
+                // ByRequest ends the loop through the while condition.
+                if (reason == NetworkClientConnectionManager.ServerShutdownReason.ByRequest) continue;
 
                 Log.Instance<ShareableAPIHost>(this).Info("Restarting the shareable server...");
                 // Disposes the old manager before creating the replacement, so two managers never

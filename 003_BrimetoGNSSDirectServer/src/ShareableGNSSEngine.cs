@@ -114,17 +114,17 @@ namespace Brimeto.GNSSDirect.Server
             }
             catch (AuthorizationException)
             {
-                OnConnectFailed(UriConnectFailedReason.Unauthorized);
+                OnConnectFailed(UriConnectFailedReason.NotAuthorized);
                 return;
             }
             catch (GalneNix.Connections.FailedToOpenException)
             {
-                OnConnectFailed(UriConnectFailedReason.ConnectionError);
+                OnConnectFailed(UriConnectFailedReason.FailedToOpen);
                 return;
             }
             catch (UriFormatException)
             {
-                OnConnectFailed(UriConnectFailedReason.InvalidUri);
+                OnConnectFailed(UriConnectFailedReason.BadUri);
                 return;
             }
             catch (Exception)
@@ -208,7 +208,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             VerifyReadyState();
 
-            m_shareableEngine.SendOperationRequest(m_gnssEngineClient, new ReceiverOperation(ReceiverOperationType.ResetReceiver, false));
+            m_shareableEngine.SendOperationRequest(m_gnssEngineClient, new ReceiverOperation(ReceiverOperationType.Reset, false));
         }
 
         public void PowerDown()
@@ -629,7 +629,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             try
             {
-                var sourceEngine = request.Source;
+                var sourceEngine = request.Requester;
                 var currentEngine = m_gnssEngineClient;
 
                 if (sourceEngine == currentEngine && !isSuccessful)
@@ -698,7 +698,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             try
             {
-                var sourceEngine = request.Source;
+                var sourceEngine = request.Requester;
                 var currentEngine = m_gnssEngineClient;
 
                 if (sourceEngine == currentEngine && !isSuccessful)
@@ -719,7 +719,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             try
             {
-                var sourceEngine = request.Source;
+                var sourceEngine = request.Requester;
                 var currentEngine = m_gnssEngineClient;
 
                 if (sourceEngine == currentEngine)
@@ -737,7 +737,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             try
             {
-                var sourceEngine = request.Source;
+                var sourceEngine = request.Requester;
                 var currentEngine = m_gnssEngineClient;
 
                 if (sourceEngine == currentEngine)
@@ -795,13 +795,13 @@ namespace Brimeto.GNSSDirect.Server
             // The request is kept for AcknowledgeOperationOccuringReceived. The flag tells the
             // client whether it originated the operation.
             m_operationChangeRequest = request;
-            OnOperationOccurring(request.Target, request.Source == m_gnssEngineClient);
+            OnOperationOccurring(request.Target, request.Requester == m_gnssEngineClient);
         }
 
         private void OnOperationChanged(ReceiverChangeRequest<IReceiverOperation> request)
         {
             m_operationChangeRequest = null;
-            OnOperationOccurred(request.Target, request.Source == m_gnssEngineClient);
+            OnOperationOccurred(request.Target, request.Requester == m_gnssEngineClient);
         }
 
         /// <summary>

@@ -453,7 +453,7 @@ namespace Brimeto.GNSSDirect.Server
                 }
                 switch (operation.Operation)
                 {
-                    case ReceiverOperationType.ApplyNMEAOutput:
+                    case ReceiverOperationType.NMEAOutputApplied:
                         // The cast relies on each operation type value matching its concrete
                         // class. A mismatch throws InvalidCastException.
                         var nmeaOperation = (NMEAOutputOperation)operation;
@@ -666,13 +666,13 @@ namespace Brimeto.GNSSDirect.Server
             {
                 // Receiver Connection Failures.
                 case ConnectFailedReason.Timeout:
-                    uriReason = UriConnectFailedReason.Timeout;
+                    uriReason = UriConnectFailedReason.TimeoutOccurred;
                     break;
                 case ConnectFailedReason.NonCompatibleReceiver:
                     uriReason = UriConnectFailedReason.NonCompatibleReceiver;
                     break;
                 case ConnectFailedReason.NotReachable:
-                    uriReason = UriConnectFailedReason.ReceiverNotReachable;
+                    uriReason = UriConnectFailedReason.FailedToConnect;
                     break;
                 case ConnectFailedReason.PasswordIsRequiredAndNotProvided:
                     uriReason = UriConnectFailedReason.PasswordIsRequiredAndNotProvided;
@@ -802,8 +802,8 @@ namespace Brimeto.GNSSDirect.Server
                 {
                     Log.Instance<ShareableWrapper>(this).ErrorFormat("Gnss Engine Client {0} encountered exception.  Connection failed: {1}", cid, e);
                     // Any failure to create the connection, including a null result, is reported
-                    // as ReceiverNotReachable.
-                    OnConnectFailed(UriConnectFailedReason.ReceiverNotReachable);
+                    // as FailedToConnect.
+                    OnConnectFailed(UriConnectFailedReason.FailedToConnect);
                     return;
                 }
 

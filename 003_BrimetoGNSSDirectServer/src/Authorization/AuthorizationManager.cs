@@ -77,6 +77,40 @@ namespace Brimeto.GNSSDirect.Server.Authorization
             }
             return val.Values.ValueByName("Duration").ToSpecifcValue<byte>();
         }
+        /// <summary>
+        /// Like Multi-Hz positions, high accuracy is a feature of the nested "Receiver" set.
+        /// </summary>
+        static public bool HighAccuracyEnabled(XBODataSet authorizedFeatures)
+        {
+            if (GetReceiverValue(authorizedFeatures, "High Accuracy Support") == null)
+            {
+                return false;
+            }
+            return true;
+        }
+        /// <summary>
+        /// True once the receiver time last given to Update is past the "Timestamp" of the epoch
+        /// demo (both UTC). Before any receiver time is known the demo has not expired.
+        /// </summary>
+        static public bool DemoEpochHasExpired(XBODataSet authorizedFeatures)
+        {
+            IXBODataValue val = GetReceiverValue(authorizedFeatures, "Multi-Hz Positions Support");
+            if (val == null || val.Values == null)
+            {
+                return false;
+            }
+            IXBODataValue epoch = GetValue(val.Values, "Epoch");
+            if (epoch == null || epoch.Values == null)
+            {
+                return false;
+            }
+            IXBODataValue timestamp = epoch.Values.ValueByName("Timestamp");
+            if (timestamp == null || m_timestamp == null)
+            {
+                return false;
+            }
+            return m_timestamp.Value > timestamp.ToSpecifcValue<DateTime>();
+        }
         static public bool MultiHzPositionsEnabled(XBODataSet authorizedFeatures)
         {
             if (GetReceiverValue(authorizedFeatures, "Multi-Hz Positions Support") == null)
@@ -252,8 +286,8 @@ namespace Brimeto.GNSSDirect.Server.Authorization
             try
             {
                 Brimeto.GalneNix.Authorization.v2.ProductConfig config;
-                // "ProductConfig" is passed to the reader as its source name.
-                if (Brimeto.GalneNix.Authorization.v2.ProductConfigReader.Read("ProductConfig", out config))
+                // The product configuration is kept in the v2 authorization assembly's resources.
+                if (Brimeto.GalneNix.Authorization.v2.ProductConfigReader.Read(Brimeto.GalneNix.Authorization.v2.Properties.Resources.Product_Config_Base64, out config))
                 {
                     m_productConfigV2 = config;
                 }

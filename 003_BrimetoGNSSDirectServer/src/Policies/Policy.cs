@@ -255,7 +255,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 				{
 					return;
 				}
-				this._QueuedRequest.AddAffectedApplication(client);
+				this._QueuedRequest.AddAffectedClient(client);
 				this.HandleAddingClient(client, this._QueuedRequest);
 			}
 		}
@@ -289,7 +289,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 						return;
 					}
 				}
-				this._QueuedRequest.RemoveAffectedApplication(client);
+				this._QueuedRequest.RemoveAffectedClient(client);
 				this.HandleDroppingClient(client, this._QueuedRequest);
 			}
 		}

@@ -204,7 +204,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                             Log.Instance<PacketDataHandler>(this).WarnFormat("GNSS Direct Server: Connection ID = {0}, User provided connect URI is null, or the URI format is incorrect.  Exception = {1}", ConnectionID, uriFormatException);
 
                             //  Fail connect.
-                            gnssEngineClient.HandleConnectFailed(UriConnectFailedReason.Other);
+                            gnssEngineClient.HandleConnectFailed(UriConnectFailedReason.Unknown);
                         }
                     }
                         break;
@@ -957,7 +957,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 mGNSSPacketConverter = new GNSSPacketConverter();
 
                 //  Send authorized response to client.
-                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Authorized));
+                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Authorised));
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -965,7 +965,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 Log.Instance<PacketDataHandler>(this).ErrorFormat("GNSS Direct Server Error: Connection ID = {0}, Exception = {1}" + ex.Message, ConnectionID, ex);
 
                 //  Send unauthorized access response to client.
-                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.UnauthorizedAccess));
+                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.NotAuthorised));
             }
         }
 

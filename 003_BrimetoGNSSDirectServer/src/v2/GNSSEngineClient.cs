@@ -746,11 +746,11 @@ namespace Brimeto.GNSSDirect.Server.v2
                 {
                     // An unauthorized failure is reported as an authorization response instead of
                     // the raw reason; in every case the session is then closed.
-                    case UriConnectFailedReason.Unauthorized:
+                    case UriConnectFailedReason.NotAuthorized:
                         //Send an authorization response to the client
                         if (_packetDataHandler != null)
                         {
-                            _packetDataHandler.Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Unauthorized));
+                            _packetDataHandler.Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.NotAuthorised));
                         }
                         break;
 

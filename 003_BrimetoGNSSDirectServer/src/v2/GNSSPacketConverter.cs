@@ -243,6 +243,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 			InstallOption,
 			Reset,
 			PowerDown,
+			InitializingServices,
 		}
 
 		//-------------------------------------------------------------------------

@@ -133,9 +133,9 @@ namespace Brimeto.GNSSDirect.Server.v2
             catch ( UriFormatException e )
             {
               Log.Instance( this ).WarnFormat( "[{0}]:Error creating restricted uri: {1}", ConnectionID, e );
-              // A malformed connect address is answered as a connect failure with reason Other.
+              // A malformed connect address is answered as a connect failure with reason Unknown.
               // This gives the client a definite reply rather than just a logged packet error.
-              client.HandleConnectFailed( UriConnectFailedReason.Other );
+              client.HandleConnectFailed( UriConnectFailedReason.Unknown );
             }
             break;
           case GNSSPacketID.DisconnectRequest:
@@ -669,7 +669,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         }
 
         // Construction is where access is decided. An UnauthorizedAccessException leads to a
-        // Denied response. Any other exception escapes to OnAuthorizationRequest, where it is
+        // NotAuthorised response. Any other exception escapes to OnAuthorizationRequest, where it is
         // logged and no response is sent.
         m_gnssEngineClient = new GNSSEngineClient( AuthorizationInfo, m_gnssEngineManager, this );
         m_gnssEngineClient.UserPermissionRequired += OnUserPermissionRequired;
@@ -689,12 +689,12 @@ namespace Brimeto.GNSSDirect.Server.v2
 
         // Approval is sent only after the engine client and converter are both in place. A client
         // that waits for this response before sending GNSS requests will therefore find them set.
-        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Approved ) );
+        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Authorised ) );
       }
       catch ( UnauthorizedAccessException e )
       {
         Log.Instance( this ).ErrorFormat( "[{0}]:Error handling packet: {1}" + e.Message, ConnectionID, e );
-        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Denied ) );
+        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.NotAuthorised ) );
       }
     }
 

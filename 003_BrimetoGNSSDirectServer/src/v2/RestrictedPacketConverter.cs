@@ -362,7 +362,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                 switch (operation.Operation)
                 {
                     case ReceiverOperationType.InitializingServices:
-                        StreamAccessor.Write(stream, (byte)WireReceiverOpType.InitializingServices);
+                        StreamAccessor.Write(stream, (byte)WireReceiverOperationType.InitializingServices);
                         break;
                     default:
                         base.ToOperationType(operation, stream);

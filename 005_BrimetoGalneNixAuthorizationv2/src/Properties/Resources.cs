@@ -6,12 +6,12 @@ namespace Brimeto.GalneNix.Authorization.v2.Properties
     /// Resources of the authorization assembly. The product configuration is not part of the
     /// sources and none is made here, so Product_Config_Base64 holds none and validation refuses.
     /// </summary>
-    internal static class Resources
+    public static class Resources
     {
         /// <summary>
         /// The product configuration, Base64 encoded (not part of the sources)
         /// </summary>
-        internal static string Product_Config_Base64
+        public static string Product_Config_Base64
         {
             get { return null; }
         }
