@@ -77,7 +77,7 @@ namespace Brimeto.GalneNix.Core
 		/// <param name="data">The byte array to look into.</param>
 		/// <param name="index">The index to grab the boolean from.</param>
 		/// <returns>The boolean as specified.</returns>
-		public static Boolean GetBool(Byte[] data, ref Int32 index)
+		public static Boolean GetBool(this Byte[] data, ref Int32 index)
 		{
 			Boolean value;
 			Get(data, ref index, out value);
@@ -96,7 +96,7 @@ namespace Brimeto.GalneNix.Core
         /// Thrown when there's insuffieicnt room in the <paramref name="data"/> array to access
         /// a variable of type <see cref="System.Byte"/> at index <paramref name="index"/>.
         /// </exception>
-        public static Byte GetByte(Byte[] data, ref Int32 index)
+        public static Byte GetByte(this Byte[] data, ref Int32 index)
         {
             Byte value;
             Get(data, ref index, out value);
@@ -130,14 +130,14 @@ namespace Brimeto.GalneNix.Core
             return GetByte(data, ref index);
         }
 
-        public static Int16 GetInt16(Byte[] data, ref Int32 index)
+        public static Int16 GetInt16(this Byte[] data, ref Int32 index)
         {
             Int16 value;
             Get(data, ref index, out value);
             return value;
         }
 
-        public static UInt16 GetUInt16(Byte[] data, ref Int32 index)
+        public static UInt16 GetUInt16(this Byte[] data, ref Int32 index)
         {
             UInt16 value;
             Get(data, ref index, out value);
@@ -151,7 +151,7 @@ namespace Brimeto.GalneNix.Core
             return value;
         }
 
-        public static UInt32 GetUInt32(Byte[] data, ref Int32 index)
+        public static UInt32 GetUInt32(this Byte[] data, ref Int32 index)
         {
             UInt32 value;
             Get(data, ref index, out value);
@@ -193,7 +193,7 @@ namespace Brimeto.GalneNix.Core
             return value;
         }
 
-        public static string GetStringTwoByteCount(Byte[] data, ref Int32 index)
+        public static string GetStringTwoByteCount(this Byte[] data, ref Int32 index)
         {
             String value;
             GetTwoByteCount(data, ref index, out value);

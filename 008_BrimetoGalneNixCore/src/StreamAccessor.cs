@@ -772,7 +772,7 @@ namespace Brimeto.GalneNix.Core
         /// The writers return silently on a null stream instead of throwing, unlike the readers. A
         /// null or empty array writes nothing at all, not even a length.
         /// </summary>
-        public static void Write(Stream stream, byte[] data)
+        public static void Write(this Stream stream, byte[] data)
         {
             if(stream == null || data == null || data.Length == 0)
             {
@@ -782,7 +782,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(data, 0, data.Length);
         }
 
-        public static void Write(Stream stream, char data)
+        public static void Write(this Stream stream, char data)
         {
             if(stream == null)
             {
@@ -795,7 +795,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, bool data)
+        public static void Write(this Stream stream, bool data)
         {
             if (stream == null)
             {
@@ -807,7 +807,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, byte data)
+        public static void Write(this Stream stream, byte data)
         {
             if(stream == null)
             {
@@ -819,7 +819,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, sbyte data)
+        public static void Write(this Stream stream, sbyte data)
         {
             if (stream == null)
             {
@@ -832,7 +832,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, short data)
+        public static void Write(this Stream stream, short data)
         {
             if(stream == null)
             {
@@ -844,7 +844,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, ushort data)
+        public static void Write(this Stream stream, ushort data)
         {
             if (stream == null)
             {
@@ -856,7 +856,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, int data)
+        public static void Write(this Stream stream, int data)
         {
             if(stream == null)
             {
@@ -868,7 +868,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, uint data)
+        public static void Write(this Stream stream, uint data)
         {
             if (stream == null)
             {
@@ -880,7 +880,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, long data)
+        public static void Write(this Stream stream, long data)
         {
             if(stream == null)
             {
@@ -892,7 +892,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, ulong data)
+        public static void Write(this Stream stream, ulong data)
         {
             if (stream == null)
             {
@@ -904,7 +904,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, float data)
+        public static void Write(this Stream stream, float data)
         {
             if(stream == null)
             {
@@ -916,7 +916,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, double data)
+        public static void Write(this Stream stream, double data)
         {
             if(stream == null)
             {
@@ -954,7 +954,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, length);
         }
 
-        public static void WriteTwoByteCount(Stream stream, string data)
+        public static void WriteTwoByteCount(this Stream stream, string data)
         {
             if (stream == null)
             {
@@ -1004,7 +1004,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, length);
         }
 
-        public static void Write(Stream stream, Guid data)
+        public static void Write(this Stream stream, Guid data)
         {
             if (stream == null)
             {
@@ -1016,7 +1016,7 @@ namespace Brimeto.GalneNix.Core
             stream.Write(buffer, 0, buffer.Length);
         }
 
-        public static void Write(Stream stream, DateTime data)
+        public static void Write(this Stream stream, DateTime data)
         {
             if(stream == null)
             {

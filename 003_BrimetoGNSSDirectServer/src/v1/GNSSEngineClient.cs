@@ -210,14 +210,14 @@ namespace Brimeto.GNSSDirect.Server.v1
         {
             switch (packetID)
             {
-                case GNSSPacketID.Disconnect:
+                case GNSSPacketID.DisconnectRequest:
                 {
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("Disconnecting Connection {0}", ConnectionID);
                     Disconnect();
                     break;
                 }
 
-                case GNSSPacketID.Reset:
+                case GNSSPacketID.ResetRequest:
                 {
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("Resetting Receiver Connection {0}", ConnectionID);
                     try
@@ -234,7 +234,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     break;
                 }
 
-                case GNSSPacketID.PowerDown:
+                case GNSSPacketID.PowerDownRequest:
                 {
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("Powering down receiver Connection {0}", ConnectionID);
                     try
@@ -305,7 +305,7 @@ namespace Brimeto.GNSSDirect.Server.v1
         {
             switch (packetID)
             {
-                case GNSSPacketID.ConfigChangingReceived:
+                case GNSSPacketID.ConfigurationChangingReceivedAck:
                 {
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("ACK from Client received for Connection {0}", ConnectionID);
                     try
@@ -321,7 +321,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                     break;
                 }
-                case GNSSPacketID.OperationOccurringReceived:
+                case GNSSPacketID.OperationOccurringAck:
                 {
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("Recieved operation occurring acknowledgment on Connection {0}.", ConnectionID);
                     try

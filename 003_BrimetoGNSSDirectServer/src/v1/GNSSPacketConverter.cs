@@ -6,7 +6,6 @@ using System.Linq;
 using System.Text;
 
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.TypeExtensions;
 using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GalneNix.GNSS.Core.Data.DOP.SendData;
@@ -682,7 +681,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                             break;
                     }
 
-                    return ToPacket(GNSSPacketID.UriConnectFailed, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ConnectFailed, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -754,7 +753,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     ToPacket(mstream, dataObject.Configuration);
 
-                    return ToPacket(GNSSPacketID.SendConfigurationChanging, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ConfigurationChanging, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1106,7 +1105,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.AntennaConnected);
                     mstream.Write(dataObject.ExternalAntenna);
 
-                    return ToPacket(GNSSPacketID.HardwareStatus, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.HardwareStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1129,7 +1128,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     ToPacket(mstream, dataObject.DateTime);
 
-                    return ToPacket(GNSSPacketID.WeekTime, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.WeekTimeReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1158,7 +1157,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, sv);
                     }
 
-                    return ToPacket(GNSSPacketID.TrackingState, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.TrackingStateReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1223,7 +1222,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, dataObject.Satellites);
                     }
 
-                    return ToPacket(GNSSPacketID.PositionSolution, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.PositionSolutionReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1246,7 +1245,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     mstream.Write(dataObject.RTCAge);
 
-                    return ToPacket(GNSSPacketID.RTCStatus, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.RTCStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1273,7 +1272,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.BytesReceived);
                     mstream.Write(dataObject.TimeConnected);
 
-                    return ToPacket(GNSSPacketID.RTCStatusInternet, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.InternetStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1311,7 +1310,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         }
                     }
 
-                    return ToPacket(GNSSPacketID.RTCStatusSBAS, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.SBASStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1362,7 +1361,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.DataRate);
                     mstream.Write(dataObject.SNR);
 
-                    return ToPacket(GNSSPacketID.RTCStatusOmniSTAR, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.OmniSTARStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1390,7 +1389,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.VelocityY);
                     mstream.Write(dataObject.VelocityZ);
 
-                    return ToPacket(GNSSPacketID.RTCStatusITRFEpoch, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ITRFEpochStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1420,7 +1419,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, kvp.Value);
                     }
 
-                    return ToPacket(GNSSPacketID.RTCStatusRTXSubscriptions, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.RTXSubscriptionStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)

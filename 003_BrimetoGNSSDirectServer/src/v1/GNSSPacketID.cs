@@ -16,6 +16,11 @@ namespace Brimeto.GNSSDirect.Server.v1
 		/// Ranges group meaning: 1000s connection, 2000s permission, 4000s configuration, 5000s
 		/// operations, 6000s outcomes.
 		/// </summary>
+		/// <summary>
+		/// Routed by the v1 packet data handler but not numbered in the first commit; given an
+		/// unused number, and the engine client acts on neither.
+		/// </summary>
+		GetReceiverConfiguration = 4003,
 		ConfigurationChangeRequest = 4004,
 		ConfigurationChanging = 4005,
 		ConfigurationChanged = 4006,
@@ -25,6 +30,7 @@ namespace Brimeto.GNSSDirect.Server.v1
 		ResetRequest = 5000,
 		PowerDownRequest = 5001,
 		InstallOptionRequest = 5002,
+		GetOptions = 5003,
 
 		Connected = 6001,
 		Disconnected = 6002,

@@ -184,14 +184,14 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.GetInstalledOption:
+                    case GNSSPacketID.InstallOptionRequest:
                     {
                         //  Handle getting receiver information.
                         gnssEngineClient.HandleRequest(mGNSSPacketConverter.ToInstallOptionRequest(packetData));
                     }
                         break;
 
-                    case GNSSPacketID.Connect:
+                    case GNSSPacketID.ConnectRequest:
                     {
                         //  Handle connect.
                         try
@@ -209,10 +209,18 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.Disconnect:
+                    case GNSSPacketID.DisconnectRequest:
                     {
                         //  Handle disconnect.
-                        gnssEngineClient.HandleRequest(GNSSPacketID.Disconnect);
+                        gnssEngineClient.HandleRequest(GNSSPacketID.DisconnectRequest);
+                    }
+                        break;
+
+                    case GNSSPacketID.ResetRequest:
+                    case GNSSPacketID.PowerDownRequest:
+                    {
+                        //  Handle reset and power down.
+                        gnssEngineClient.HandleRequest(packetID);
                     }
                         break;
 
@@ -223,7 +231,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.SetReceiverConfiguration:
+                    case GNSSPacketID.ConfigurationChangeRequest:
                     {
                         //  Handle receiver configuration.
                         try
@@ -248,14 +256,14 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.TerminateReceiverConfigurationAuthorization:
+                    case GNSSPacketID.ConfigurationChangingReceivedAck:
                     {
                         //  Handle request to terminate receiver configuration.
                         gnssEngineClient.HandleAcknowledgement(packetID);
                     }
                         break;
 
-                    case GNSSPacketID.TerminateReceiverOperationsAuthorization:
+                    case GNSSPacketID.OperationOccurringAck:
                     {
                         //  Handle request to terminate receiver operations.
                         gnssEngineClient.HandleAcknowledgement(packetID);
@@ -313,7 +321,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 //  Format and send unauthorized access response to the client.
                 if (mClientConnection != null)
                 {
-                    mClientConnection.Send(mSystemPacketConverter.ToPacket(SystemPacketID.ResponseUnauthorizedAccess));
+                    mClientConnection.Send(mSystemPacketConverter.ToPacket(SystemPacketID.UnauthorizedAccessResponse));
                 }
             }
             catch (Exception ex)
@@ -980,7 +988,7 @@ namespace Brimeto.GNSSDirect.Server.v1
             {
                 switch (packetID)
                 {
-                    case SystemPacketID.BlockClient:
+                    case SystemPacketID.RequestClientClose:
                     {
                         if (mGNSSEngineClient != null)
                         {

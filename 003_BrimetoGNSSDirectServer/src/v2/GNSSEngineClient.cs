@@ -360,7 +360,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                         Brimeto.GalneNix.Core.Log.Instance<GNSSEngineClient>(this).ErrorFormat("HandleRequest(ResetRequest) - Exception: " + ex.Message, ConnectionID, ex);
                     }
                     break;
-                case GNSSPacketID.PowerOffRequest:
+                case GNSSPacketID.PowerDownRequest:
                     Brimeto.GalneNix.Core.Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleRequest(GNSSPacketID)] For ClientSocket ID {0} - powering off receiver", this.ConnectionID);
                     try
                     {
@@ -439,7 +439,7 @@ namespace Brimeto.GNSSDirect.Server.v2
             // ignored.
             switch (packetID)
             {
-                case GNSSPacketID.ConfigChangingReceived:
+                case GNSSPacketID.ConfigurationChangingReceivedAck:
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleAcknowledgement(GNSSPacketID)] For ClientSocket ID {0} -  Got ACK for ConfigChanging", ConnectionID);
                     try
                     {
@@ -452,7 +452,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     }
                     break;
 
-                case GNSSPacketID.OperationOccuringReceived:
+                case GNSSPacketID.OperationOccurringAck:
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleAcknowledgement(GNSSPacketID)] For ClientSocket ID {0} - Got ACK for OperationOccuring", ConnectionID);
                     try
                     {

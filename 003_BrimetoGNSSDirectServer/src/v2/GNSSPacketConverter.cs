@@ -1094,7 +1094,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 				{
 					ToPacket(stream, dataObject);
 
-					return ToPacket(GNSSPacketID.ConnectedResponse, stream.ToArray());
+					return ToPacket(GNSSPacketID.Connected, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1189,7 +1189,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 							break;
 					}
 
-					return ToPacket(GNSSPacketID.Disconnect, stream.ToArray());
+					return ToPacket(GNSSPacketID.Disconnected, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1234,7 +1234,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 							break;
 					}
 
-					return ToPacket(GNSSPacketID.UriConnectFailed, stream.ToArray());
+					return ToPacket(GNSSPacketID.ConnectFailed, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1768,7 +1768,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					StreamAccessor.Write(stream, dataObject.AntennaConnected);
 					StreamAccessor.Write(stream, dataObject.ExternalAntenna);
 
-					return ToPacket(GNSSPacketID.Status,
+					return ToPacket(GNSSPacketID.HardwareStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1798,7 +1798,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// Time
 					ToPacket(stream, dataObject.DateTime);
 
-					return ToPacket(GNSSPacketID.WeekTime,
+					return ToPacket(GNSSPacketID.WeekTimeReceived,
 						stream.ToArray());
 				}
 			}
@@ -1828,7 +1828,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 						ToPacket(stream, details);
 					}
 
-					return ToPacket(GNSSPacketID.SatelliteDetails,
+					return ToPacket(GNSSPacketID.TrackingStateReceived,
 						stream.ToArray());
 				}
 			}
@@ -1888,7 +1888,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					if (((UInt16)positionSolutionFlags & (UInt16)PositionSolutionFlags.SatellitesValid) == (UInt16)PositionSolutionFlags.SatellitesValid)
 						ToPacket(stream, dataObject.Satellites);
 
-					return ToPacket(GNSSPacketID.PositionSolution,
+					return ToPacket(GNSSPacketID.PositionSolutionReceived,
 						stream.ToArray());
 				}
 			}
@@ -1922,7 +1922,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// RTX Error
 					StreamAccessor.Write(stream, (byte)dataObject.RTXError);
 
-					return ToPacket(GNSSPacketID.RTCAge,
+					return ToPacket(GNSSPacketID.RTCStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1957,7 +1957,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					StreamAccessor.Write(stream, dataObject.BytesReceived);
 					StreamAccessor.Write(stream, dataObject.TimeConnected);
 
-					return ToPacket(GNSSPacketID.RTCInternet,
+					return ToPacket(GNSSPacketID.InternetStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1995,7 +1995,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 						}
 					}
 
-					return ToPacket(GNSSPacketID.RTCSBAS,
+					return ToPacket(GNSSPacketID.SBASStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2054,7 +2054,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// SNR
 					StreamAccessor.Write(stream, dataObject.SNR);
 
-					return ToPacket(GNSSPacketID.RTCOmniSTAR,
+					return ToPacket(GNSSPacketID.OmniSTARStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2094,7 +2094,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// VelocityZ
 					StreamAccessor.Write(stream, dataObject.VelocityZ);
 
-					return ToPacket(GNSSPacketID.RTCITRFEpochVelocity,
+					return ToPacket(GNSSPacketID.ITRFEpochStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2253,7 +2253,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					{
 						ToPacket(stream, pair.Value);
 					}
-					return ToPacket(GNSSPacketID.RTCRTXSubscriptions,
+					return ToPacket(GNSSPacketID.RTXSubscriptionStatusReceived,
 						stream.ToArray());
 				}
 			}

@@ -10,6 +10,14 @@ namespace Brimeto.GNSSDirect.Server.v2
 		ConnectRequest = 1000,
 		DisconnectRequest = 1001,
 
+		/// <summary>
+		/// These three are routed by the v2 packet data handler but not numbered in the first
+		/// commit; they are given unused numbers, and the engine client acts on none of them.
+		/// </summary>
+		ReceiverInfoRequest = 1002,
+		ReceiverInfoResponse = 1003,
+		RequestSatelliteLimit = 4009,
+
 		UserPermissionRequest = 2001,
 
 		/// <summary>

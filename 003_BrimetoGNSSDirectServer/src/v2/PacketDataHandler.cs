@@ -141,7 +141,11 @@ namespace Brimeto.GNSSDirect.Server.v2
           case GNSSPacketID.DisconnectRequest:
             client.HandleRequest( GNSSPacketID.DisconnectRequest );
             break;
-          case GNSSPacketID.ApplyConfiguration:
+          case GNSSPacketID.ResetRequest:
+          case GNSSPacketID.PowerDownRequest:
+            client.HandleRequest( packetID );
+            break;
+          case GNSSPacketID.ConfigurationChangeRequest:
             try
             {
               client.HandleConfigurationRequest( m_gnssPacketConverter.ToReceiverConfiguration( packetData ) );
@@ -152,23 +156,23 @@ namespace Brimeto.GNSSDirect.Server.v2
               //send a generic failure and do not go to back to the non-responsive
               if ( m_clientConnection != null )
               {
-                m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationFailure ) );
+                m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationChangeDenied ) );
               }
               // The client has already been told that configuration failed. The exception is
               // rethrown only so the outer catch below logs it; it does not leave this method.
               throw;
             }
             break;
-          case GNSSPacketID.ConfigurationChangeAcknowledge:
-            client.HandleAcknowledgement( GNSSPacketID.ConfigurationChangeAcknowledge );
+          case GNSSPacketID.ConfigurationChangingReceivedAck:
+            client.HandleAcknowledgement( GNSSPacketID.ConfigurationChangingReceivedAck );
             break;
-          case GNSSPacketID.OperationAcknowledge:
-            client.HandleAcknowledgement( GNSSPacketID.OperationAcknowledge );
+          case GNSSPacketID.OperationOccurringAck:
+            client.HandleAcknowledgement( GNSSPacketID.OperationOccurringAck );
             break;
           case GNSSPacketID.RequestSatelliteLimit:
             client.HandleRequest( GNSSPacketID.RequestSatelliteLimit );
             break;
-          case GNSSPacketID.ApplyNMEAOutputSettings:     //Restricted API: RestrictedAPIEnabled
+          case (GNSSPacketID)RestrictedPacketID.ApplyNMEAOutputSettingsRequest:     //Restricted API: RestrictedAPIEnabled
             // The restricted converter is created only when RestrictedAPIEnabled was true at
             // authorization. This check must stay ahead of any use of that converter.
             if ( m_gnssEngineClient.RestrictedAPIEnabled )
@@ -222,7 +226,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         Log.Instance( this ).TraceFormat( "[{0}]:Sending unauthorized access response.", ConnectionID );
         if ( m_clientConnection != null )
         {
-          m_clientConnection.Send( m_systemPacketConverter.ToPacket( SystemPacketID.RequestDenied ) );
+          m_clientConnection.Send( m_systemPacketConverter.ToPacket( SystemPacketID.UnauthorizedAccessResponse ) );
         }
       }
       catch ( Exception e )
@@ -526,7 +530,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         Log.Instance( this ).TraceFormat( "[{0}]:Sending configuration failure" , ConnectionID );
         if ( m_clientConnection != null )
         {
-          m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationFailure ) );
+          m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationChangeDenied ) );
         }
       }
       catch ( Exception e )
@@ -706,7 +710,7 @@ namespace Brimeto.GNSSDirect.Server.v2
       {
         switch ( packetID )
         {
-          case SystemPacketID.Disable:
+          case SystemPacketID.RequestClientClose:
             if ( m_gnssEngineClient != null )
             {
               Log.Instance( this ).DebugFormat( "[{0}]:Received Disable." , ConnectionID );

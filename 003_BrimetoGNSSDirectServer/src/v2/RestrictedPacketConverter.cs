@@ -153,7 +153,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                         }
                     }
                     StreamAccessor.Write(stream, dataObject.Capabilities.NMEAPortConfigCapable);
-                    return ToPacket(GNSSPacketID.IDResponse, stream.ToArray());
+                    return ToPacket(GNSSPacketID.Connected, stream.ToArray());
                 }
             }
             catch (Exception restrictedPacketExc)
@@ -188,7 +188,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     }
 
                     StreamAccessor.Write(stream, discReason);
-                    return ToPacket(GNSSPacketID.DisconnectedReason, stream.ToArray());
+                    return ToPacket(GNSSPacketID.Disconnected, stream.ToArray());
                 }
             }
             catch (Exception restrictedPacketExc)
@@ -216,7 +216,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     StreamAccessor.Write(stream, dataObject.AntennaConnected);
                     StreamAccessor.Write(stream, dataObject.ExternalAntenna);
                     StreamAccessor.Write(stream, dataObject.HighAccuracyEnabled);
-                    return ToPacket(GNSSPacketID.HardwareStatus, stream.ToArray());
+                    return ToPacket(GNSSPacketID.HardwareStatusReceived, stream.ToArray());
                 }
             }
             catch (Exception restrictedPacketExc)
@@ -283,7 +283,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     {
                         ToPacket(stream, dataObject.Satellites);
                     }
-                    return ToPacket(GNSSPacketID.NMEASettings, stream.ToArray());
+                    return ToPacket(GNSSPacketID.PositionSolutionReceived, stream.ToArray());
                 }
             }
             catch (Exception restrictedPacketExc)
