@@ -104,5 +104,13 @@ namespace Brimeto.GNSSDirect.Server
         {
             Assert(condition: false, title, messageFormat, arguments);
         }
+
+        /// <summary>
+        /// The form without a title takes the converter's type name as title.
+        /// </summary>
+        protected void AssertFail(string messageFormat, params object[] arguments)
+        {
+            Assert(condition: false, GetType().Name, messageFormat, arguments);
+        }
     }
 }

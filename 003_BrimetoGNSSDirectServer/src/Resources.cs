@@ -156,6 +156,11 @@ namespace Brimeto.GNSSDirect.Server
             get { return "Checking whether the holding applications have let go."; }
         }
 
+        internal static string UnreachableCode
+        {
+            get { return "Value {0} has no wire value; sent as Unknown."; }
+        }
+
         internal static string HoldingClientTimeoutFormat
         {
             get { return "Client {0} did not release its hold in time."; }

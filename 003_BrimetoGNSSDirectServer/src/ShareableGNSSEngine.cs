@@ -36,7 +36,7 @@ namespace Brimeto.GNSSDirect.Server
         private PositionDithering ditheringAlgorithm;
         private PositionFrequencyType m_requestedPositionFrequency;
 
-        public override IReceiverConfiguration Configuration
+        public new IReceiverConfiguration Configuration
         {
             get => base.Configuration;
             set

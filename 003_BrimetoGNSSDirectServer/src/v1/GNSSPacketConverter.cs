@@ -483,7 +483,7 @@ namespace Brimeto.GNSSDirect.Server.v1
         {
             try
             {
-                return base.PacketFramer.CreatePacket((UInt16)id, this._apiVersion);
+                return PacketFramer.CreatePacket((UInt16)id, this._apiVersion);
             }
             catch (System.Exception exception)
             {
@@ -1741,7 +1741,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     case Brimeto.GalneNix.GNSS.Core.Data.Augmentation.EngineType.BlackwingWARTK:
                     case Brimeto.GalneNix.GNSS.Core.Data.Augmentation.EngineType.RawDataRelay:
                         stream.Write((byte)WireAugmentationEngineType.Unknown);
-                        Log.Instance(this).WarnFormat(Strings.UnreachableCode, dataObject.Engine);
+                        Log.Instance(this).WarnFormat(Resources.UnreachableCode, dataObject.Engine);
                         break;
 
                     default:
