@@ -10,7 +10,6 @@ using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 
-using Brimeto.GalneNix.Data.XBO.HardwareConfig;
 
 namespace Brimeto.GNSSDirect.Server
 {

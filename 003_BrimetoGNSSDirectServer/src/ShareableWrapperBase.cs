@@ -1,27 +1,14 @@
 using Brimeto.GalneNix.Authorization.v2;
 using Brimeto.GalneNix.Core.Authorization;
-using Brimeto.GalneNix.GNSS.Core.Base;
-using Brimeto.GalneNix.GNSS.Core.Configuration;
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
-using Brimeto.GalneNix.GNSS.Core.Data.FileOutput;
-using Brimeto.GalneNix.GNSS.Core.Data.GNSS;
-using Brimeto.GalneNix.GNSS.Core.EventArgs;
-using Brimeto.GalneNix.GNSS.Core.Receiver;
-using Brimeto.GalneNix.GNSS.Core.Receiver.Data;
-using Brimeto.GalneNix.GNSS.Core.Receiver.ReceivedData;
-using Brimeto.GalneNix.GNSS.Corrections.Core.Data;
 using Brimeto.GalneNix.GNSS.Engine;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
-using Brimeto.GalneNix.GNSS.System.GNSS.Logging;
-using Brimeto.GalneNix.GNSS.System.GNSS.MsgIO;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
-using Brimeto.GalneNix.GNSS.System.GNSS.Types;
 using IReceiverStatusEvents = Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status.IReceiverStatusEvents;
-using IReceiverStatusEvents2 = Brimeto.GalneNix.GNSS.Core.Receiver.ReceivedData.IReceiverStatusEvents;
 namespace Brimeto.GNSSDirect.Server
 {
     /// <summary>

@@ -518,7 +518,7 @@ namespace Brimeto.GNSSDirect.Server.v1
 
                     if (_packetDataHandler != null)
                     {
-                        _packetDataHandler.Send(new UserPermissionRequest(requestId, UserPermissionRequest.RequestType.ConfigurationSettings));
+                        _packetDataHandler.Send(new UserPermissionRequest(requestId, UserPermissionRequest.RequestType.Configuration));
 
                         Log.Instance<GNSSEngineClient>(this).TraceFormat("User permission sent on Connection {0}", ConnectionID);
                     }

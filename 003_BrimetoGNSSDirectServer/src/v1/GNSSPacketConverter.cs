@@ -8,21 +8,15 @@ using System.Text;
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
-using Brimeto.GalneNix.GNSS.Core.Data.DOP.SendData;
-using Brimeto.GalneNix.GNSS.Core.Data.Epoch.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.GalneNix.GNSS.Core.Constants;
 using Brimeto.GalneNix.GNSS.Corrections;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
-using Brimeto.GalneNix.GNSS.Core.Data.Epoch.ReceivedData;
-using Brimeto.GalneNix.GNSS.Core.DataMessages;
-using Brimeto.GalneNix.GNSS.System.Core.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.Core;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.Data.XBO.UnitConversion;
 
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Engine;
@@ -198,7 +192,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 // Any bit still set here has no parser, and its bytes were not consumed. For
                 // example, a mask of 1 is undefined and leaves bit 1 set. Any data after such a
                 // section cannot be located, so the assert reports the leftover value.
-                Assert((UInt16)RealtimeSettingsMask.RealtimeSettingsMask_None == (UInt16)settingsMask, "Invalid value: {0}", settingsMask);
+                Assert((UInt16)RealtimeSettingsMask.RealtimeSettingsMask_None == (UInt16)settingsMask, "GNSSPacketConverter", "Invalid value: {0}", settingsMask);
 
                 return realtimeSettings;
             }

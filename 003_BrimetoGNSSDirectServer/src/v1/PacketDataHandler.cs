@@ -1,16 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
-using Brimeto.GNSSDirect.Authorization.v2;
 using Brimeto.GalneNix.GNSS.Core;
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Engine;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.GNSS.System.Settings;
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Authorization;
-using Brimeto.GalneNix.GNSS.System.GNSSData;
 
 namespace Brimeto.GNSSDirect.Server.v1
 {

@@ -13,7 +13,6 @@ using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.GNSS.System.GNSS.SatelliteTriggeringClient;
 using Brimeto.GalneNix.Data.XBO;
 
 namespace Brimeto.GNSSDirect.Server.v2

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Extensions;
 using Brimeto.GalneNix.Data.XBO;
 using Brimeto.GalneNix.GNSS.Core.Constants;
 using Brimeto.GalneNix.GNSS.Core.Data;
@@ -175,6 +174,12 @@ namespace Brimeto.GNSSDirect.Server.v2
 			TimeoutOccurred,
 			ReceiverReset,
 			ReceiverPowerDown,
+			None,
+			InactivityTimeout,
+			LostConnection,
+			RequestedDisconnect,
+			BluetoothException,
+			ConnectHandshakeFailed,
 		}
 
 		//-------------------------------------------------------------------------

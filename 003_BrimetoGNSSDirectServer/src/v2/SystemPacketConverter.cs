@@ -3,7 +3,6 @@ using System.Linq;
 using Brimeto.GalneNix;
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Authorization;
-using Brimeto.GalneNix.Core.Converter;
 
 namespace Brimeto.GNSSDirect.Server.v2
 {
