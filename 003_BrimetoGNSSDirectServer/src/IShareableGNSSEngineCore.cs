@@ -10,7 +10,6 @@ using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 
-using Brimeto.GalneNix.Data.XBO.HardwareConfig;
 
 namespace Brimeto.GNSSDirect.Server
 {
@@ -25,6 +24,10 @@ namespace Brimeto.GNSSDirect.Server
 		TimeoutOccurred,
 		NotAuthorized,
 		BadUri,
+		Inaccessible,
+		NonCompatibleReceiver,
+		PasswordIsRequiredAndNotProvided,
+		ExceedsDeviceSDKErgonomicLimit,
 	}
 
 	/// <summary>

@@ -6,24 +6,17 @@ using System.Linq;
 using System.Text;
 
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.TypeExtensions;
 using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
-using Brimeto.GalneNix.GNSS.Core.Data.DOP.SendData;
-using Brimeto.GalneNix.GNSS.Core.Data.Epoch.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.GalneNix.GNSS.Core.Constants;
 using Brimeto.GalneNix.GNSS.Corrections;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
-using Brimeto.GalneNix.GNSS.Core.Data.Epoch.ReceivedData;
-using Brimeto.GalneNix.GNSS.Core.DataMessages;
-using Brimeto.GalneNix.GNSS.System.Core.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.Core;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.Data.XBO.UnitConversion;
 
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Engine;
@@ -199,7 +192,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 // Any bit still set here has no parser, and its bytes were not consumed. For
                 // example, a mask of 1 is undefined and leaves bit 1 set. Any data after such a
                 // section cannot be located, so the assert reports the leftover value.
-                Assert((UInt16)RealtimeSettingsMask.RealtimeSettingsMask_None == (UInt16)settingsMask, "Invalid value: {0}", settingsMask);
+                Assert((UInt16)RealtimeSettingsMask.RealtimeSettingsMask_None == (UInt16)settingsMask, "GNSSPacketConverter", "Invalid value: {0}", settingsMask);
 
                 return realtimeSettings;
             }
@@ -484,7 +477,7 @@ namespace Brimeto.GNSSDirect.Server.v1
         {
             try
             {
-                return base.PacketFramer.CreatePacket((UInt16)id, this._apiVersion);
+                return PacketFramer.CreatePacket((UInt16)id, this._apiVersion);
             }
             catch (System.Exception exception)
             {
@@ -682,7 +675,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                             break;
                     }
 
-                    return ToPacket(GNSSPacketID.UriConnectFailed, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ConnectFailed, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -754,7 +747,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     ToPacket(mstream, dataObject.Configuration);
 
-                    return ToPacket(GNSSPacketID.SendConfigurationChanging, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ConfigurationChanging, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1106,7 +1099,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.AntennaConnected);
                     mstream.Write(dataObject.ExternalAntenna);
 
-                    return ToPacket(GNSSPacketID.HardwareStatus, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.HardwareStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1129,7 +1122,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     ToPacket(mstream, dataObject.DateTime);
 
-                    return ToPacket(GNSSPacketID.WeekTime, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.WeekTimeReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1158,7 +1151,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, sv);
                     }
 
-                    return ToPacket(GNSSPacketID.TrackingState, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.TrackingStateReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1223,7 +1216,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, dataObject.Satellites);
                     }
 
-                    return ToPacket(GNSSPacketID.PositionSolution, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.PositionSolutionReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1246,7 +1239,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 {
                     mstream.Write(dataObject.RTCAge);
 
-                    return ToPacket(GNSSPacketID.RTCStatus, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.RTCStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1273,7 +1266,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.BytesReceived);
                     mstream.Write(dataObject.TimeConnected);
 
-                    return ToPacket(GNSSPacketID.RTCStatusInternet, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.InternetStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1311,7 +1304,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         }
                     }
 
-                    return ToPacket(GNSSPacketID.RTCStatusSBAS, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.SBASStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1362,7 +1355,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.DataRate);
                     mstream.Write(dataObject.SNR);
 
-                    return ToPacket(GNSSPacketID.RTCStatusOmniSTAR, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.OmniSTARStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1390,7 +1383,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     mstream.Write(dataObject.VelocityY);
                     mstream.Write(dataObject.VelocityZ);
 
-                    return ToPacket(GNSSPacketID.RTCStatusITRFEpoch, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.ITRFEpochStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1420,7 +1413,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                         ToPacket(mstream, kvp.Value);
                     }
 
-                    return ToPacket(GNSSPacketID.RTCStatusRTXSubscriptions, mstream.ToArray());
+                    return ToPacket(GNSSPacketID.RTXSubscriptionStatusReceived, mstream.ToArray());
                 }
             }
             catch (System.Exception exception)
@@ -1742,7 +1735,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     case Brimeto.GalneNix.GNSS.Core.Data.Augmentation.EngineType.BlackwingWARTK:
                     case Brimeto.GalneNix.GNSS.Core.Data.Augmentation.EngineType.RawDataRelay:
                         stream.Write((byte)WireAugmentationEngineType.Unknown);
-                        Log.Instance(this).WarnFormat(Strings.UnreachableCode, dataObject.Engine);
+                        Log.Instance(this).WarnFormat(Resources.UnreachableCode, dataObject.Engine);
                         break;
 
                     default:

@@ -1,16 +1,13 @@
 using System;
 using System.Collections.ObjectModel;
-using Brimeto.GNSSDirect.Authorization.v2;
 using Brimeto.GalneNix.GNSS.Core;
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
 using Brimeto.GalneNix.GNSS.Engine;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.GNSS.System.Settings;
 using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Authorization;
-using Brimeto.GalneNix.GNSS.System.GNSSData;
 
 namespace Brimeto.GNSSDirect.Server.v1
 {
@@ -184,14 +181,14 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.GetInstalledOption:
+                    case GNSSPacketID.InstallOptionRequest:
                     {
                         //  Handle getting receiver information.
                         gnssEngineClient.HandleRequest(mGNSSPacketConverter.ToInstallOptionRequest(packetData));
                     }
                         break;
 
-                    case GNSSPacketID.Connect:
+                    case GNSSPacketID.ConnectRequest:
                     {
                         //  Handle connect.
                         try
@@ -204,15 +201,23 @@ namespace Brimeto.GNSSDirect.Server.v1
                             Log.Instance<PacketDataHandler>(this).WarnFormat("GNSS Direct Server: Connection ID = {0}, User provided connect URI is null, or the URI format is incorrect.  Exception = {1}", ConnectionID, uriFormatException);
 
                             //  Fail connect.
-                            gnssEngineClient.HandleConnectFailed(UriConnectFailedReason.Other);
+                            gnssEngineClient.HandleConnectFailed(UriConnectFailedReason.Unknown);
                         }
                     }
                         break;
 
-                    case GNSSPacketID.Disconnect:
+                    case GNSSPacketID.DisconnectRequest:
                     {
                         //  Handle disconnect.
-                        gnssEngineClient.HandleRequest(GNSSPacketID.Disconnect);
+                        gnssEngineClient.HandleRequest(GNSSPacketID.DisconnectRequest);
+                    }
+                        break;
+
+                    case GNSSPacketID.ResetRequest:
+                    case GNSSPacketID.PowerDownRequest:
+                    {
+                        //  Handle reset and power down.
+                        gnssEngineClient.HandleRequest(packetID);
                     }
                         break;
 
@@ -223,7 +228,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.SetReceiverConfiguration:
+                    case GNSSPacketID.ConfigurationChangeRequest:
                     {
                         //  Handle receiver configuration.
                         try
@@ -248,14 +253,14 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
-                    case GNSSPacketID.TerminateReceiverConfigurationAuthorization:
+                    case GNSSPacketID.ConfigurationChangingReceivedAck:
                     {
                         //  Handle request to terminate receiver configuration.
                         gnssEngineClient.HandleAcknowledgement(packetID);
                     }
                         break;
 
-                    case GNSSPacketID.TerminateReceiverOperationsAuthorization:
+                    case GNSSPacketID.OperationOccurringAck:
                     {
                         //  Handle request to terminate receiver operations.
                         gnssEngineClient.HandleAcknowledgement(packetID);
@@ -313,7 +318,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 //  Format and send unauthorized access response to the client.
                 if (mClientConnection != null)
                 {
-                    mClientConnection.Send(mSystemPacketConverter.ToPacket(SystemPacketID.ResponseUnauthorizedAccess));
+                    mClientConnection.Send(mSystemPacketConverter.ToPacket(SystemPacketID.UnauthorizedAccessResponse));
                 }
             }
             catch (Exception ex)
@@ -957,7 +962,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 mGNSSPacketConverter = new GNSSPacketConverter();
 
                 //  Send authorized response to client.
-                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Authorized));
+                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Authorised));
             }
             catch (UnauthorizedAccessException ex)
             {
@@ -965,7 +970,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                 Log.Instance<PacketDataHandler>(this).ErrorFormat("GNSS Direct Server Error: Connection ID = {0}, Exception = {1}" + ex.Message, ConnectionID, ex);
 
                 //  Send unauthorized access response to client.
-                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.UnauthorizedAccess));
+                Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.NotAuthorised));
             }
         }
 
@@ -980,7 +985,7 @@ namespace Brimeto.GNSSDirect.Server.v1
             {
                 switch (packetID)
                 {
-                    case SystemPacketID.BlockClient:
+                    case SystemPacketID.RequestClientClose:
                     {
                         if (mGNSSEngineClient != null)
                         {

@@ -13,7 +13,6 @@ using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
-using Brimeto.GalneNix.GNSS.System.GNSS.SatelliteTriggeringClient;
 using Brimeto.GalneNix.Data.XBO;
 
 namespace Brimeto.GNSSDirect.Server.v2
@@ -360,7 +359,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                         Brimeto.GalneNix.Core.Log.Instance<GNSSEngineClient>(this).ErrorFormat("HandleRequest(ResetRequest) - Exception: " + ex.Message, ConnectionID, ex);
                     }
                     break;
-                case GNSSPacketID.PowerOffRequest:
+                case GNSSPacketID.PowerDownRequest:
                     Brimeto.GalneNix.Core.Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleRequest(GNSSPacketID)] For ClientSocket ID {0} - powering off receiver", this.ConnectionID);
                     try
                     {
@@ -439,7 +438,7 @@ namespace Brimeto.GNSSDirect.Server.v2
             // ignored.
             switch (packetID)
             {
-                case GNSSPacketID.ConfigChangingReceived:
+                case GNSSPacketID.ConfigurationChangingReceivedAck:
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleAcknowledgement(GNSSPacketID)] For ClientSocket ID {0} -  Got ACK for ConfigChanging", ConnectionID);
                     try
                     {
@@ -452,7 +451,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     }
                     break;
 
-                case GNSSPacketID.OperationOccuringReceived:
+                case GNSSPacketID.OperationOccurringAck:
                     Log.Instance<GNSSEngineClient>(this).DebugFormat("[HandleAcknowledgement(GNSSPacketID)] For ClientSocket ID {0} - Got ACK for OperationOccuring", ConnectionID);
                     try
                     {
@@ -746,11 +745,11 @@ namespace Brimeto.GNSSDirect.Server.v2
                 {
                     // An unauthorized failure is reported as an authorization response instead of
                     // the raw reason; in every case the session is then closed.
-                    case UriConnectFailedReason.Unauthorized:
+                    case UriConnectFailedReason.NotAuthorized:
                         //Send an authorization response to the client
                         if (_packetDataHandler != null)
                         {
-                            _packetDataHandler.Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.Unauthorized));
+                            _packetDataHandler.Send(new AuthorizationResponse(AuthorizationResponse.ResponseType.NotAuthorised));
                         }
                         break;
 

@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 
 using Brimeto.GalneNix.Core;
-using Brimeto.GalneNix.Core.Extensions;
 using Brimeto.GalneNix.Data.XBO;
 using Brimeto.GalneNix.GNSS.Core.Constants;
 using Brimeto.GalneNix.GNSS.Core.Data;
@@ -175,6 +174,12 @@ namespace Brimeto.GNSSDirect.Server.v2
 			TimeoutOccurred,
 			ReceiverReset,
 			ReceiverPowerDown,
+			None,
+			InactivityTimeout,
+			LostConnection,
+			RequestedDisconnect,
+			BluetoothException,
+			ConnectHandshakeFailed,
 		}
 
 		//-------------------------------------------------------------------------
@@ -243,6 +248,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 			InstallOption,
 			Reset,
 			PowerDown,
+			InitializingServices,
 		}
 
 		//-------------------------------------------------------------------------
@@ -1093,7 +1099,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 				{
 					ToPacket(stream, dataObject);
 
-					return ToPacket(GNSSPacketID.ConnectedResponse, stream.ToArray());
+					return ToPacket(GNSSPacketID.Connected, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1188,7 +1194,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 							break;
 					}
 
-					return ToPacket(GNSSPacketID.Disconnect, stream.ToArray());
+					return ToPacket(GNSSPacketID.Disconnected, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1233,7 +1239,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 							break;
 					}
 
-					return ToPacket(GNSSPacketID.UriConnectFailed, stream.ToArray());
+					return ToPacket(GNSSPacketID.ConnectFailed, stream.ToArray());
 				}
 			}
 			catch (Exception err)
@@ -1767,7 +1773,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					StreamAccessor.Write(stream, dataObject.AntennaConnected);
 					StreamAccessor.Write(stream, dataObject.ExternalAntenna);
 
-					return ToPacket(GNSSPacketID.Status,
+					return ToPacket(GNSSPacketID.HardwareStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1797,7 +1803,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// Time
 					ToPacket(stream, dataObject.DateTime);
 
-					return ToPacket(GNSSPacketID.WeekTime,
+					return ToPacket(GNSSPacketID.WeekTimeReceived,
 						stream.ToArray());
 				}
 			}
@@ -1827,7 +1833,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 						ToPacket(stream, details);
 					}
 
-					return ToPacket(GNSSPacketID.SatelliteDetails,
+					return ToPacket(GNSSPacketID.TrackingStateReceived,
 						stream.ToArray());
 				}
 			}
@@ -1887,7 +1893,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					if (((UInt16)positionSolutionFlags & (UInt16)PositionSolutionFlags.SatellitesValid) == (UInt16)PositionSolutionFlags.SatellitesValid)
 						ToPacket(stream, dataObject.Satellites);
 
-					return ToPacket(GNSSPacketID.PositionSolution,
+					return ToPacket(GNSSPacketID.PositionSolutionReceived,
 						stream.ToArray());
 				}
 			}
@@ -1921,7 +1927,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// RTX Error
 					StreamAccessor.Write(stream, (byte)dataObject.RTXError);
 
-					return ToPacket(GNSSPacketID.RTCAge,
+					return ToPacket(GNSSPacketID.RTCStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1956,7 +1962,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					StreamAccessor.Write(stream, dataObject.BytesReceived);
 					StreamAccessor.Write(stream, dataObject.TimeConnected);
 
-					return ToPacket(GNSSPacketID.RTCInternet,
+					return ToPacket(GNSSPacketID.InternetStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -1994,7 +2000,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 						}
 					}
 
-					return ToPacket(GNSSPacketID.RTCSBAS,
+					return ToPacket(GNSSPacketID.SBASStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2053,7 +2059,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// SNR
 					StreamAccessor.Write(stream, dataObject.SNR);
 
-					return ToPacket(GNSSPacketID.RTCOmniSTAR,
+					return ToPacket(GNSSPacketID.OmniSTARStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2093,7 +2099,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					// VelocityZ
 					StreamAccessor.Write(stream, dataObject.VelocityZ);
 
-					return ToPacket(GNSSPacketID.RTCITRFEpochVelocity,
+					return ToPacket(GNSSPacketID.ITRFEpochStatusReceived,
 						stream.ToArray());
 				}
 			}
@@ -2252,7 +2258,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 					{
 						ToPacket(stream, pair.Value);
 					}
-					return ToPacket(GNSSPacketID.RTCRTXSubscriptions,
+					return ToPacket(GNSSPacketID.RTXSubscriptionStatusReceived,
 						stream.ToArray());
 				}
 			}

@@ -133,15 +133,19 @@ namespace Brimeto.GNSSDirect.Server.v2
             catch ( UriFormatException e )
             {
               Log.Instance( this ).WarnFormat( "[{0}]:Error creating restricted uri: {1}", ConnectionID, e );
-              // A malformed connect address is answered as a connect failure with reason Other.
+              // A malformed connect address is answered as a connect failure with reason Unknown.
               // This gives the client a definite reply rather than just a logged packet error.
-              client.HandleConnectFailed( UriConnectFailedReason.Other );
+              client.HandleConnectFailed( UriConnectFailedReason.Unknown );
             }
             break;
           case GNSSPacketID.DisconnectRequest:
             client.HandleRequest( GNSSPacketID.DisconnectRequest );
             break;
-          case GNSSPacketID.ApplyConfiguration:
+          case GNSSPacketID.ResetRequest:
+          case GNSSPacketID.PowerDownRequest:
+            client.HandleRequest( packetID );
+            break;
+          case GNSSPacketID.ConfigurationChangeRequest:
             try
             {
               client.HandleConfigurationRequest( m_gnssPacketConverter.ToReceiverConfiguration( packetData ) );
@@ -152,23 +156,23 @@ namespace Brimeto.GNSSDirect.Server.v2
               //send a generic failure and do not go to back to the non-responsive
               if ( m_clientConnection != null )
               {
-                m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationFailure ) );
+                m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationChangeDenied ) );
               }
               // The client has already been told that configuration failed. The exception is
               // rethrown only so the outer catch below logs it; it does not leave this method.
               throw;
             }
             break;
-          case GNSSPacketID.ConfigurationChangeAcknowledge:
-            client.HandleAcknowledgement( GNSSPacketID.ConfigurationChangeAcknowledge );
+          case GNSSPacketID.ConfigurationChangingReceivedAck:
+            client.HandleAcknowledgement( GNSSPacketID.ConfigurationChangingReceivedAck );
             break;
-          case GNSSPacketID.OperationAcknowledge:
-            client.HandleAcknowledgement( GNSSPacketID.OperationAcknowledge );
+          case GNSSPacketID.OperationOccurringAck:
+            client.HandleAcknowledgement( GNSSPacketID.OperationOccurringAck );
             break;
           case GNSSPacketID.RequestSatelliteLimit:
             client.HandleRequest( GNSSPacketID.RequestSatelliteLimit );
             break;
-          case GNSSPacketID.ApplyNMEAOutputSettings:     //Restricted API: RestrictedAPIEnabled
+          case (GNSSPacketID)RestrictedPacketID.ApplyNMEAOutputSettingsRequest:     //Restricted API: RestrictedAPIEnabled
             // The restricted converter is created only when RestrictedAPIEnabled was true at
             // authorization. This check must stay ahead of any use of that converter.
             if ( m_gnssEngineClient.RestrictedAPIEnabled )
@@ -222,7 +226,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         Log.Instance( this ).TraceFormat( "[{0}]:Sending unauthorized access response.", ConnectionID );
         if ( m_clientConnection != null )
         {
-          m_clientConnection.Send( m_systemPacketConverter.ToPacket( SystemPacketID.RequestDenied ) );
+          m_clientConnection.Send( m_systemPacketConverter.ToPacket( SystemPacketID.UnauthorizedAccessResponse ) );
         }
       }
       catch ( Exception e )
@@ -526,7 +530,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         Log.Instance( this ).TraceFormat( "[{0}]:Sending configuration failure" , ConnectionID );
         if ( m_clientConnection != null )
         {
-          m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationFailure ) );
+          m_clientConnection.Send( m_gnssPacketConverter.ToPacket( GNSSPacketID.ConfigurationChangeDenied ) );
         }
       }
       catch ( Exception e )
@@ -669,7 +673,7 @@ namespace Brimeto.GNSSDirect.Server.v2
         }
 
         // Construction is where access is decided. An UnauthorizedAccessException leads to a
-        // Denied response. Any other exception escapes to OnAuthorizationRequest, where it is
+        // NotAuthorised response. Any other exception escapes to OnAuthorizationRequest, where it is
         // logged and no response is sent.
         m_gnssEngineClient = new GNSSEngineClient( AuthorizationInfo, m_gnssEngineManager, this );
         m_gnssEngineClient.UserPermissionRequired += OnUserPermissionRequired;
@@ -689,12 +693,12 @@ namespace Brimeto.GNSSDirect.Server.v2
 
         // Approval is sent only after the engine client and converter are both in place. A client
         // that waits for this response before sending GNSS requests will therefore find them set.
-        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Approved ) );
+        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Authorised ) );
       }
       catch ( UnauthorizedAccessException e )
       {
         Log.Instance( this ).ErrorFormat( "[{0}]:Error handling packet: {1}" + e.Message, ConnectionID, e );
-        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.Denied ) );
+        Send( new AuthorizationResponse( AuthorizationResponse.ResponseType.NotAuthorised ) );
       }
     }
 
@@ -706,7 +710,7 @@ namespace Brimeto.GNSSDirect.Server.v2
       {
         switch ( packetID )
         {
-          case SystemPacketID.Disable:
+          case SystemPacketID.RequestClientClose:
             if ( m_gnssEngineClient != null )
             {
               Log.Instance( this ).DebugFormat( "[{0}]:Received Disable." , ConnectionID );
