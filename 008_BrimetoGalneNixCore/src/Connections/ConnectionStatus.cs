@@ -6,11 +6,6 @@ namespace Brimeto.GalneNix.Core.Connections
     /// </summary>
     public class ConnectionStatus
     {
-        /// <summary>
-        /// The idle status a connection reports when its idle timeout has run out.
-        /// </summary>
-        public const IdleStatus ConnectionIdleTimeoutStatus = IdleStatus.Idle;
-
         ErrorStatus errorStatus;
         public ErrorStatus ErrorStatus
         {
