@@ -34,43 +34,43 @@ internal sealed class ReceiverStartStep : PollJob
         // When the retry budget is exhausted, the sequence ends through StopStep instead of
         // polling again. The count is checked before it is decremented, so a zero budget never
         // sends a poll.
-        if (Request.bne == 0)
+        if (Request.Interval == 0)
         {
             Brimeto.GalneNix.Core.Log.Instance<ReceiverStartStep>(this).Debug(ResourceText.bao(16311));
 
-            Owner.__n42dc869db5c3559c5d8cc69d(new StopStep(), Request);
+            Owner.Schedule(new StopStep(), Request);
 
             return;
         }
 
         // or, try again...
-        Request.bne -= BitReader.bas(3);
+        Request.Interval -= BitReader.bas(3);
 
-        Brimeto.GalneNix.Core.Log.Instance<ReceiverStartStep>(this).DebugFormat(ResourceText.bao(16354), Request.bne);
+        Brimeto.GalneNix.Core.Log.Instance<ReceiverStartStep>(this).DebugFormat(ResourceText.bao(16354), Request.Interval);
 
         // The frame handler is attached before polling begins so that an early reply is not lost.
         // Cancel detaches it again. Removal works with a fresh delegate because delegates to the
         // same method on the same target compare equal.
-        Owner.m.bno.bnf.bnc += new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<ReceivedData2>(HandleData);
 
-        if (Owner.m.bno.bnd)
+        if (Owner.Job.Request.IsEnabled)
         {
-            Owner.__n54f6c2c8befae0d0c8ac7725(BitReader.bas(36));
+            Owner.StartTimer(BitReader.bas(36));
         }
-        Owner.__n216a6bbd2653609466e44d1a();
+        Owner.RaiseTick();
     }
 
     public override void Cancel()
     {
-        Owner.__nc1f2b4b3c8d9f1c2cb5cc969();
-        Owner.m.bno.bnf.bnc -= new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.StopTimer();
+        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<ReceivedData2>(HandleData);
 
         Brimeto.GalneNix.Core.Log.Instance<ReceiverStartStep>(this).Debug(ResourceText.bao(15902));
     }
 
     private void HandleData(ReceivedData2 data)
     {
-        FrameId frameId = data.bgf;
+        FrameId frameId = data.Id;
 
         // A track frame only moves the sequence forward once a text frame has been kept. A track
         // frame that arrives first is dropped, and this step keeps waiting for both.
@@ -80,7 +80,7 @@ internal sealed class ReceiverStartStep : PollJob
 
             if (Text != null)
             {
-                Owner.__n42dc869db5c3559c5d8cc69d(new DeviceInfoStep(Text, track), Request);
+                Owner.Schedule(new DeviceInfoStep(Text, track), Request);
             }
 
             return;
@@ -197,10 +197,10 @@ internal sealed class DeviceInfoStep : PollJob
 
         // The handler is attached before the id is derived and sent, so replies to that send reach
         // HandleData.
-        Owner.m.bno.bnf.bnc += new ProtectedEventHandler<ReceivedData2>(HandleData);
-        if (Owner.m.bno.bnd)
+        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<ReceivedData2>(HandleData);
+        if (Owner.Job.Request.IsEnabled)
         {
-            Owner.__n54f6c2c8befae0d0c8ac7725(BitReader.bas(36));
+            Owner.StartTimer(BitReader.bas(36));
         }
 
         // The derived id may be empty when the text reply matches no known layout.
@@ -209,13 +209,13 @@ internal sealed class DeviceInfoStep : PollJob
         DeviceId = deviceInfo.DeviceID;
         ProductVersion = deviceInfo.ProductVersion;
 
-        Owner.__naa52cd823b66ae2f51565341(DeviceId);
+        Owner.RaiseError(DeviceId);
     }
 
     public override void Cancel()
     {
-        Owner.__nc1f2b4b3c8d9f1c2cb5cc969();
-        Owner.m.bno.bnf.bnc -= new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.StopTimer();
+        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<ReceivedData2>(HandleData);
 
         Brimeto.GalneNix.Core.Log.Instance<DeviceInfoStep>(this).Debug(ResourceText.bao(15938));
     }
@@ -230,7 +230,7 @@ internal sealed class DeviceInfoStep : PollJob
         int secondFlag = DeviceId.ToUpper().CompareTo(ResourceText.bao(15968)) == 0 ? BitReader.bas(3) : BitReader.bas(2);
         bool isSecondModel = (byte)secondFlag != 0;
 
-        FrameId frameId = data.bgf;
+        FrameId frameId = data.Id;
 
         // A zone list is stored and the step keeps waiting. Only a text frame finishes this step.
         if ((ushort)frameId == BitReader.bas(1))
@@ -248,7 +248,7 @@ internal sealed class DeviceInfoStep : PollJob
         // zone data.
         if (!isFirstModel && !isSecondModel)
         {
-            Owner.__n42dc869db5c3559c5d8cc69d(new ReceiverInfoStep(DeviceId, ProductVersion, Text, Track), Request);
+            Owner.Schedule(new ReceiverInfoStep(DeviceId, ProductVersion, Text, Track), Request);
             return;
         }
 
@@ -256,11 +256,11 @@ internal sealed class DeviceInfoStep : PollJob
         // whole sequence restarts from ReceiverStartStep, which uses up another retry.
         if (Zones != null)
         {
-            Owner.__n42dc869db5c3559c5d8cc69d(new ReceiverInfoStep(DeviceId, ProductVersion, Text, Track, Zones), Request);
+            Owner.Schedule(new ReceiverInfoStep(DeviceId, ProductVersion, Text, Track, Zones), Request);
             return;
         }
 
-        Owner.__n42dc869db5c3559c5d8cc69d(new ReceiverStartStep(), Request);
+        Owner.Schedule(new ReceiverStartStep(), Request);
     }
 }
 
@@ -415,7 +415,7 @@ internal sealed class ReceiverInfoStep : PollJob
         IPollOwner owner = Owner;
         // Polling is stopped before the results are built, in the same way as Cancel. No further
         // frames are expected after this step.
-        owner.__nc1f2b4b3c8d9f1c2cb5cc969();
+        owner.StopTimer();
 
         ReceiverInfo receiverInfo = new ReceiverInfo(DeviceInfoFactory.BuildDeviceInfo(Text));
         receiverInfo.ReceiverID = (ushort)BitReader.bas(37);
@@ -432,10 +432,10 @@ internal sealed class ReceiverInfoStep : PollJob
         capabilities.ConfigurationCapable = BitReader.bas(3) != 0;
         // CreateConnectedPort returns null for the Ddc mode and for any unlisted mode.
         // ConnectedPort and the port list below can therefore hold null.
-        capabilities.ConnectedPort = CreateConnectedPort((TrackMessage2.TrackMode)Track.Track.bhk);
+        capabilities.ConnectedPort = CreateConnectedPort((TrackMessage2.TrackMode)Track.Track.Kind);
 
         List<ReceiverPort> ports = new List<ReceiverPort>(BitReader.bas(16));
-        TrackMessage2.TrackMode mode = (TrackMessage2.TrackMode)Track.Track.bhk;
+        TrackMessage2.TrackMode mode = (TrackMessage2.TrackMode)Track.Track.Kind;
 
         // The connected port is placed in the slot that matches its mode, and the other slots get
         // fixed serial or USB ports. A mode outside these three cases leaves the list empty.
@@ -541,7 +541,7 @@ internal sealed class ReceiverInfoStep : PollJob
         capabilities.NMEAPortConfigCapable = BitReader.bas(3) != 0;
         capabilities.InstallOptionCapable = BitReader.bas(2) != 0;
 
-        Owner.__n02b12c6625d8eb937a299901(receiverInfo, capabilities);
+        Owner.RaiseReceiverInfoUpdated(receiverInfo, capabilities);
 
         Brimeto.GalneNix.Core.Log.Instance<ReceiverInfoStep>(this).Debug(ResourceText.bao(16023));
         Brimeto.GalneNix.Core.Log.Instance<ReceiverInfoStep>(this).Debug(ResourceText.bao(16051));
@@ -550,7 +550,7 @@ internal sealed class ReceiverInfoStep : PollJob
         Brimeto.GalneNix.Core.Log.Instance<ReceiverInfoStep>(this).DebugFormat(ResourceText.bao(15746), receiverInfo.Protocol);
 
         // Port modes other than these four log nothing here.
-        switch ((TrackMessage2.TrackMode)Track.Track.bhk)
+        switch ((TrackMessage2.TrackMode)Track.Track.Kind)
         {
             case TrackMessage2.TrackMode.Ddc:
                 Brimeto.GalneNix.Core.Log.Instance<ReceiverInfoStep>(this).Debug(ResourceText.bao(15798));
@@ -615,7 +615,7 @@ internal sealed class InitialStep : PollJob
         logger.Debug(ResourceText.bao(15209));
         Brimeto.GalneNix.Core.Log.Instance<InitialStep>(this).Debug(ResourceText.bao(15240));
 
-        Owner.__n42dc869db5c3559c5d8cc69d(new ReceiverStartStep(), Request);
+        Owner.Schedule(new ReceiverStartStep(), Request);
     }
 }
 
@@ -630,7 +630,7 @@ internal sealed class StopStep : PollJob
 
         logger.Debug(ResourceText.bao(15274));
 
-        Owner.__n8b9794607bbcacfe485db95b();
+        Owner.RaiseFinished();
 
         Brimeto.GalneNix.Core.Log.Instance<StopStep>(this).Debug(ResourceText.bao(15281));
     }
@@ -650,16 +650,16 @@ internal static class DeviceInfoFactory
         separators[BitReader.bas(2)] = (char)BitReader.bas(41);
         // This default split of the main text field is used for the version when there are too few
         // extension entries.
-        string[] parts = message.Block.bhr.Split(separators);
+        string[] parts = message.Block.Name.Split(separators);
 
-        ReadOnlyCollection<string> extensions = message.Block.bhu;
+        ReadOnlyCollection<string> extensions = message.Block.Tags;
 
         // With enough extension entries, the id comes from one extension field. That field is
         // split on two separators, and two of its pieces are joined with a fixed string and
         // upper-cased.
-        if (extensions != null && message.Block.bhu.Count >= BitReader.bas(23))
+        if (extensions != null && message.Block.Tags.Count >= BitReader.bas(23))
         {
-            string extension = message.Block.bhu[BitReader.bas(23)];
+            string extension = message.Block.Tags[BitReader.bas(23)];
 
             char[] fieldSeparators = new char[BitReader.bas(16)];
             fieldSeparators[BitReader.bas(2)] = (char)BitReader.bas(41);
@@ -676,7 +676,7 @@ internal static class DeviceInfoFactory
 
             char[] versionSeparators = new char[BitReader.bas(23)];
             versionSeparators[BitReader.bas(2)] = (char)BitReader.bas(41);
-            parts = message.Block.bhr.Split(versionSeparators);
+            parts = message.Block.Name.Split(versionSeparators);
 
             // When the two leading tokens of the main text field match fixed words (ignoring
             // case), the version is read from a later token. Otherwise the first token is used.

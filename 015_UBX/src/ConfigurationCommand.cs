@@ -66,7 +66,7 @@ internal sealed class ConfigurationCommand : OutgoingFrame
     /// <param name="frameData">Frame data</param>
     protected override void WritePayload(BitFrame frameData)
     {
-        frameData.__n5af0acca57065538ce20fc86();
+        frameData.WriteHeader();
         // The message identifier is split into two bytes, high part first.
         frameData.Add((Byte)(message >> BitReader.bas(25)));
         frameData.Add((Byte)(message & BitReader.bas(26)));

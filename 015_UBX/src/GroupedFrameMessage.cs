@@ -270,5 +270,8 @@ internal sealed class GroupedFrameMessage : FrameMessageBase
   {
     Disabled = 0,
     Enabled = 1,
+    // The names the epoch factory reads for the same values.
+    None = 0,
+    Differential = 1,
   }
 }

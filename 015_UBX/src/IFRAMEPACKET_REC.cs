@@ -293,7 +293,14 @@ internal sealed class ZoneListMessage : FrameMessageBase
         High = 3,
         Critical = 4,
         Extreme = 5,
-        Maximum = 6
+        Maximum = 6,
+        // The satellite system names the polling steps read for the same values.
+        Gps = 0,
+        Sbas = 1,
+        Galileo = 2,
+        BeiDou = 3,
+        Qzss = 5,
+        Glonass = 6
     }
 
     [Flags]
@@ -419,7 +426,12 @@ internal sealed class TrackMessage2 : FrameMessageBase
         Tracking = 1,
         Locked = 2,
         Searching = 3,
-        Fallback = 4
+        Fallback = 4,
+        // The port names the polling steps read for the same values.
+        Ddc = 0,
+        Uart1 = 1,
+        Uart2 = 2,
+        Usb = 3
     }
 
     [Flags]

@@ -25,7 +25,7 @@ internal sealed class InternetCorrectionsOutput : GNSSOutputBuilderBase, IDispos
     private const byte SYNCHRO_CHAR_1 = 5;
     private const byte SYNCHRO_CHAR_2 = 0xF0;
 
-    private const int UBX_PROTOCOL_DETECTION_TIME_MS = 5000;
+    internal const int UBX_PROTOCOL_DETECTION_TIME_MS = 5000;
 
     #endregion
 
@@ -245,7 +245,7 @@ internal sealed class InternetCorrectionsOutput : GNSSOutputBuilderBase, IDispos
 
     public void IgnoreMessage(ReceivedData2 message)
     {
-        _ = message.bgf;
+        _ = message.Id;
     }
 
     public void ForwardPositionSolution(IPositionSolution position)

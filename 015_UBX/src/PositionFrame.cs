@@ -272,6 +272,13 @@ internal sealed class PositionFrame : FrameMessageBase
         Float = 3,
         Dgps = 4,
         Manual = 5,
+        // The fix type names the epoch factory reads for the same values.
+        NoFix = 0,
+        DeadReckoningOnly = 1,
+        Fix2D = 2,
+        Fix3D = 3,
+        GnssDeadReckoning = 4,
+        TimeOnly = 5,
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                 return false;
             foreach (var point in trackFrame.Track.Points)
                 if ((point.Column & BitReader.bas(46)) == BitReader.bas(46) &&
-                    (positionFrame.Data.Flags & 2) == 2)
+                    (positionFrame.Data.Kind & 2) == 2)
                     return true;
             return false;
         }
@@ -108,7 +108,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 	{
         if (capabilities == null)
             return;
-		switch (receivedData.MessageID)
+		switch (receivedData.Id)
 		{
 		case FrameId.PositionFrame:
 			// A new PositionFrame closes the previous epoch. If anything was cached, or the
@@ -448,15 +448,15 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 	bool ProcessWeekTime()
 	{
 		if (positionFrame == null ||
-			(positionFrame.Data.Flags & 4) != 4 ||
-			(positionFrame.Data.Flags & BitReader.bas(25)) != BitReader.bas(25) ||
-			positionFrame.Data.FixType == 0)
+			(positionFrame.Data.Kind & 4) != 4 ||
+			(positionFrame.Data.Kind & BitReader.bas(25)) != BitReader.bas(25) ||
+			positionFrame.Data.Version == 0)
 		{
 			Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(13879));
 			return false;
 		}
 
-		if (positionFrame.Data.Week == -1 || positionFrame.Data.Week == 0)
+		if (positionFrame.Data.Offset == -1 || positionFrame.Data.Offset == 0)
 		{
 			Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(13946));
 			return false;
@@ -464,7 +464,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 
 		// The week is cast to ushort; that is safe here because the negative sentinel -1 was
 		// rejected above.
-		WeekTime wt = new WeekTime(new GPSDateTime((ushort) positionFrame.Data.Week, positionFrame.Data.TimeOfWeek, GetWeekNumber()));
+		WeekTime wt = new WeekTime(new GPSDateTime((ushort) positionFrame.Data.Offset, positionFrame.Data.Serial, GetWeekNumber()));
 		HandleWeekTime(wt);
 		return true;
 	}
@@ -561,7 +561,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
             return;
         // Maps the receiver fix type onto the solution modes listed here. Unknown values fall back
         // to None.
-        switch ((PositionFrame.PositionMode) positionFrame.Data.FixType)
+        switch ((PositionFrame.PositionMode) positionFrame.Data.Version)
         {
             case PositionFrame.PositionMode.NoFix:
                 ps.SolutionMode = PositionSolutionModeType.None;
@@ -589,7 +589,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
     {
         if (null == counterMessage)
             return;
-        ps.Clock = new Clock(counterMessage.Record.ClockBias, counterMessage.Record.ClockDrift);
+        ps.Clock = new Clock(counterMessage.Record.Delta, counterMessage.Record.Baseline);
     }
 
     void ProcessWeekNumberAndTimeOfWeek(PositionSolution ps)
@@ -597,13 +597,13 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
         if (null == positionMessage)
             return;
 
-        if ((positionFrame.Data.Flags & 4) == 4 &&
+        if ((positionFrame.Data.Kind & 4) == 4 &&
             receiverStateData.WeekTime != null)
         {
             // The week comes from the WeekTime stored at the start of this epoch, and the time of
             // week from PositionMessage. Nothing is set when the PositionFrame time-valid flag is
             // clear.
-            ps.WeekTime = new GPSDateTime(receiverStateData.WeekTime.DateTime.Week, positionMessage.Position.TimeOfWeek);
+            ps.WeekTime = new GPSDateTime(receiverStateData.WeekTime.DateTime.Week, positionMessage.Position.Sequence);
         }
     }
 
@@ -628,10 +628,10 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
         DOPInfo dop = new DOPInfo();
         // DOP values arrive as scaled integers and are divided by the same scale used for
         // velocity.
-        dop.PDOP = (double) countersMessage.Counters.PDOP / BitReader.bav(3);
-        dop.TDOP = (double) countersMessage.Counters.TDOP / BitReader.bav(3);
-        dop.VDOP = (double) countersMessage.Counters.VDOP / BitReader.bav(3);
-        dop.HDOP = (double) countersMessage.Counters.HDOP / BitReader.bav(3);
+        dop.PDOP = (double) countersMessage.Counters.Offset / BitReader.bav(3);
+        dop.TDOP = (double) countersMessage.Counters.Scale / BitReader.bav(3);
+        dop.VDOP = (double) countersMessage.Counters.Bias / BitReader.bav(3);
+        dop.HDOP = (double) countersMessage.Counters.Limit / BitReader.bav(3);
         ps.DOPInfo = dop;
     }
 
@@ -641,7 +641,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
             return;
         double latitude = ((double) positionMessage.Position.Latitude / BitReader.bav(4)) * BitReader.bav(2),
             longitude = ((double) positionMessage.Position.Longitude / BitReader.bav(4)) * BitReader.bav(2),
-            height = (double) positionMessage.Position.Height / BitReader.bav(5);
+            height = (double) positionMessage.Position.Altitude / BitReader.bav(5);
         ps.Position = new Position3D(latitude, longitude, height, true);
     }
 
@@ -649,9 +649,9 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
     {
         if (null == channelReport)
             return;
-        double nVel = (double) channelReport.Data.VelocityNorth / BitReader.bav(3);
-        double eVel = (double) channelReport.Data.VelocityEast / BitReader.bav(3);
-        double vVel = (double) channelReport.Data.VelocityDown / BitReader.bav(3);
+        double nVel = (double) channelReport.Data.Start / BitReader.bav(3);
+        double eVel = (double) channelReport.Data.Stop / BitReader.bav(3);
+        double vVel = (double) channelReport.Data.Step / BitReader.bav(3);
 
         // The 2D axis holds horizontal speed and vertical velocity. For example, north 3 and east
         // 4 give a horizontal speed of 5.
@@ -667,7 +667,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
     {
         if (null == positionMessage)
             return;
-        ps.RawCEA = new Axis2D(positionMessage.Position.HorizontalAccuracy / BitReader.bav(6), positionMessage.Position.VerticalAccuracy / BitReader.bav(6));
+        ps.RawCEA = new Axis2D(positionMessage.Position.Status / BitReader.bav(6), positionMessage.Position.Quality / BitReader.bav(6));
         ps.CEA = AdjustAccuracyByReceiver(ps.RawCEA, ps);
     }
 
@@ -743,7 +743,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
             return;
         }
 
-        if ((positionFrame.Data.Flags & 2) != 2)
+        if ((positionFrame.Data.Kind & 2) != 2)
         {
             ps.Augmentation = new Augmentation(SolutionType.Stand_Alone, EngineType.NoAugmentation,
                 SourceType.NotDefined, OccupationType.Unknown, FrequencyType.Unknown, NetworkType.None, RTXType.None);
@@ -879,9 +879,9 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
     /// </summary>
     byte GetWeekNumber()
     {
-        if (statusReport != null && ((statusReport.Data.Valid & 4) == 4))
+        if (statusReport != null && ((statusReport.Data.Level & 4) == 4))
         {
-            return statusReport.Data.WeekNumber;
+            return statusReport.Data.Mode;
         }
         return (byte) BitReader.bas(48);
     }

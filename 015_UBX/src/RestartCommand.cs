@@ -19,7 +19,7 @@ internal sealed class RestartCommand : OutgoingFrame
     protected override void WritePayload(BitFrame frameData)
     {
         // No payload is written: the frame is started and completed right away.
-        frameData.__n5af0acca57065538ce20fc86();
+        frameData.WriteHeader();
         frameData.Complete();
     }
 

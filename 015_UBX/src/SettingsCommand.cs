@@ -56,7 +56,7 @@ internal sealed class SettingsCommand : OutgoingFrame
     /// <param name="frameData">Frame data</param>
     protected override void WritePayload(BitFrame frameData)
     {
-        frameData.__n5af0acca57065538ce20fc86();
+        frameData.WriteHeader();
         if (!poll)
         {
             // The mask is written first, followed by fixed-layout fields. Each optional value is

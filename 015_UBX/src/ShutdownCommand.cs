@@ -19,7 +19,7 @@ internal sealed class ShutdownCommand : OutgoingFrame
     protected override void WritePayload(BitFrame frameData)
     {
         // Empty payload, just like RestartCommand; only the header code differs.
-        frameData.__n5af0acca57065538ce20fc86();
+        frameData.WriteHeader();
         frameData.Complete();
     }
 

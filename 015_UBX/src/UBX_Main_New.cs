@@ -30,7 +30,7 @@ internal sealed class ExtendedHeaderWriter :
 
     protected override void WritePayload (BitFrame frame)
     {
-        frame.__n5af0acca57065538ce20fc86 ();
+        frame.WriteHeader ();
 
         if (!skipPayload)
         {
@@ -165,7 +165,7 @@ internal sealed class PayloadWriter :
 
     protected override void WritePayload (BitFrame frame)
     {
-        frame.__n5af0acca57065538ce20fc86 ();
+        frame.WriteHeader ();
 
         // Unknown and Header kinds write nothing between the start call and Complete.
         switch (kind)
@@ -280,7 +280,7 @@ internal sealed class SimpleFrameWriter :
 
     protected override void WritePayload (BitFrame frame)
     {
-        frame.__n5af0acca57065538ce20fc86 ();
+        frame.WriteHeader ();
 
         FrameAccessor.Add (frame, (byte) BitReader.bas (2));
         FrameAccessor.Add (frame, (byte) BitReader.bas (2));
@@ -319,7 +319,7 @@ internal sealed class CompleteOnlyWriter :
     /// </summary>
     protected override void WritePayload (BitFrame frame)
     {
-        frame.__n5af0acca57065538ce20fc86 ();
+        frame.WriteHeader ();
         frame.Complete ();
     }
 }
