@@ -113,19 +113,20 @@ namespace GNSSDirect.Tests.UBX
         {
             var host = new ubx::PollingHost();
             int started = 0;
-            int completed = 0;
             host.Started += () => started++;
-            host.Completed += () => completed++;
 
             // The host starts a poller on the first step; with no timer the step polls once.
             host.Start(false);
             Assert.Equal(1, started);
 
+            // With its budget spent the step polls no more and ends the run through StopStep.
             var poller = new ubx::Poller();
-            poller.Finished += host.RaiseCompleted;
+            int finished = 0;
+            poller.Tick += () => started++;
+            poller.Finished += () => finished++;
             poller.Schedule(new ubx::ReceiverStartStep(), new ubx::PollRequest(false) { Owner = host, Interval = 0 });
             Assert.Equal(1, started);
-            Assert.Equal(1, completed);
+            Assert.Equal(1, finished);
         }
     }
 }
