@@ -190,9 +190,9 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
             // and Index is then left unchanged.
             Array.Copy(this.Store, this.Index, valueBytes, 0, length);
 
-            // Bytes are reversed when the frame order equals the system order, so callers of the
-            // typed readers get the opposite order from the stored one.
-            if (ByteOrdering.SystemOrder == this.ByteOrder)
+            // Bytes are reversed when the frame order differs from the system order, so callers of
+            // the typed readers get values in the system's order.
+            if (ByteOrdering.SystemOrder != this.ByteOrder)
             {
                 Array.Reverse(valueBytes);
             }
@@ -211,7 +211,7 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
             if (reverse)
             {
                 // A second reversal on top of the byte-order one, so reverse=true undoes it when
-                // orders match.
+                // orders differ.
                 Array.Reverse(valueBytes);
             }
 

@@ -14,6 +14,9 @@ namespace GNSSDirect.Tests.DeviceSystem
         // byte it takes, also for the byte that completes it.
         internal sealed class LineFrame : FrameReceivedDataBase
         {
+            public LineFrame() { }
+            public LineFrame(ByteOrderType order, params byte[] bytes) : base(order) { Add(bytes, 0, bytes.Length); Index = 0; }
+
             public override FrameReceivedState Build(byte data)
             {
                 Add(data);
@@ -65,6 +68,14 @@ namespace GNSSDirect.Tests.DeviceSystem
 
             Assert.Equal(new[] { "ID:SIM-1\n", "ID:SIM-2\n" }, lines);
             Assert.Equal(0, unknown);
+        }
+    
+        [Fact]
+        public void TypedReadersReturnValuesInTheFrameByteOrder()
+        {
+            Assert.Equal(0x1234, new LineFrame(ByteOrderType.LittleEndian, 0x34, 0x12).GetUInt16Value());
+            Assert.Equal(0x1234, new LineFrame(ByteOrderType.BigEndian, 0x12, 0x34).GetUInt16Value());
+            Assert.Equal(0x3412, new LineFrame(ByteOrderType.BigEndian, 0x12, 0x34).GetUInt16Value(true));
         }
     }
 }
