@@ -14,6 +14,7 @@ using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 using Brimeto.GalneNix.Data.XBO;
+using UserPermissionRequest = Brimeto.GNSSDirect.Server.v1.UserPermissionRequest;
 
 namespace Brimeto.GNSSDirect.Server.v2
 {

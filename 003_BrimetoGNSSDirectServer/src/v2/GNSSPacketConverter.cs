@@ -18,6 +18,7 @@ using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData.Types;
+using UserPermissionRequest = Brimeto.GNSSDirect.Server.v1.UserPermissionRequest;
 
 namespace Brimeto.GNSSDirect.Server.v2
 {

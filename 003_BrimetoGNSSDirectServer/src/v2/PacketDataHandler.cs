@@ -8,6 +8,7 @@ using Brimeto.GalneNix.GNSS.System.GNSS.ReceivedData.Status;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
+using UserPermissionRequest = Brimeto.GNSSDirect.Server.v1.UserPermissionRequest;
 
 namespace Brimeto.GNSSDirect.Server.v2
 {
