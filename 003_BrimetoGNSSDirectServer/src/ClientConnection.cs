@@ -212,7 +212,7 @@ namespace Brimeto.GNSSDirect.Server
             {
                 Log.Instance<ClientConnection>(this).Trace($"#{this.ConnectionID}");
 
-                IConnection c;
+                IConnection c = null;
                 var wasLocked = false;
                 object syncLock = this.syncRoot;
 
@@ -279,21 +279,6 @@ namespace Brimeto.GNSSDirect.Server
                     PacketFramer pF = this.packetFramer;
                     this.packetFramer = null;
                     pF = Helpers.Dispose(pF);
-
-                    try
-                    {
-                        if (c != null)
-                        {
-                            c.Close();
-                            c = null;
-                            // Published only when this call actually closed a connection.
-                            ConnectionClosed.Publish(this);
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Instance<ClientConnection>(this).ErrorFormat("#{0} - " + ex.Message, this.ConnectionID, ex);
-                    }
                 }
                 finally
                 {
@@ -301,6 +286,23 @@ namespace Brimeto.GNSSDirect.Server
                     {
                         System.Threading.Monitor.Exit(syncLock);
                     }
+                }
+
+                // Closed after syncRoot is released: Close waits for the reader thread, whose
+                // end-of-connection handler may be waiting for syncRoot in CloseClient.
+                try
+                {
+                    if (c != null)
+                    {
+                        c.Close();
+                        c = null;
+                        // Published only when this call actually closed a connection.
+                        ConnectionClosed.Publish(this);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Instance<ClientConnection>(this).ErrorFormat("#{0} - " + ex.Message, this.ConnectionID, ex);
                 }
             }
             catch (Exception ex)
