@@ -249,6 +249,7 @@ namespace Brimeto.Empower.Manager
             // Clearing the static makes the next Instance access build a fresh object with new
             // handles.
             instance = null;
+            GC.SuppressFinalize(this);
         }
 
         /// <summary>
