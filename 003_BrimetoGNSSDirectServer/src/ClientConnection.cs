@@ -229,8 +229,8 @@ namespace Brimeto.GNSSDirect.Server
                     try
                     {
                         // StopCloseClientTimer takes syncRootCloseTimer while syncRoot is held.
-                        // CloseClientExpired takes the two locks in the opposite order before it
-                        // calls CloseClient.
+                        // CloseClientExpired releases syncRootCloseTimer before it calls
+                        // CloseClient.
                         this.StopClientTimer();
                         this.StopCloseClientTimer();
 
@@ -340,6 +340,7 @@ namespace Brimeto.GNSSDirect.Server
                 Log.Instance<ClientConnection>(this).Trace($"#{this.ConnectionID} - Client Timer expired");
 
                 var wasLocked = false;
+                var closeClient = false;
                 object syncLock = this.syncRootCloseTimer;
 
                 try
@@ -354,9 +355,9 @@ namespace Brimeto.GNSSDirect.Server
                         return;
                     }
 
-                    // The timer is stopped before CloseClient runs. The nested
-                    // StopCloseClientTimer inside it then finds null; the Monitor is reentrant, so
-                    // this does not deadlock.
+                    // The timer is stopped before CloseClient runs. CloseClient is called only
+                    // after syncRootCloseTimer is released, so the locks are never taken in
+                    // opposite order.
                     this.StopCloseClientTimer();
 
                     if (this.Connection == null)
@@ -367,7 +368,7 @@ namespace Brimeto.GNSSDirect.Server
                     // No ping response received in time, hence closing the client.
                     Log.Instance<ClientConnection>(this).ErrorFormat("#{0} - No ping response received, closing client", this.ConnectionID);
 
-                    this.CloseClient();
+                    closeClient = true;
                 }
                 finally
                 {
@@ -375,6 +376,11 @@ namespace Brimeto.GNSSDirect.Server
                     {
                         System.Threading.Monitor.Exit(syncLock);
                     }
+                }
+
+                if (closeClient == true)
+                {
+                    this.CloseClient();
                 }
             }
 
