@@ -321,6 +321,7 @@ namespace Brimeto.GNSSDirect.Server
             }
             else
             {
+                this.m_ShutdownInProgress = ServerShutdownReason.ByError;
                 Log.Instance<NetworkClientConnectionManager>(this).Info("TcpListener Error occured.");
             }
 
@@ -431,8 +432,13 @@ namespace Brimeto.GNSSDirect.Server
                 EventWaitHandle eventClientDisconnected = this.m_eventClientDisconnected;
                 if (eventClientDisconnected != null)
                 {
-                    // This blocks with no timeout until a client disconnects.
-                    this.m_eventClientDisconnected.WaitOne();
+                    // This blocks with no timeout until a client disconnects or the server is
+                    // interrupted.
+                    EventWaitHandle interruptEvent = this.m_InterruptEvent;
+                    if (interruptEvent == null || WaitHandle.WaitAny(new WaitHandle[] { eventClientDisconnected, interruptEvent }) != 0)
+                    {
+                        return false;
+                    }
                     Log.Instance<NetworkClientConnectionManager>(this).Info("WaitOne completed - end");
                     return true;
                 }
