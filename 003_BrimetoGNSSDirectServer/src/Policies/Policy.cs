@@ -78,7 +78,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 				}
 				// The last holder has let go, so disarm the timeout before applying. Otherwise it
 				// could fire and release a change that no longer exists.
-				this._HoldingApplicationsCheck.Change(-1, -1);
+				this._HoldingApplicationsCheck?.Change(-1, -1);
 				this.ApplyChange.Publish(this._HeldRequest.Target);
 				this.Changed.Publish(this._HeldRequest);
 				this._HeldRequest = null;
@@ -102,7 +102,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 				// ProcessRequest and the timer callback from denying it.
 				this._ExpiredRequestLogged = true;
 				this._Stopwatch.Stop();
-				this._HoldingApplicationsCheck.Change(-1, -1);
+				this._HoldingApplicationsCheck?.Change(-1, -1);
 				Log.Instance(this).DebugFormat(Resources.RequestPresentedToUser, this._Stopwatch.ElapsedMilliseconds, this._QueuedRequest.Requester);
 				return this._QueuedRequest;
 			}
@@ -148,7 +148,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 					this.ChangeHeld.Publish(request);
 					// The timer fires after 2000 ms, and the callback then force-releases every
 					// remaining holder.
-					this._HoldingApplicationsCheck.Change((long)ProcessingDeadline.TotalMilliseconds, -1L);
+					this._HoldingApplicationsCheck?.Change((long)ProcessingDeadline.TotalMilliseconds, -1L);
 				}
 			}
 		}
@@ -235,7 +235,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 					Log.Instance(this).DebugFormat(Resources.ProcessingRequestFromApplication, request.Requester.AuthorizationInfo.AppName, request.Identifier.ToString());
 					this._Stopwatch.Start();
 					this.UserPermissionRequired.Publish(this._QueuedRequest);
-					this._HoldingApplicationsCheck.Change((long)WaitForHeldRequests.TotalMilliseconds, -1L);
+					this._HoldingApplicationsCheck?.Change((long)WaitForHeldRequests.TotalMilliseconds, -1L);
 				}
 			}
 		}
@@ -339,12 +339,15 @@ namespace Brimeto.GNSSDirect.Server.Policies
 				{
 					this._QueuedRequest = null;
 				}
-				if (this._HoldingApplicationsCheck != null)
+				lock (this._SyncRoot)
 				{
-					// Does not wait for a callback that is already running. That callback may
-					// still take the lock and run after disposal.
-					this._HoldingApplicationsCheck.Dispose();
-					this._HoldingApplicationsCheck = null;
+					if (this._HoldingApplicationsCheck != null)
+					{
+						// Does not wait for a callback that is already running. That callback may
+						// still take the lock and run after disposal.
+						this._HoldingApplicationsCheck.Dispose();
+						this._HoldingApplicationsCheck = null;
+					}
 				}
 			}
 		}
