@@ -100,7 +100,7 @@ namespace Brimeto.GNSSDirect.Server
             // registration.
             if (m_shareableEngine != null)
             {
-                OnConnectFailed(UriConnectFailedReason.Inaccessible);
+                base.OnConnectFailed(UriConnectFailedReason.Inaccessible);
                 return;
             }
 
