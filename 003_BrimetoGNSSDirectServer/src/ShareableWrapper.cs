@@ -228,8 +228,9 @@ namespace Brimeto.GNSSDirect.Server
             lock (_clientsLockObject)
             {
                 connecting = true;
-                // The first client to register creates the engine and subscribes to its events.
-                // Every later client only pushes its URI parameters into the existing engine.
+                // The first client to register, or any client while no engine exists, creates the
+                // engine and subscribes to its events. Other clients only push their URI parameters
+                // into the existing engine.
                 if (_clients.Count == 0)
                 {
                     connecting = false;
@@ -244,7 +245,7 @@ namespace Brimeto.GNSSDirect.Server
                 _clients.Add(gnssEngineClient, gnssEngineClient);
                 ClientCount = _clients.Count;
 
-                if (connecting == false)
+                if (connecting == false || _gnssEngine == null)
                 {
                     FriendlyName = _connectionFactory.FriendlyName(uriParameters);
                     _gnssEngine = _gnssEngineFactory.Create(uriParameters);
@@ -768,11 +769,16 @@ namespace Brimeto.GNSSDirect.Server
 
                 // Only a second or later registered client waits here, in 5-second slices, until
                 // the first client's connection attempt succeeds. The event is never signalled, so
-                // each WaitOne simply times out and IsConnected is checked again. If the first
-                // connection never succeeds, this loop does not exit while more than one client is
-                // registered.
-                while (_clients.Count > 1 && !IsConnected)
+                // each WaitOne simply times out and IsConnected is checked again. The wait ends
+                // early once a failed attempt has released the engine or the connection.
+                while (_clients.Count > 1 && _gnssEngine != null && _connection != null && !IsConnected)
                     connected.WaitOne(5000);
+
+                if (_gnssEngine == null)
+                {
+                    Log.Instance<ShareableWrapper>(this).ErrorFormat("Gnss Engine Client {0} has no receiver engine for {1}.  Connection failed.", cid, FriendlyName);
+                    return;
+                }
 
                 if (IsConnected)
                 {
