@@ -37,11 +37,10 @@ namespace Brimeto.GNSSDirect.Server
                     factory = Activator.CreateInstance(xtype) as IShareableWrapperFactory;
                     _factories.Add(factory);
 
-                    // On the first call, factories are created and tried one at a time, and the
-                    // search stops at the first that returns a wrapper.
-                    retVal = factory.Create(connectionFactory, gnssEngineFactory, sharingPermitted, configurationPolicy, operationPolicy);
-                    if (retVal != null)
-                        break;
+                    // On the first call, all factories are created and cached, and they are tried
+                    // in order until one returns a wrapper.
+                    if (retVal == null)
+                        retVal = factory.Create(connectionFactory, gnssEngineFactory, sharingPermitted, configurationPolicy, operationPolicy);
                 }
             }
             else
