@@ -1233,6 +1233,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 							StreamAccessor.Write(stream, (byte)WireUriConnectFailedReason.BadUri);
 							break;
 						case UriConnectFailedReason.NotAuthorized:
+							StreamAccessor.Write(stream, (byte)WireUriConnectFailedReason.Unknown);
 							break;
 						default:
 							// Unrecognised reasons are sent as Unknown.
