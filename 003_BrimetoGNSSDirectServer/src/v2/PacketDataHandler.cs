@@ -88,6 +88,9 @@ namespace Brimeto.GNSSDirect.Server.v2
             // exists until authorization succeeds.
             OnAuthorizationRequest( m_systemPacketConverter.ToAuthorizationRequest( packetData ) );
             break;
+          case SystemPacketID.RequestClientClose:
+            OnPacketRevceived( systemPacketID );
+            break;
           // A None packet carries nothing and is dropped without a reply.
           case SystemPacketID.None:
             break;
