@@ -135,9 +135,10 @@ namespace Brimeto.GNSSDirect.Server.v2
                     // Stored so later incoming NMEA requests can resolve wire port types back to
                     // these ports.
                     rCaps = dataObject.Capabilities;
-                    // The count covers every port, but ports that fail to map write nothing, so
-                    // the count can exceed the entries that follow it.
-                    StreamAccessor.Write(stream, (byte)dataObject.Capabilities.ReceiverPorts.Count);
+                    // The count covers only the ports that map; ports that fail to map write
+                    // nothing and are not counted.
+                    byte mappedCount = 0;
+                    MemoryStream portStream = new MemoryStream();
 
                     WireConnectionType type = 0;
 
@@ -148,10 +149,13 @@ namespace Brimeto.GNSSDirect.Server.v2
                         // meaningful only when this returns true.
                         if (MapConnectionType(rp, out type, out portType))
                         {
-                            StreamAccessor.Write(stream, (byte)type);
-                            StreamAccessor.Write(stream, (uint)portType);
+                            StreamAccessor.Write(portStream, (byte)type);
+                            StreamAccessor.Write(portStream, (uint)portType);
+                            mappedCount++;
                         }
                     }
+                    StreamAccessor.Write(stream, mappedCount);
+                    portStream.WriteTo(stream);
                     StreamAccessor.Write(stream, dataObject.Capabilities.NMEAPortConfigCapable);
                     return ToPacket(GNSSPacketID.Connected, stream.ToArray());
                 }
