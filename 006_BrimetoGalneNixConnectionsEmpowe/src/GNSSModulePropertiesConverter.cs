@@ -56,13 +56,12 @@ namespace Brimeto.GalneNix.Connections.Empower
 			{
 			    int.TryParse(prop.Value, out count);
 
-			    // Only two Resource slots are created whatever the count, so API numbers above 2
-			    // cannot be stored; a count of 5 still gives two slots.
+			    // One Resource slot is created for each API in the count.
 			    if(count > 0)
 			    {
 				resources = new List<GNSSModuleProperties.Resource>(count);
-				resources.Add(new GNSSModuleProperties.Resource());
-				resources.Add(new GNSSModuleProperties.Resource());
+				for(int i = 0; i < count; i++)
+				    resources.Add(new GNSSModuleProperties.Resource());
 			    }
 			}
 			break;
@@ -76,9 +75,8 @@ namespace Brimeto.GalneNix.Connections.Empower
 
 	    if(modulePropeties != null)
 	    {
-		// If no positive count was read, resources is null and the ReadOnlyCollection constructor
-		// throws ArgumentNullException.
-		modulePropeties.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources);
+		// If no positive count was read, resources is null and an empty collection is used.
+		modulePropeties.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources ?? new List<GNSSModuleProperties.Resource>());
 	    }
 
             return modulePropeties;
