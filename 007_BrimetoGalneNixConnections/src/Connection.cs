@@ -571,6 +571,7 @@ namespace Brimeto.GalneNix.Connections
 		protected virtual void OnSendData(Transaction transaction)
 		{
 			EventWaitHandle eventWaitHandle = sendWaitEvent;
+			eventWaitHandle?.Reset();
 			try
 			{
 				// Each step is a data block plus a delay in milliseconds. After the block is
