@@ -68,7 +68,7 @@ namespace Brimeto.GalneNix.Connections.Network.HTTP
             this.endOfThread = new ManualResetEvent(false);
             this.sleepWait = new AutoResetEvent(false);
             this.uri = uri;
-            this.CanSendData = true;
+            this.CanSendData = false;
             // Base settings value of 1000 ms, per the inline note.
             this.settings = new ConnectionSettings(1000);//default 1 second
             this.ConnectionStatus = new ConnectionStatus();
@@ -361,6 +361,10 @@ namespace Brimeto.GalneNix.Connections.Network.HTTP
                         {
                             this.CheckIdle(this.ConnectionStatus, idleTimer);
                             this.SleepWaitEvent.WaitOne(10, false);
+                        }
+                        else
+                        {
+                            break;
                         }
                         // Start resumes without clearing, so idle time adds up across consecutive
                         // empty reads and is cleared only when data arrives.
