@@ -150,7 +150,7 @@ namespace Brimeto.GalneNix.Connections.Network
                 }
 
                 // Update the host name with the IPAddress converted for all further references.
-                identifierSchemeString = this.DefaultScheme + @"://" + hostAddress.ToString();
+                identifierSchemeString = this.DefaultScheme + @"://" + (hostAddress.AddressFamily == System.Net.Sockets.AddressFamily.InterNetworkV6 ? "[" + hostAddress.ToString() + "]" : hostAddress.ToString());
 
                 // With an empty value no port segment is added, and the Uri falls back to the
                 // scheme's default port.
