@@ -48,7 +48,7 @@ namespace Brimeto.GalneNix.Connections.Replay
 
             // FileMode.Open throws if the file is missing; the stream is handed over with the true
             // flag.
-            FileStream fs = File.Open(path, FileMode.Open);
+            FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             return new GNSSReplayConnection((Stream)fs, true);
         }
 
@@ -73,7 +73,7 @@ namespace Brimeto.GalneNix.Connections.Replay
                 path = path.Substring(3);
             }
 
-            FileStream fs = File.Open(path, FileMode.Open);
+            FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             return new GNSSReplayConnection((Stream)fs, true);
         }
 
