@@ -63,6 +63,8 @@ namespace Brimeto.GalneNix.Connections.Serial
             if (!wasOpen)
             {
                 SerialPort sp = SerialPort;
+                sp.BaudRate = _settings.BaudRate;
+                sp.Parity = _settings.Parity;
                 sp.Open();
             }
             if (!SerialPort.IsOpen)
@@ -86,9 +88,8 @@ namespace Brimeto.GalneNix.Connections.Serial
                 SerialPort sp = SerialPort;
                 while (sp != null)
                 {
-                    // A closed port is left untouched; Open reads the new values only from the
-                    // SerialPort, so a settings change made while closed reaches the port only
-                    // through SerialConnectionSettings.
+                    // A closed port is left untouched; Open applies the stored settings to the
+                    // port before opening it.
                     if (sp.IsOpen)
                     {
                         sp.BaudRate = settings.BaudRate;
@@ -201,10 +202,25 @@ namespace Brimeto.GalneNix.Connections.Serial
                 portName =uriParameters["port"];
             else
                 throw new UriFormatException("Does not fall to the level of a UriFormatException which is the defined exception for this procedure.s");
-            SerialPort sp = new SerialPort(portName, 9600);
-            // Every connection is built at 9600 baud, no parity and an idle timeout of 0, which
-            // disables idle reporting, whatever baud or parity values the parameters carry.
-            SerialConnectionSettings scs = new SerialConnectionSettings(9600, System.IO.Ports.Parity.None, 0);
+            int baud;
+            if (!uriParameters.ContainsKey("baud") || !int.TryParse(uriParameters["baud"], out baud))
+                baud = 9600;
+            Parity parity = Parity.None;
+            string parityText;
+            if (uriParameters.TryGetValue("parity", out parityText) && !string.IsNullOrEmpty(parityText))
+            {
+                switch (char.ToLowerInvariant(parityText[0]))
+                {
+                    case 'e': parity = Parity.Even; break;
+                    case 'o': parity = Parity.Odd; break;
+                    case 'm': parity = Parity.Mark; break;
+                    case 's': parity = Parity.Space; break;
+                }
+            }
+            SerialPort sp = new SerialPort(portName, baud);
+            // Baud and parity come from the parameters, defaulting to 9600 and no parity; the idle
+            // timeout of 0 disables idle reporting.
+            SerialConnectionSettings scs = new SerialConnectionSettings(baud, parity, 0);
             return new SerialConnection(sp, scs);
         }
         #endregion
