@@ -96,10 +96,16 @@ namespace Brimeto.GalneNix.Connections.Serial
                                 {
                                     string controlSet = subKeyNames[i];
                                     cUIDFriendlyName = string.Format(@"HKEY_LOCAL_MACHINE\SYSTEM\{1}\Enum\BTHENUM\{2}\{0}_{3}\Device Parameters", addr, controlSet, dev_id, enum_uid);
-                                    nameBytes = (byte[])Registry.GetValue(cUIDFriendlyName, "FriendlyName", null);
+                                    object friendlyValue = Registry.GetValue(cUIDFriendlyName, "FriendlyName", null);
+                                    nameBytes = friendlyValue as byte[];
                                     if (null != nameBytes)
                                     {
                                         cPortFriendlyName = Encoding.UTF8.GetString(nameBytes).TrimEnd(new char[] { '\0' });
+                                        break;
+                                    }
+                                    if (friendlyValue is string)
+                                    {
+                                        cPortFriendlyName = ((string)friendlyValue).TrimEnd(new char[] { '\0' });
                                         break;
                                     }
                                 }
