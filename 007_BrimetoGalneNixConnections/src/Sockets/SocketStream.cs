@@ -374,7 +374,10 @@ namespace Brimeto.GalneNix.Connections.Sockets
                         {
                             this.Socket = socket;
                         }
-                        return;
+                        if (this.Socket != null)
+                        {
+                            return;
+                        }
                     }
                     else
                     {
@@ -468,6 +471,7 @@ namespace Brimeto.GalneNix.Connections.Sockets
                     socket = null;
                     break_while = true;
                     Log.Instance<SocketStream>(this).Error(ex.Message, ex);
+                    break;
                 }
                 if (readLength > 0)
                 {
@@ -544,12 +548,16 @@ namespace Brimeto.GalneNix.Connections.Sockets
                 return;
             }
             Byte[] buffer = this.asyncReadBuffer;
-            if (readLength > 0)
+            if (readLength > 0 && buffer != null)
             {
                 lock (this.thisStreamLockSync)
                 {
+                    if (this.internalStream == null)
+                    {
+                        return;
+                    }
                     this.internalStream.Seek(0, SeekOrigin.End);
-                    this.internalStream.Write(this.asyncReadBuffer, 0, readLength);
+                    this.internalStream.Write(buffer, 0, readLength);
                 }
                 // A first buffer sized by Read's count, say 16 bytes, is replaced by a 2048-byte
                 // buffer after the first data arrives. It never shrinks.
