@@ -19,26 +19,25 @@ namespace Brimeto.GalneNix.Core
         /// <returns>true if the end of the <paramref name="data"/> array has been reached, false otherwise.</returns>
         public static Boolean IsEndOfData(Byte[] data, Int32 index)
         {
-            // The length is one byte, so for any index this returns true once index >= data.Length
-            // - 1.
+            // The length is one byte, so for any index this returns true once index >= data.Length.
             return IsEndOfData(data, index, sizeof(Byte));
         }
 
         /// <summary>
-        /// Check whether there are more than <paramref name="length"/> bytes left in the
+        /// Check whether there are at least <paramref name="length"/> bytes left in the
         /// byte arrray <paramref name="data"/> at <paramref name="index"/>.
         /// </summary>
         /// <param name="data">The array of bytes to look into.</param>
         /// <param name="index">The index to check if it is near the end of the <paramref name="data"/> array.</param>
         /// <param name="length">The number of bytes that are required in the array.</param>
-        /// <returns>false if there are more than <paramref name="length"/> bytes at
+        /// <returns>false if there are at least <paramref name="length"/> bytes at
         /// <paramref name="index"/> in the <paramref name="data"/> array, true otherwise.</returns>
         public static Boolean IsEndOfData(Byte[] data, Int32 index, Int32 length)
         {
-            // This is stricter than a plain bounds test. For a 4-byte array, index 2 with length 1
-            // gives 3 <= 3, which is false, so it is not at the end; index 3 with length 1 returns
-            // true even though data[3] exists.
-            return ((index + length <= data.Length - 1) ? false : true);
+            // This is a plain bounds test. For a 4-byte array, index 3 with length 1 gives
+            // 4 <= 4, which is false, so it is not at the end; index 4 with length 1 returns
+            // true because data[4] does not exist.
+            return ((index + length <= data.Length) ? false : true);
         }
 
 
