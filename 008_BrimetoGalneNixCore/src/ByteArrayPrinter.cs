@@ -25,8 +25,8 @@ namespace Brimeto.GalneNix.Core
             StringBuilder sbAscii = new StringBuilder(bytes.Length * 6);
 
             // Each byte gives two characters in the text row plus two spaces of padding. The hex
-            // row holds the byte value without zero padding followed by two spaces, so byte 0x0A
-            // gives "A  ".
+            // row holds the byte value as two hex digits followed by two spaces, so byte 0x0A
+            // gives "0A  ".
             for (int i = 0; i < bytes.Length; i += 0x1)
             {
 
@@ -56,7 +56,7 @@ namespace Brimeto.GalneNix.Core
 
                 // Dissect byte as hex for the 'ASCII dump'
                 byte b = bytes[i];
-                sbAscii.AppendFormat(CultureInfo.InvariantCulture, @"{0:X}  ", b);
+                sbAscii.AppendFormat(CultureInfo.InvariantCulture, @"{0:X2}  ", b);
             }
             // Retrim those two annoying characters...
             if (bytes.Any())
