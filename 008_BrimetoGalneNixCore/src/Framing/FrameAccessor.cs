@@ -138,7 +138,7 @@ namespace Brimeto.GalneNix.Core.Framing
             }
             else
             {
-                msb = (byte)(((tmpBuffer[0] & 0x80) == 0x80) ? 255 : 0);
+                msb = (byte)((readLength > 0 && (tmpBuffer[startIndex] & 0x80) == 0x80) ? 255 : 0);
                 for (int i = 0; i < fillLength; i++)
                     tmpBuffer[i] = msb;
             }
@@ -669,6 +669,9 @@ namespace Brimeto.GalneNix.Core.Framing
         {
             byte[] data = byteOrder == ByteOrderType.NetworkOrder ? FrameAccessor.GetValue(frame, readLength, 8 - readLength, 8, byteOrder) : FrameAccessor.GetValue(frame, readLength, 0, 8, byteOrder);
 
+            // unsigned values are zero extended
+            Array.Clear(data, byteOrder == ByteOrderType.NetworkOrder ? 0 : readLength, 8 - readLength);
+
             //return typed result.
             return BitConverter.ToUInt64(data, 0);
         }
@@ -902,8 +905,10 @@ namespace Brimeto.GalneNix.Core.Framing
 
             if (reverse && data.Length > 1)
             {
-                buffer = (byte[])data.Clone();
+                buffer = new byte[length];
+                Array.Copy(data, index, buffer, 0, length);
                 Array.Reverse(buffer);
+                index = 0;
             }
 
             Add(frame, buffer, index, length);
