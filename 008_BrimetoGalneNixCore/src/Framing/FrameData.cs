@@ -96,6 +96,10 @@ namespace Brimeto.GalneNix.Core.Framing
                     this.IsEOF = true;
                     throw new IndexOutOfRangeException("Trying to access a frame that is beyond its stored data.");
                 }
+                else if (value == this.Store.Length)
+                {
+                    this.IsEOF = true;
+                }
                 else
                 {
                     this.IsEOF = false;
@@ -141,7 +145,7 @@ namespace Brimeto.GalneNix.Core.Framing
             this.ByteOrder = frame.byteOrder;
             this.IsComplete = frame.IsComplete;
             this.IsEOF = frame.IsEOF;
-            this.Store = (byte[])frame.Store.Clone();
+            this.Store = frame.Store == null ? null : (byte[])frame.Store.Clone();
             // Index is set after Store so the setter checks it against the cloned length.
             this.Index = frame.Index;
         }
@@ -222,6 +226,7 @@ namespace Brimeto.GalneNix.Core.Framing
         public virtual void Add(byte newval)
         {
             this.AddStorage(1);
+            this.Index = this.Store.Length - 1;
             this.Store[this.Index++] = newval;
         }
 
@@ -234,6 +239,7 @@ namespace Brimeto.GalneNix.Core.Framing
         public virtual void Add(byte[] dataBuffer, int startIndex, int count)
         {
             this.AddStorage(count);
+            this.Index = this.Store.Length - count;
             for (int i = 0; i < count; i++)
             {
                 this.Store[this.Index++] = dataBuffer[startIndex + i];
