@@ -12,8 +12,8 @@ namespace Brimeto.GalneNix.Core
     {
         private EventWaitHandle eventHandle = null;
         /// <summary>
-        /// Every use of the handle goes through this lock, so closing cannot race a Set, Reset or
-        /// wait.
+        /// Every use of the handle goes through this lock, so closing cannot race a Set or Reset.
+        /// A wait holds it only to read the handle, not while it waits.
         /// </summary>
         private object handleLock = new object();
 
@@ -176,16 +176,14 @@ namespace Brimeto.GalneNix.Core
             try
             {
                 bool lockAcquired = false;
+                EventWaitHandle handle = null;
                 try
                 {
-                    // The lock is held for the whole wait, so an infinite wait blocks Set, Reset
-                    // and Close from other threads until it ends.
+                    // The lock is held only to read the handle, so a wait does not block Set,
+                    // Reset and Close from other threads.
                     Monitor.Enter(this.handleLock, ref lockAcquired);
 
-                    if (this.eventHandle != null)
-                    {
-                        return this.eventHandle.WaitOne(milliseconds, exitContext);
-                    }
+                    handle = this.eventHandle;
                 }
                 finally
                 {
@@ -193,6 +191,11 @@ namespace Brimeto.GalneNix.Core
                     {
                         Monitor.Exit(this.handleLock);
                     }
+                }
+
+                if (handle != null)
+                {
+                    return handle.WaitOne(milliseconds, exitContext);
                 }
             }
             catch (Exception)
@@ -221,7 +224,8 @@ namespace Brimeto.GalneNix.Core
                     if (handle != null)
                     {
                         // Close runs inside the lock, so a thread inside Set or Reset finishes
-                        // before the handle is closed.
+                        // before the handle is closed. Waiting threads are signaled first.
+                        handle.Set();
                         handle.Close();
                         handle = null;
                     }
@@ -272,6 +276,7 @@ namespace Brimeto.GalneNix.Core
                         this.eventHandle = null;
                         if (handle != null)
                         {
+                            handle.Set();
                             handle.Close();
                             handle = null;
                         }
