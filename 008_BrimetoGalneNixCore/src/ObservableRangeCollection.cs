@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.ComponentModel;
 #endregion
 
 namespace Brimeto.GalneNix.Core
@@ -20,7 +21,7 @@ namespace Brimeto.GalneNix.Core
         public ObservableRangeCollection(IEnumerable<T> collection) : base(collection) { }
 
         /// <summary>
-        /// Adds every item, then raises a single Add notification instead of one per item.
+        /// Adds every item, then raises a single Reset notification instead of one per item.
         /// </summary>
         public void AddRange(IList<T> collection)
         {
@@ -32,13 +33,13 @@ namespace Brimeto.GalneNix.Core
             foreach(T item in collection)
             {
                 // Writing to Items bypasses the per-item change events and the reentrancy check;
-                // only the single event below is raised.
+                // only the notifications below are raised.
                 Items.Add(item);
             }
-            // The start index is always 0, whatever the real position. The item list is also
-            // passed even when it holds several items, which some WPF views reject with a
-            // range-action error.
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, collection, 0));
+            // A single Reset is raised, which every WPF view accepts whatever the positions.
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         public void RemoveRange(IList<T> collection)
@@ -51,10 +52,12 @@ namespace Brimeto.GalneNix.Core
             foreach (T item in collection)
             {
                 // Each item's first occurrence is removed; items not present are skipped silently.
-                // They are still listed in the event below.
+                // A single Reset is raised below.
                 Items.Remove(item);
             }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, collection, 0));
+            OnPropertyChanged(new PropertyChangedEventArgs("Count"));
+            OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
    }
 }
