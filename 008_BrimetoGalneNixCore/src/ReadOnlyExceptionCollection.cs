@@ -89,7 +89,7 @@ namespace Brimeto.GalneNix.Core
         public void CopyTo(Exception[] array, int arrayIndex)
         {
             if (exceptions == null)
-                throw new ArgumentNullException();
+                return;
             exceptions.CopyTo(array, arrayIndex);
         }
 
@@ -97,8 +97,8 @@ namespace Brimeto.GalneNix.Core
         {
             get
             {
-                // With no list Count is -1, not 0, so code that loops up to Count sees no items.
-                if (exceptions == null) return -1;
+                // With no list Count is 0, so code that loops up to Count sees no items.
+                if (exceptions == null) return 0;
                 return exceptions.Count;
             }
         }
@@ -119,9 +119,9 @@ namespace Brimeto.GalneNix.Core
 
         public IEnumerator<Exception> GetEnumerator()
         {
-            // With no list this returns null, not an empty enumerator, so a foreach over an empty
-            // instance throws.
-            if (exceptions == null) return null;
+            // With no list this returns an empty enumerator, so a foreach over an empty
+            // instance yields nothing.
+            if (exceptions == null) return new List<Exception>().GetEnumerator();
             return ((IList<Exception>)exceptions).GetEnumerator();
         }
 
@@ -131,7 +131,7 @@ namespace Brimeto.GalneNix.Core
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            if (exceptions == null) return null;
+            if (exceptions == null) return new List<Exception>().GetEnumerator();
             return ((System.Collections.IList)exceptions).GetEnumerator();
         }
 
