@@ -277,10 +277,9 @@ namespace Brimeto.GalneNix.Core.SettingsManager
 					current += ItemSeparator;
 				}
 
-				// Items are joined with the current culture's ToString. This matters for types
-				// whose text depends on culture; int and bool give the same text under every
-				// culture.
-				current += element;
+				// Items are joined with the invariant culture's text, which matches the
+				// invariant parse used when the list is read.
+				current += Convert.ToString(element, CultureInfo.InvariantCulture);
 			}
 
 			return current;
