@@ -13,8 +13,8 @@ namespace Brimeto.GalneNix.Core
     {
         #region Gets
         /// <summary>
-        /// Throws EndOfStreamException unless exactly length bytes arrive in one Read call. A
-        /// stream that returns fewer bytes per call will fail here even if more data follows.
+        /// Throws EndOfStreamException unless exactly length bytes arrive. Read is called
+        /// repeatedly until length bytes have arrived or the stream ends.
         /// </summary>
         public static byte[] GetBytes(Stream stream, int length)
         {
@@ -237,7 +237,7 @@ namespace Brimeto.GalneNix.Core
         }
 
         /// <summary>
-        /// Makes a single Read call with no retry loop. Returns false if the stream is at its end,
+        /// Calls Read until length bytes have arrived or the stream ends. Returns false if the stream is at its end,
         /// and value is then null. Also returns false if fewer than length bytes came back, and
         /// value then keeps the partly filled array. A negative length fails in the array
         /// allocation.
@@ -251,7 +251,7 @@ namespace Brimeto.GalneNix.Core
 
             value = new byte[length];
 
-            int count = stream.Read(value, 0, length);
+            int count = ReadFull(stream, value, length);
 
             if(count <= 0)
             {
@@ -265,6 +265,19 @@ namespace Brimeto.GalneNix.Core
             }
 
             return true;
+        }
+
+        private static int ReadFull(Stream stream, byte[] buffer, int length)
+        {
+            int count = 0;
+            int read;
+
+            while (count < length && (read = stream.Read(buffer, count, length - count)) > 0)
+            {
+                count += read;
+            }
+
+            return count;
         }
 
         public static bool Get(Stream stream, out char value)
@@ -371,10 +384,9 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            // The numeric readers below all follow this pattern. They make one Read call, and a
-            // partial read returns false with value left at 0. The bytes already taken from the
-            // stream are not pushed back.
-            int count = stream.Read(buffer, 0, size);
+            // The numeric readers below all follow this pattern. They read until size bytes have
+            // arrived, and a stream that ends first returns false with value left at 0.
+            int count = ReadFull(stream, buffer, size);
 
             if(count <= 0)
             {
@@ -403,7 +415,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if (count <= 0)
             {
@@ -432,7 +444,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if(count <= 0)
             {
@@ -461,7 +473,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if (count <= 0)
             {
@@ -490,7 +502,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if(count <= 0)
             {
@@ -519,7 +531,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if (count <= 0)
             {
@@ -548,7 +560,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if(count <= 0)
             {
@@ -577,7 +589,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[size];
 
-            int count = stream.Read(buffer, 0, size);
+            int count = ReadFull(stream, buffer, size);
 
             if(count <= 0)
             {
@@ -609,11 +621,11 @@ namespace Brimeto.GalneNix.Core
                 return false;
             }
 
-            // A length byte of 0 yields an empty array and a Read of 0 bytes. The next check then
+            // A length byte of 0 yields an empty array and no bytes are read. The next check then
             // lets this through, and the result is an empty string rather than a failure.
             byte[] buffer = new byte[length];
 
-            int count = stream.Read(buffer, 0, length);
+            int count = ReadFull(stream, buffer, length);
 
             // A zero count is a failure only when bytes were expected. Otherwise an empty string
             // could never be read back.
@@ -649,7 +661,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[length];
 
-            int count = stream.Read(buffer, 0, length);
+            int count = ReadFull(stream, buffer, length);
 
             if (count <= 0 && length > 0)
             {
@@ -698,7 +710,7 @@ namespace Brimeto.GalneNix.Core
 
             byte[] buffer = new byte[length];
 
-            int count = stream.Read(buffer, 0, length);
+            int count = ReadFull(stream, buffer, length);
 
             if (count <= 0 && length > 0)
             {
@@ -727,7 +739,7 @@ namespace Brimeto.GalneNix.Core
             // bytes.
             byte[] buffer = Guid.Empty.ToByteArray();
 
-            int count = stream.Read(buffer, 0, buffer.Length);
+            int count = ReadFull(stream, buffer, buffer.Length);
 
             if (count <= 0)
             {
@@ -935,11 +947,11 @@ namespace Brimeto.GalneNix.Core
                 return;
             }
 
-            // The prefix is the UTF-16 character count, truncated to 8 bits, and the number of
-            // bytes written equals that count. For ASCII the two sizes agree, e.g. "abc" becomes
+            // The prefix is the UTF-8 byte count, truncated to 8 bits, and the number of
+            // bytes written equals that count. For example, "abc" becomes
             // 03 61 62 63. A null string and an empty string both become a lone 0 byte, and both
             // read back as an empty string.
-            byte length = !string.IsNullOrEmpty(data) ? (byte)data.Length : (byte)0;
+            byte length = !string.IsNullOrEmpty(data) ? (byte)Encoding.UTF8.GetByteCount(data) : (byte)0;
 
             stream.WriteByte(length);
 
@@ -961,9 +973,9 @@ namespace Brimeto.GalneNix.Core
                 return;
             }
 
-            // Same layout as WriteOneByteCount, but with a two-byte prefix, so character counts
+            // Same layout as WriteOneByteCount, but with a two-byte prefix, so byte counts
             // are truncated to 16 bits.
-            ushort length = !string.IsNullOrEmpty(data) ? (ushort)data.Length : (ushort)0;
+            ushort length = !string.IsNullOrEmpty(data) ? (ushort)Encoding.UTF8.GetByteCount(data) : (ushort)0;
 
             byte[] array = BitConverter.GetBytes((ushort)length);
 
@@ -988,7 +1000,7 @@ namespace Brimeto.GalneNix.Core
 
             // Same layout with a four-byte signed prefix. This matches GetFull, which rejects
             // negative lengths.
-            int length = !string.IsNullOrEmpty(data) ? data.Length : 0;
+            int length = !string.IsNullOrEmpty(data) ? Encoding.UTF8.GetByteCount(data) : 0;
 
             byte[] array = BitConverter.GetBytes(length);
 
