@@ -79,9 +79,24 @@ namespace System.Collections.Generic
             }
             set
             {
-                // Routes through Add, so setting a key that already exists throws rather than
-                // replacing its value.
-                this.Add( key, value);
+                // Replaces the value of an existing key in both stores, keeping its list position;
+                // a new key routes through Add.
+                if (dictionaryImp.ContainsKey(key))
+                {
+                    dictionaryImp[key] = value;
+                    for (int i = 0; i < listImp.Count; i++)
+                    {
+                        if (EqualityComparer<TKey>.Default.Equals(listImp[i].Key, key))
+                        {
+                            listImp[i] = new KeyValuePair<TKey, TValue>(key, value);
+                            break;
+                        }
+                    }
+                }
+                else
+                {
+                    this.Add( key, value);
+                }
             }
         }
 
