@@ -130,12 +130,13 @@ namespace Brimeto.GalneNix.Core
 				// A foreground thread keeps the process alive until the queue is stopped or
 				// disposed.
 				tWorker.IsBackground = false;
+				this.bStarted = true;
                 tWorker.Start();
 				return true;
 			}
 
-			// bStarted is set by the worker thread itself, so right after Start returns IsStarted
-			// can still be false for a moment.
+			// bStarted is set before the worker thread starts, so IsStarted is true as soon as
+			// Start returns.
 			return true;
 		}
 
@@ -370,10 +371,8 @@ namespace Brimeto.GalneNix.Core
             {
                 bool objStarted, workQueueStarted;
 
-                System.Threading.Monitor.Enter(toLock, ref locked);
-
-                // The caller's lock is held here; Stop and Start do not take it, so they cannot
-                // deadlock on it.
+                // The lock is taken only after both workers stop, so Stop never joins a worker
+                // that is waiting for it.
                 if (other.ItemQueue == null) return;
 
                 objStarted = this.IsStarted;
@@ -383,6 +382,8 @@ namespace Brimeto.GalneNix.Core
 
                 workQueueStarted = other.IsStarted;
                 if (workQueueStarted) other.Stop();
+
+                System.Threading.Monitor.Enter(toLock, ref locked);
 
                 foreach (Pair<ICallback, EventWaitHandle> item in other.ItemQueue)
                 {
@@ -436,8 +437,7 @@ namespace Brimeto.GalneNix.Core
 
 		private void signalInterruptReady()
 		{
-            // Does nothing when the worker has not marked itself started, so a stop that comes
-            // before that moment is not seen.
+            // Does nothing when the queue has not been started.
             if (!IsStarted)
             {
                 return;
@@ -461,8 +461,7 @@ namespace Brimeto.GalneNix.Core
             bool queueEmpty = false;
             EventWaitHandle itemAddedEvent;
 
-            // Set on the worker thread itself, so IsStarted becomes true only once the thread is
-            // running.
+            // Start sets this before the thread runs; it is set again here on the worker thread.
             this.bStarted = true;
 
             itemAddedEvent = this.hItemAddedEvent;
