@@ -156,6 +156,7 @@ namespace Brimeto.GalneNix.Data.XBO
                     {
                         case ReadResult.Failed:
                         case ReadResult.Trailer:
+                        case ReadResult.Finished:
                             return ReadResult.Finished;
                     }
 
