@@ -244,25 +244,28 @@ namespace Brimeto.GalneNix.Data.XBO
         /// <returns>An enumerator for all the child values.</returns>
         public IEnumerator<IXBODataValue> GetEnumerator()
         {
-            // This throws on an empty set because the dictionary is only created by Add; callers
-            // should check Count first.
+            // The dictionary is only created by Add, so an empty set yields an empty enumerator.
+            if (values == null)
+            {
+                return new List<IXBODataValue>().GetEnumerator();
+            }
+
             return values.Values.GetEnumerator();
         }
 
         /// <summary>
         /// Used to return an enumerator for the child values.
         /// </summary>
-        /// <returns>An enumerator for the name and value pairs, otherwise null if there are none.</returns>
+        /// <returns>An enumerator for all the child values.</returns>
         IEnumerator IEnumerable.GetEnumerator()
         {
-            // The non-generic enumerator returns null for an empty set and yields key-value pairs,
-            // not the bare values the generic enumerator gives.
+            // The non-generic enumerator yields the same bare values as the generic enumerator.
             if (values == null)
             {
-                return null;
+                return GetEnumerator();
             }
 
-            return values.GetEnumerator();
+            return values.Values.GetEnumerator();
         }
     }
 
