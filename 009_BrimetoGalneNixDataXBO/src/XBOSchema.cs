@@ -226,14 +226,13 @@ namespace Brimeto.GalneNix.Data.XBO
         /// <summary>
         /// Used to return an enumerator for the child values.
         /// </summary>
-        /// <returns>An enumerator for the child values, otherwise null if there are none.</returns>
+        /// <returns>An enumerator for the child values, empty if there are none.</returns>
         public IEnumerator<XBOSchemaValue> GetEnumerator()
         {
-            // An empty schema yields a null enumerator, so a foreach over it throws; check Count
-            // first.
+            // An empty schema yields an empty enumerator.
             if (indexedValues == null)
             {
-                return null;
+                return new List<XBOSchemaValue>().GetEnumerator();
             }
 
             return indexedValues.Values.GetEnumerator();
@@ -242,12 +241,12 @@ namespace Brimeto.GalneNix.Data.XBO
         /// <summary>
         /// Used to return an enumerator for the child values.
         /// </summary>
-        /// <returns>An enumerator for the child values, otherwise null if there are none.</returns>
+        /// <returns>An enumerator for the child values, empty if there are none.</returns>
         IEnumerator IEnumerable.GetEnumerator()
         {
             if (indexedValues == null)
             {
-                return null;
+                return new List<XBOSchemaValue>().GetEnumerator();
             }
 
             return indexedValues.Values.GetEnumerator();
