@@ -150,6 +150,7 @@ namespace Brimeto.GalneNix.Data.XBO
                     {
                         case SchemaReadResult.Failed:
                         case SchemaReadResult.Trailer:
+                        case SchemaReadResult.Finished:
                             return SchemaReadResult.Finished;
                     }
 
