@@ -138,9 +138,9 @@ namespace Brimeto.GalneNix.Device.Framework.Basic
             // The base must open first because the new timer reads Connection.Settings, which is
             // only available once the connection is set.
             base.Open(connection);
-            // A due time of 0 makes the first idle callback fire at once; after that it repeats
+            // The first idle callback fires after IdleTimeout milliseconds; after that it repeats
             // every IdleTimeout milliseconds.
-            IdleTimer = new Timer(IdleTimeoutHandler, null, 0, Connection.Settings.IdleTimeout);
+            IdleTimer = new Timer(IdleTimeoutHandler, null, Connection.Settings.IdleTimeout, Connection.Settings.IdleTimeout);
         }
 
         /// <summary>
