@@ -53,6 +53,9 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
 			connection.TransactionCompleted += OnTransactionCompleted;
 			connection.TransactionFailed += OnTransactionFailed;
 
+			if (InputHandler == null)
+				InputHandler = new FrameInputHandler();
+
 			InputHandler.UnknownDataReceived += OnUnknownDataReceived;
 			InputHandler.Start();
 
@@ -82,7 +85,12 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
 		public void InstallInputConverter(IFrameInputConverter converter)
 		{
 			converter.FrameDataReceived += OnFrameDataReceived;
-			InputHandler?.InstallConverter(converter);
+
+			// Close drops the handler, and derived Open methods install converters before base.Open.
+			if (InputHandler == null)
+				InputHandler = new FrameInputHandler();
+
+			InputHandler.InstallConverter(converter);
 		}
 
 		public void Dispose()
@@ -211,8 +219,8 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
 			}
 
 			// InputHandler is cleared before Stop and Dispose, so members using "?." skip the
-			// handler while it shuts down; after this, input is dropped until a new instance is
-			// made.
+			// handler while it shuts down; after this, input is dropped until Open makes a new
+			// handler.
 			var handler = InputHandler;
 
 			InputHandler = null;
