@@ -216,9 +216,9 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
             ProtectedEventHandler<int> handler = this._UnknownDataReceivedHandler;
             if (handler != null)
             {
-                // Invokes through the field again instead of the local snapshot, so a concurrent
-                // removal between the check and the call can leave a null field here.
-                this._UnknownDataReceivedHandler(this._UnknownDataReceivedCount);
+                // Invokes the local snapshot, so a concurrent removal between the check and the
+                // call cannot leave a null delegate here.
+                handler(this._UnknownDataReceivedCount);
             }
 
             // Cleared even when no handler is subscribed, so unreported bytes are discarded rather
