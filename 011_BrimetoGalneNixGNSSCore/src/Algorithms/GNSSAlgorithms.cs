@@ -59,9 +59,9 @@ namespace Brimeto.GalneNix.GNSS.Core.Algorithms
                 // heading is accepted without the turn check.
                 if (lastHeading.Locked == lastHeading.Unlocked)
                     return currentHeading;
-                // The difference is not wrapped, so headings near 0 and near 2pi (such as 0.1 and
-                // 6.2) count as a turn of about 6.1 rad and stay locked.
-                double diff = currentHeading - lastHeading.Locked;
+                // The difference is wrapped to -pi to pi, so headings near 0 and near 2pi (such as 0.1 and
+                // 6.2) count as a small turn of about 0.18 rad.
+                double diff = Math.IEEERemainder(currentHeading - lastHeading.Locked, Math.PI*2);
                 // A jump larger than pi/3 (60 degrees) in one epoch is treated as a false input
                 // while already locked.
                 if (Math.Abs(diff) > GNSSConstants.GPS.SuddenTurnThreshold)
