@@ -159,12 +159,12 @@ namespace Brimeto.GalneNix.GNSS.Core.Algorithms
                 latitudeInRad = latitudeInRad + (deltaLonM / 6378137);
                 altitudeInM = altitudeInM + deltaAltM;
 
-                // Beyond 0.1 rad of latitude the cosine is fixed at cos(0.1), which avoids
+                // Within 0.1 rad of either pole the cosine is fixed at cos(pi/2 - 0.1), which avoids
                 // dividing by a cosine near zero close to the poles.
-                if (Math.Abs(latitudeInRad) > 0.1)
+                if (Math.Abs(latitudeInRad) > Math.PI / 2 - 0.1)
                 {
 
-                    longitudeInRad = longitudeInRad + (deltaLatM / (6378137 * Math.Cos(0.1)));
+                    longitudeInRad = longitudeInRad + (deltaLatM / (6378137 * Math.Cos(Math.PI / 2 - 0.1)));
                 }
                 else
                 {
