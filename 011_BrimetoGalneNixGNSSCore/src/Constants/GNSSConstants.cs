@@ -283,7 +283,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Constants
             /// <summary>
             /// Maximum PRN for Galileo GEOs
             /// </summary>
-            public const byte MaxPRN = 52;
+            public const byte MaxPRN = 36;
 
             /// <summary>
             /// Minimum PRN for Galileo GEOs reported via u-blox binary
@@ -296,7 +296,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Constants
             public const byte MaxPRN_UBX = 246;
 
             /// <summary>
-            /// Value added to PRN of Galileo SV (1 - 52) to get the u-blox SV (211 - 246)
+            /// Value added to PRN of Galileo SV (1 - 36) to get the u-blox SV (211 - 246)
             /// </summary>
             public const byte PRNModifier_UBX = 210;
 
