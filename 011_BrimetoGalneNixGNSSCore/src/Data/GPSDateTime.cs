@@ -167,7 +167,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		{
 			uint yearNum = 0;
 			// Calculate the whole epoch number from the GPS date-time
-			uint epochNumber = (uint) (gpsWeek) * DaysInWeek + gpsTimeOfWeekMS / MsInDay;
+			uint epochNumber = (uint) (gpsWeek) * DaysInWeek + gpsTimeOfWeekMS / MsInDay + (uint) (GPSStartDate.DayOfYear - 1);
 			// Calculate the year number in which the given days falls.
 			yearNum = dayOfYear(epochNumber);
 			uint dayNumber = 0;
@@ -184,12 +184,15 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			if (0 < glonassDay)
 				glonassDay -= 1;
 			dayNumber += glonassDay;
+			// Weeks count from GPSStartDate, so remove the days between 1 January and that date.
+			dayNumber -= (uint) (GPSStartDate.DayOfYear - 1);
 			uint week = dayNumber % DaysInWeek;
 			// The input week and time of week only choose the year. The result is that year's
-			// start plus the GLONASS day, with no time of day and no UTC offset set.
+			// start plus the GLONASS day, with no time of day and the given UTC offset.
 			Week = (ushort)(dayNumber / DaysInWeek);
 			// Finally update the time of week in milliseconds.
 			TimeOfWeekMS = week * MsInDay;
+			UTCOffsetSecs = utcOffset;
 		}
 		/// <summary>
 		/// Standard constructor for class.
@@ -337,7 +340,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			uint yearNum = 0;
 			uint year = FirstYear;
 			uint days = epochNumber;
-			// If days is zero, the loop returns 0, and the caller's year loop then adds no days.
+			// If days is zero, the loop returns the first year, and the caller's year loop then adds no days.
 			while (0 != days)
 			{
 				if (DateTime.IsLeapYear((int) year))
@@ -365,7 +368,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 					}
 				}
 			}
-			return (yearNum);
+			return (year);
 		}
 
 		/// <summary>
