@@ -219,9 +219,9 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
         public SVID( Byte prn )
         {
             this.PRN = prn;
-            // A bare PRN with the Invalid system never passes CheckIsValid, so this constructor
-            // always throws.
-            this.System = GNSSType.Invalid;
+            // The system is taken from the GNSS numbering used by GetFromGNSSPRN, so an
+            // unmatched PRN stays Invalid and throws.
+            this.System = GetFromGNSSPRN( prn ).System;
 
             if( !this.CheckIsValid( this ) )
                 throw new NotSupportedException();
