@@ -196,8 +196,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
         /// </exception>
         public SatelliteDetails( SatelliteDetails other )
         {
-            // This copy takes only the bands. ID, angles, URA, IODE and every flag are left at
-            // their defaults, so IsValid is false on the copy.
+            // This copy takes the ID, bands, angles, URA, IODE and every flag from the source.
             if( other == null )
                 throw new ArgumentNullException( "other" );
 
@@ -207,6 +206,16 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             // The dictionary is new but the SVBandDetails values are shared with the source, so
             // changing a band through one object shows in the other.
             this.Bands = new Dictionary<SVBandType, SVBandDetails>( other.Bands );
+            this.ID = other.ID;
+            this.Elevation = other.Elevation;
+            this.Azimuth = other.Azimuth;
+            this.URA = other.URA;
+            this.IODE = other.IODE;
+            this.EphemerisAvailable = other.EphemerisAvailable;
+            this.IsTracked = other.IsTracked;
+            this.IsDisabled = other.IsDisabled;
+            this.IsUnhealthy = other.IsUnhealthy;
+            this.IsUsed = other.IsUsed;
         }
 
         #endregion
