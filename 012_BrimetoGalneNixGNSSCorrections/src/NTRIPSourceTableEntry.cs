@@ -626,13 +626,15 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 				catch (Exception) { }
 				try
 				{
-					// Unrecognised schemes, including the single letters of the source table, fall
-					// to None because only the full words "basic" and "digest" are matched.
+					// Unrecognised schemes fall to None; the single letters of the source table
+					// and the full words "basic" and "digest" are matched.
 					switch (fields[++i].Trim().ToLower(CultureInfo.InvariantCulture))
 					{
+					case "b":
 					case "basic":
 						entry.Authentication = NTRIPSourceTableEntry.AuthenticationType.Basic;
 						break;
+					case "d":
 					case "digest":
 						entry.Authentication = NTRIPSourceTableEntry.AuthenticationType.Digest;
 						break;
