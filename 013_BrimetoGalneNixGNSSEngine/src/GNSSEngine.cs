@@ -1019,11 +1019,16 @@ namespace Brimeto.GalneNix.GNSS.Engine
                 return;
             }
 
+            // The stream handler is removed before the file is closed, so no further buffers
+            // reopen a new replay file.
+            IConnection currentConnection = connection;
+            if (null != currentConnection)
+            {
+                currentConnection.DataBufferReceived -= OnDataBufferReceived;
+            }
+
             if (null != replayFileWriter)
             {
-                // The stream handler is removed before the file is closed, so no further buffers
-                // reopen a new replay file.
-                connection.DataBufferReceived -= OnDataBufferReceived;
                 StopReplayLogging();
             }
 
