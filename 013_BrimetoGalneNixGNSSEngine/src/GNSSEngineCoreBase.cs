@@ -407,7 +407,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
             // A receiver without RTX support cannot have a subscription, so any status left from
             // an earlier receiver is dropped. It is dropped without raising
             // RTXSubscriptionStatusReceived.
-            if (!this.ReceiverCapabilities.RTXCapable)
+            if (this.ReceiverCapabilities != null && !this.ReceiverCapabilities.RTXCapable)
             {
                 this.RTXSubscriptionStatus = null;
             }
