@@ -88,11 +88,16 @@ internal sealed class FrameReassembler
                 LastSequence = -1;
                 LastFragment = -1;
                 LastChunk = -1;
+                Gather = new ReceivedFrame();
                 return null;
             }
             // The first of several fragments holds one more header byte than the rest, so it
             // copies one byte less of its payload.
             bool isFirst = (fragment == 1 && fragmentCount > 1) ? true : false;
+            if (fragment == 1)
+            {
+                Gather = new ReceivedFrame();
+            }
             // A payload length below 3 or 2 gives a zero or negative length and nothing is copied.
             int length = isFirst ? frame.PayloadLength - 3 : frame.PayloadLength - 2;
 
