@@ -68,13 +68,17 @@ internal class FrameReceiver : FrameReceivedDataBase, FrameSource
             // count.
             PayloadLength = data;
             _stage = ParseStage.Payload;
+            if (PayloadLength == 0)
+            {
+                Complete();
+            }
             break;
 
         case ParseStage.Payload:
             RequireCondition((ConstantTable.Get(1) == Count ? 1 : 0) == ConstantTable.Get(1), StringTable.GetString2(32572));
             this.Add(data);
             // The frame completes exactly when the bytes past the header equal the declared
-            // length; a zero length only completes when the next byte arrives.
+            // length; a zero length completes as soon as the length byte is read.
             if (Count - ConstantTable.Get(5) == PayloadLength)
             {
                 Complete();
