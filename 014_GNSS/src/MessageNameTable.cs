@@ -102,9 +102,9 @@ internal static class MessageNameTable
         // order that occurs anywhere in the device name.
         for (int index = ConstantTable.Get(1); index < names.Length; index += ConstantTable.Get(0))
         {
-            // Entries are read by Contains, so a null slot reached here would throw.
+            // Null slots are skipped before Contains reads the entry.
             string str = names[index];
-            if (detectedDeviceName.Contains(str))
+            if (str != null && detectedDeviceName.Contains(str))
             {
                 result = str;
                 return ConstantTable.Get(0) != 0;
