@@ -538,8 +538,8 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
             }
         }
         // SBAS satellites are ordered strongest first by first-band SNR; a satellite with no first
-        // band may make the lookup throw here, outside the per-record catch.
-        sbasStatus = new RTCStatusSBAS(sbasSatellites.OrderByDescending(v => v.Bands[(SVBandType)1].SNR).ToArray());
+        // band is ordered as if its SNR were zero.
+        sbasStatus = new RTCStatusSBAS(sbasSatellites.OrderByDescending(v => FirstBandSnr(v)).ToArray());
     }
 
     private void ParseSweep(ref ITrackingState trackingState, ref IRTCStatusSBAS sbasStatus)
@@ -554,7 +554,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             ParseSweepBatch(trackingState, batch, sbasSatellites);
         }
-        sbasStatus = new RTCStatusSBAS(sbasSatellites.OrderByDescending(v => v.Bands[(SVBandType)1].SNR).ToArray());
+        sbasStatus = new RTCStatusSBAS(sbasSatellites.OrderByDescending(v => FirstBandSnr(v)).ToArray());
     }
 
     private void ParseSweepBatch(ITrackingState trackingState, SweepBatch batch, List<SatelliteDetails> sbasSatellites)
@@ -620,6 +620,13 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
                 Log.Instance<ReceiverDataFactory>(this).Error(ex.Message, ex);
             }
         }
+    }
+
+    private static double FirstBandSnr(SatelliteDetails satellite)
+    {
+        // Bands stays null when no reading of the satellite made a band.
+        SVBandDetails band;
+        return satellite.Bands != null && satellite.Bands.TryGetValue((SVBandType)1, out band) ? band.SNR : 0;
     }
 
     private static void AddBand(SatelliteDetails satellite, double rawSnr, int band, bool trackedAtBase)
@@ -737,7 +744,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        // Codes not listed leave Augmentation unset, so reading Solution below dereferences null.
+        // Codes not listed leave Augmentation unset, and the solution type is then taken as none.
         switch ((int)PendingSensor.Sensor.Checksum)
         {
             case 0:
@@ -813,7 +820,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
                 pos.Augmentation = CreateAugmentation(3, 2, 1, 1, 3, 3, 4);
                 break;
         }
-        LastSolutionType = pos.Augmentation.Solution;
+        LastSolutionType = pos.Augmentation != null ? pos.Augmentation.Solution : (Augmentation.SolutionType)0;
     }
 
     private void SetBaseAugmentation(IPositionSolution pos, int solutionType, int engine)
