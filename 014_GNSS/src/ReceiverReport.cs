@@ -100,13 +100,12 @@ internal sealed class ReceiverReport
                         }
 
                         // Only the first character of each of the last two sub-fields is kept; an
-                        // empty sub-field here throws, which the outer catch logs and ends parsing
-                        // of the remaining items.
-                        if (subFields.Length > index)
-                            details.Prefix = subFields[index++][0];
+                        // empty sub-field here leaves the default '\0'.
+                        if (subFields.Length > index && subFields[index++].Length > 0)
+                            details.Prefix = subFields[index - 1][0];
 
-                        if (subFields.Length > index)
-                            details.Suffix = subFields[index++][0];
+                        if (subFields.Length > index && subFields[index++].Length > 0)
+                            details.Suffix = subFields[index - 1][0];
 
                         this.Details = details;
                         break;
