@@ -111,9 +111,9 @@ internal sealed class ResponseHandler : FrameDataBase
         {
             TextResponse result = new TextResponse();
             result.Code10 = ResponseCode.Text;
-            // The whole payload length is passed as the string length, although the code byte has
-            // already been read from the frame.
-            result.Text = FrameAccessor.GetStringValue(i, i.PayloadLength);
+            // The string length excludes the code byte, which has already been read from the
+            // frame.
+            result.Text = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
             return result;
         }
         catch (Exception e)
@@ -129,7 +129,7 @@ internal sealed class ResponseHandler : FrameDataBase
         {
             NamedTextResponse result = new NamedTextResponse();
             result.Code15 = ResponseCode.NamedText;
-            result.Name = FrameAccessor.GetStringValue(i, i.PayloadLength);
+            result.Name = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
             return result;
         }
         catch (Exception e)
