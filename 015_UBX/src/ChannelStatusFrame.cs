@@ -71,14 +71,13 @@ internal sealed class ChannelStatusFrame : FrameMessageBase
                 // aligned within each entry.
                 FrameAccessor.GetUInt16Value(data);
                 Reserved2_8 = FrameAccessor.GetInt16Value(data);
-                // Each entry is built from values just read in this pass together with header
-                // values read before the loop.
-                list.Add(new ChannelStatus.ChannelEntry(Reserved2_1, Reserved2_2, Reserved2_3, Reserved1_2, Reserved1_3, CNO, Reserved2_8));
+                // Each entry is built only from values just read in this pass.
+                list.Add(new ChannelStatus.ChannelEntry(Reserved2_1, Reserved2_2, Reserved2_3, Reserved2_4, Reserved2_5, CNO, Reserved2_8));
             }
 
             // The list is wrapped, not copied, so Entries reflects this list as it stands once the
             // loop has finished.
-            ChannelStatus msg = new ChannelStatus(iTOW, Version, Reserved1_1, Reserved2_4, Reserved2_5, new ReadOnlyCollection<ChannelStatus.ChannelEntry>(list));
+            ChannelStatus msg = new ChannelStatus(iTOW, Version, Reserved1_1, Reserved1_2, Reserved1_3, new ReadOnlyCollection<ChannelStatus.ChannelEntry>(list));
 
             Status = msg;
             // The timestamp is set only after Status is assigned, so a set timestamp means the
