@@ -65,14 +65,13 @@ internal abstract class OutgoingFrame : BasicSendDataBase, IBasicData, ISendable
     }
 
     /// <summary>
-    /// The cast works only when T is FrameWriter itself. A derived T throws InvalidCastException,
-    /// because the object created is always a FrameWriter.
+    /// Creates a writer of type T with the frame header, so a derived T is returned as itself.
     /// </summary>
     public T ConstructFrame<T>() where T : FrameWriter, new()
     {
-        FrameWriter frameData = new FrameWriter(Header);
+        T frameData = (T)Activator.CreateInstance(typeof(T), Header);
         WritePayload(frameData);
-        return (T)frameData;
+        return frameData;
     }
 
     #endregion
