@@ -65,8 +65,8 @@ internal sealed class TrackFrame : FrameMessageBase
                 list.Add(new TrackSummary.TrackPoint(ChpID_1, SvID_1, Flags_1, Quality_1, CNO_1, Elev_1, Azim_1, PrRes_1));
             }
 
-            // Globalflags is stored as the summary's Count; the list is wrapped, not copied.
-            TrackSummary msg = new TrackSummary(iTOW, Globalflags, new ReadOnlyCollection<TrackSummary.TrackPoint>(list));
+            // NumCh is stored as the summary's Count; the list is wrapped, not copied.
+            TrackSummary msg = new TrackSummary(iTOW, NumCh, new ReadOnlyCollection<TrackSummary.TrackPoint>(list));
 
             Track = msg;
             // Set last, so a timestamp is present only when Track was fully built.
