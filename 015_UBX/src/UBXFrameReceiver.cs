@@ -89,10 +89,23 @@ internal class UBXFrameReceiver : FrameReceivedDataBase, ReceivedFrame
                 break;
             case ParseState.Sync2:
                 AssertCondition(0 != base.Count, "Calling Build where SynchChar2 and incorrect Count!");
-                // The second sync byte is taken without a value check, and it is not part of the
-                // checksum.
-                Add(data);
-                parseState = ParseState.Class;
+                // UBX sync character 2; it is not part of the checksum.
+                if (data == 0x62)
+                {
+                    Add(data);
+                    parseState = ParseState.Class;
+                }
+                else if (data == 0xB5)
+                {
+                    Reset();
+                    Add(data);
+                    parseState = ParseState.Sync2;
+                }
+                else
+                {
+                    Reset();
+                    state = FrameReceivedState.Discarding;
+                }
                 break;
             case ParseState.Class:
                 AssertCondition(0 != base.Count, "Calling Build where MessageClass and incorrect Count!");
