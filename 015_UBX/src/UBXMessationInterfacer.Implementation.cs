@@ -74,7 +74,8 @@ internal sealed class PollingHost
         m_CommandHandler.Tick -=
             new ProtectedEventHandler(RaiseStarted);
 
-        // The poller is released without Dispose, so a pending timer is left running.
+        // The poller is disposed and released, so a pending timer does not keep running.
+        m_CommandHandler.Dispose();
         m_CommandHandler = null;
     }
 
