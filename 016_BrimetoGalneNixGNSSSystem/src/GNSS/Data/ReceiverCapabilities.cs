@@ -109,9 +109,9 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
         {
             get
             {
-                // Both bit 0 and bit 2 must be set. For example, 5 (binary 101) gives true, but 4
-                // or 1 alone gives false.
-                if ((SupportedLBand & (1 << 2 | 1 << 0)) != (1 << 2 | 1 << 0)) return false;
+                // True when bit 1 is set. For example, values 2 and 3 give true, while 1 or 4
+                // gives false.
+                if ((SupportedLBand & (1 << 1)) != (1 << 1)) return false;
                 return true;
             }
         }
