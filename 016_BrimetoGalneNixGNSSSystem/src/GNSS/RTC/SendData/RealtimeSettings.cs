@@ -246,7 +246,8 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData
         {
             // Compares member by member through object.Equals, so two null optional members count
             // as equal and one null against one set does not.
-            return Equals(RTCSettings, other.RTCSettings) &&
+            return !ReferenceEquals(other, null) &&
+                   Equals(RTCSettings, other.RTCSettings) &&
                    Equals(InternetSettings, other.InternetSettings) &&
                    Equals(OmniSTARSettings, other.OmniSTARSettings) &&
                    Equals(SBASSettings, other.SBASSettings) &&
