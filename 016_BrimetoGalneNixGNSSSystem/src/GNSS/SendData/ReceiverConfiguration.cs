@@ -126,6 +126,11 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
 
         public bool Equals(IReceiverConfiguration other)
         {
+            if (ReferenceEquals(null, other))
+            {
+                return false;
+            }
+
             // Stops at the first differing part; receiver settings are checked before real-time
             // settings.
             if (!Equals(ReceiverSettings, other.ReceiverSettings))
