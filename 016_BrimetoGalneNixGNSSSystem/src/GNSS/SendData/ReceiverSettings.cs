@@ -55,6 +55,10 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.SendData
         {
             // Only PositionFrequency is compared, so two settings with the same frequency are
             // equal.
+            if (ReferenceEquals(other, null))
+            {
+                return false;
+            }
             if (PositionFrequency !=
                 other.PositionFrequency)
             {
