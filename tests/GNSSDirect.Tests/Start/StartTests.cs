@@ -152,6 +152,22 @@ namespace GNSSDirect.Tests.Start
             }
         }
 
+        [Fact]
+        public void HostWithTenClientsStillStops()
+        {
+            using (var server = new TestServer())
+            {
+                for (int i = 0; i < 10; i++)
+                {
+                    var client = server.Connect();
+                    client.Send(Ping, 2);
+                    client.ReadId(PingResponse);
+                }
+                // Lets the accept loop reach its wait for a free slot; the stop must end that wait.
+                Thread.Sleep(500);
+            }
+        }
+
         internal static void AuthorizationFields(Stream s, string key)
         {
             s.Write(Guid.NewGuid());
