@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Brimeto.GalneNix.Connections.Network;
+using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Authorization;
+using Brimeto.GalneNix.Core.Connections;
+using Brimeto.GalneNix.GNSS.Engine;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
 using Brimeto.GNSSDirect.Server;
 using Brimeto.GNSSDirect.Server.Policies;
@@ -96,6 +100,54 @@ namespace GNSSDirect.Tests.Server
                 Assert.Equal(new[] { false }, resolved);
                 Assert.Equal(0, applied);
                 Assert.Null(policy.GetRequestForUser(request.Identifier));
+            }
+        }
+
+        /// <summary>A receiver engine that never connects, as one whose licence check or link hangs.</summary>
+        private sealed class Engine : GNSSEngineCoreBase, IGNSSEngine, IGNSSEngineConnection
+        {
+            public event ProtectedEventHandler<ConnectFailedReason> ConnectFailed;
+            public override IReceiverConfiguration ReceiverConfiguration { get => _receiverConfiguration; set => _receiverConfiguration = value; }
+            public void ApplyNMEAOutputSettings(INMEAOutputSettings settings) { }
+            public void InstallOption(string optionKey) { }
+            public void Reset() { }
+            public void PowerDown() { }
+            public void Connect(IConnection connection) { }
+            public void Disconnect() { }
+            public void Dispose() { }
+        }
+
+        private sealed class Factory : IConnectionFactory, ILicensedGNSSEngineFactory
+        {
+            public IEnumerable<string> SupportedSchemes => new[] { "test" };
+            public string DefaultScheme => "test";
+            public IConnection Create(Uri connectionUri) => new NetworkConnection("test");
+            public IConnection Create(IDictionary<string, string> uriParameters) => new NetworkConnection("test");
+            public Uri ToIdentifier(Uri connectionUri) => connectionUri;
+            public Uri ToIdentifier(IDictionary<string, string> uriParameters) => null;
+            public string FriendlyName(IDictionary<string, string> uriParameters) => "test";
+            public void SetGNSSEngineClient(IGNSSEngineClient gnssEngineClient) { }
+            IGNSSEngine ILicensedGNSSEngineFactory.Create(IDictionary<string, string> uriParameters) => new Engine();
+            public void UpdateParameters(IGNSSEngine gnssEngine, IDictionary<string, string> uriParameters) { }
+        }
+
+        [Fact]
+        public void LaterClientWhoseConnectRunsFirstConnectsTheSharedReceiver()
+        {
+            var configurationPolicy = (IPolicy<IReceiverConfiguration>)Activator.CreateInstance(
+                typeof(GNSSEngineManager).Assembly.GetType("Brimeto.GNSSDirect.Server.Policies.ConfigurationPolicy", true), true);
+            var factory = new Factory();
+            using (var wrapper = new ShareableWrapper(factory, factory, true, configurationPolicy, NewOperationPolicy()))
+            using (var acquired = new ManualResetEvent(false))
+            {
+                other.ReceiverConfiguration = new ReceiverConfiguration();
+                wrapper.ConnectionAcquired += (client, configuration, connected) => { if (client == other) acquired.Set(); };
+                wrapper.Register(requester, new Uri("test:x"), new Dictionary<string, string>());
+                wrapper.Register(other, new Uri("test:x"), new Dictionary<string, string>());
+
+                // The first client has not asked to connect yet; the second must not wait for it.
+                wrapper.Connect(other);
+                Assert.True(acquired.WaitOne(5000), "the second client's connect did not go on");
             }
         }
 
