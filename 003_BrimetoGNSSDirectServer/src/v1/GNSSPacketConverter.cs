@@ -668,6 +668,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                             break;
 
                         case UriConnectFailedReason.NotAuthorized:
+                            mstream.Write((byte)WireUriConnectFailedReason.Unknown);
                             break;
 
                         default:
