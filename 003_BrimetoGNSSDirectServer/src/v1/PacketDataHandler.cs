@@ -143,6 +143,13 @@ namespace Brimeto.GNSSDirect.Server.v1
                     }
                         break;
 
+                    case SystemPacketID.RequestClientClose:
+                    {
+                        //  Handle client close.
+                        HandleSystemMessageID(SystemPacketID.RequestClientClose);
+                    }
+                        break;
+
                     case SystemPacketID.None:
                         break;
 
