@@ -1,6 +1,11 @@
+using System.Collections.ObjectModel;
 using System.IO;
+using System.Linq;
+using Brimeto.GNSSDirect.Server;
 using Brimeto.GalneNix.GNSS.Core.Data;
 using Brimeto.GalneNix.GNSS.Core.Data.Epoch;
+using Brimeto.GalneNix.GNSS.System.Core;
+using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 using Xunit;
 
 namespace GNSSDirect.Tests.Server
@@ -74,6 +79,33 @@ namespace GNSSDirect.Tests.Server
             writer.Write(0.25); writer.Write(0.5);
 
             Assert.Equal(expected.ToArray(), Unframe(ToPacket(version, solution), version, 7003));
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void NotAuthorizedConnectFailureCarriesAReasonByte(byte version)
+        {
+            byte[] packet = version == 1 ? new Brimeto.GNSSDirect.Server.v1.GNSSPacketConverter().ToPacket(UriConnectFailedReason.NotAuthorized)
+                                         : new Brimeto.GNSSDirect.Server.v2.GNSSPacketConverter().ToPacket(UriConnectFailedReason.NotAuthorized);
+
+            Assert.Equal(new byte[] { 0 }, Unframe(packet, version, 6007));
+        }
+
+        [Fact]
+        public void RestrictedConnectedCountsOnlyThePortsWritten()
+        {
+            var capabilities = new ReceiverCapabilities
+            {
+                NMEAPortConfigCapable = true,
+                ReceiverPorts = new ReadOnlyCollection<ReceiverPort>(new ReceiverPort[] { new SerialReceiverPort(9), new SerialReceiverPort(1, ReceiverPort.PortCapabilitiesType.Connected) }),
+            };
+            var response = new Brimeto.GNSSDirect.Server.v2.ConnectedResponse(new ReceiverInfo { ProductVersion = new VersionInfo(1, 0) }, capabilities);
+
+            byte[] payload = Unframe(new Brimeto.GNSSDirect.Server.v2.RestrictedPacketConverter().ToPacket(response), 2, 6001);
+
+            // Count, then a type byte (Serial0) and a uint capability per written port, then the NMEA config flag.
+            Assert.Equal(new byte[] { 1, 2, 1, 0, 0, 0, 1 }, payload.Skip(payload.Length - 7).ToArray());
         }
     }
 }
