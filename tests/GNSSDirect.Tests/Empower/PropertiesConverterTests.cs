@@ -38,6 +38,19 @@ namespace GNSSDirect.Tests.Empower
         }
 
         [Fact]
+        public void ThirdGnssApiIsKept()
+        {
+            var properties = GNSSModulePropertiesConverter.Convert(new Dictionary<string, string>
+            {
+                { "productshortname", "tsc3" },
+                { "gnssapicount", "3" },
+                { "gnssapi.3.api.0.name.x", "third" },
+            });
+
+            Assert.Equal("third", properties.Resources[2].Name);
+        }
+
+        [Fact]
         public void OtherModuleIsNoGnssModule()
         {
             Assert.Null(GNSSModulePropertiesConverter.Convert(new Dictionary<string, string>
