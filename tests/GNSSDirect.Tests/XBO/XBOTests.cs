@@ -128,5 +128,26 @@ namespace GNSSDirect.Tests.XBO
             Convert(schema, "<P>\n <Count/>\n</P>", XMLToXBODataConverter.ResultType.ValueFormatError);
             Convert(schema, "<P>\n <Receiver>\n  <Enabled>yes</Enabled>\n </Receiver>\n</P>", XMLToXBODataConverter.ResultType.ValueFormatError);
         }
+
+        [Fact]
+        public void ObjectWithABrokenChildIsRefused()
+        {
+            // Receiver (3) holds an unknown index; the byte after it must not pass as the object's end.
+            var s = new MemoryStream();
+            StreamAccessor.Write(s, (byte)192);
+            StreamAccessor.Write(s, (ushort)3);
+            StreamAccessor.Write(s, (byte)192);
+            StreamAccessor.Write(s, (ushort)9);
+            StreamAccessor.Write(s, (byte)222);
+            XBODataSet values;
+            Assert.False(new XBODataReader().Read(new MemoryStream(s.ToArray()), ReadSchema(), out values));
+
+            // The same in a schema: an object whose child starts with a bad marker.
+            s = new MemoryStream();
+            Field(s, 1, "Receiver", 16, () => StreamAccessor.Write(s, (byte)99));
+            s.Position = 0;
+            XBOSchema schema;
+            Assert.False(new XBOSchemaReader().Read(s, out schema));
+        }
     }
 }
