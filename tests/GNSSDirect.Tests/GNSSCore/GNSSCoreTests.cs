@@ -69,7 +69,8 @@ namespace GNSSDirect.Tests.GNSSCore
             // GLONASS slot numbers 65-73 are normalised; out-of-range ids throw.
             Assert.Equal(1, new SVID(65, GNSSType.GLONASS).PRN);
             Assert.Throws<NotSupportedException>(() => new SVID(33, GNSSType.GPS));
-            Assert.Throws<NotSupportedException>(() => new SVID(5));
+            Assert.Equal(new SVID(5, GNSSType.GPS), new SVID(5));
+            Assert.Throws<NotSupportedException>(() => new SVID(100));
 
             var id = new SVID(140, GNSSType.SBAS);
             Assert.Equal(id, SVID.GetFromHashCode(id.GetHashCode()));
@@ -156,6 +157,23 @@ namespace GNSSDirect.Tests.GNSSCore
             Assert.Equal(20015.087, DistanceConverter.FromPositionKM(0, 0, 0, 180 * DistanceConverter.Deg2Rad), 3);
             Assert.Equal(0.0, DistanceConverter.FromPositionKM(0.7, 0.1, 0.7, 0.1));
             Assert.True(double.IsNaN(DistanceConverter.FromPositionKM(double.NaN, 0, 0, 0)));
+        }
+
+        [Fact]
+        public void HeadingHeldNearTwoPiFollowsATurnJustPastNorth()
+        {
+            // From 6.2 rad to 0.1 rad is a turn of 0.18 rad, not a sudden one.
+            Assert.Equal(0.1, GNSSAlgorithms.LockHeading(10, 0.1, new Heading(6.2, 3.0)));
+        }
+
+        [Fact]
+        public void GlonassDayGivesThatDayOfTheYearWithTheOffset()
+        {
+            var day = new DateTime(2021, 3, 1);
+            var gps = new GPSDateTime(day.AddHours(5));
+            var fromDay = GPSDateTime.FromGLONASSDay(gps.Week, gps.TimeOfWeekMS, 18, 60);
+            Assert.Equal(day, fromDay.ToDateTime());
+            Assert.Equal(18, fromDay.UTCOffsetSecs);
         }
     }
 }
