@@ -131,9 +131,8 @@ namespace GNSSDirect.Tests.Corrections
                 Assert.Equal(0.0, near.DistanceKM, 3);
                 Assert.True(near.RequiresPosition);
                 Assert.False(table.Entries[1].RequiresPosition);
-                // "B" is the source table's letter for basic authentication, but only the word
-                // "basic" is matched.
-                Assert.Equal(NTRIPSourceTableEntry.AuthenticationType.None, near.Authentication);
+                // "B" is the source table's letter for basic authentication.
+                Assert.Equal(NTRIPSourceTableEntry.AuthenticationType.Basic, near.Authentication);
                 Release(connection);
             }
         }
