@@ -1253,7 +1253,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         }
         // The observation path also sets LastSolutionType, so the RTC age follows whichever path
         // ran last.
-        LastSolutionType = pos.Augmentation.Solution;
+        LastSolutionType = pos.Augmentation != null ? pos.Augmentation.Solution : (Augmentation.SolutionType)0;
     }
 
     private void SetChannelAugmentation(IPositionSolution pos, ObservationMessage.ObservationHeader.ChannelMode mode, int solutionType, int engine)
