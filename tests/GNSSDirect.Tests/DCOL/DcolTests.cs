@@ -129,6 +129,16 @@ namespace GNSSDirect.Tests.DCOL
             Assert.Null(report.Details);
             Assert.Null(report.Model);
         }
+
+        [Fact]
+        public void AnEmptyPrefixKeepsItsDefaultAndTheLaterItems()
+        {
+            var report = new ReceiverReport("RCVROPT:2:5:7:1:3::B,IF:M1");
+
+            Assert.Equal('\0', report.Details.Prefix);
+            Assert.Equal('B', report.Details.Suffix);
+            Assert.Equal("M1", report.Model);
+        }
     }
 
     public class DcolProtocolTests
