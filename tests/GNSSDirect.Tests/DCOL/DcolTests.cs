@@ -82,6 +82,16 @@ namespace GNSSDirect.Tests.DCOL
             var frame = Assert.Single(frames);
             Assert.Equal(new byte[] { 0x10, 0x11, 0x12, 0x13 }, Payload(frame));
         }
+
+        [Fact]
+        public void SubRecordWithZeroLengthIsCompleteAtItsLengthByte()
+        {
+            var record = new FrameReceiver();
+            record.Build(0x10);
+            record.Build(0x00);
+
+            Assert.True(record.IsComplete);
+        }
     }
 
     public class DcolReceiverReportTests
