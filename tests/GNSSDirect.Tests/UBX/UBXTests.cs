@@ -68,6 +68,16 @@ namespace GNSSDirect.Tests.UBX
         }
 
         [Fact]
+        public void StraySyncByteDoesNotSwallowTheNextFrame()
+        {
+            var converter = new ubx::InputConverter(new ubx::ReceivedDataFactory());
+            var frames = Frames(converter);
+
+            Assert.Equal(FrameBuildState.Complete, Feed(converter, new byte[] { 0xB5 }.Concat(Frame)));
+            Assert.Equal(0x0107, Assert.Single(frames).ID);
+        }
+
+        [Fact]
         public void OutgoingFramesAreReadBackByTheFraming()
         {
             // A message rate for port 0 is the third payload byte, after the two message id bytes
