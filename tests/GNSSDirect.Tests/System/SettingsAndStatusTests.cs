@@ -1,4 +1,5 @@
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
+using Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings;
 using Brimeto.GalneNix.GNSS.System.GNSS.RTC.Types;
 using Brimeto.GalneNix.GNSS.System.GNSS.SendData;
@@ -32,6 +33,14 @@ namespace GNSSDirect.Tests.DeviceSystem
             configuration.RealtimeSettings.SBASSettings.AllowTestMode = true;
             copy.RealtimeSettings.RTCSettings.Source = RTCSourceType.SBAS;
             Assert.Equal(ReceiverConfigurationDifference.RealtimeSettings, configuration.Differences(copy));
+        }
+
+        [Fact]
+        public void SettingsAreNotEqualToNullOrAnotherType()
+        {
+            Assert.False(new ReceiverConfiguration().Equals("x"));
+            Assert.False(new ReceiverSettings().Equals(null));
+            Assert.False(new RealtimeSettings().Equals(null));
         }
 
         [Fact]
