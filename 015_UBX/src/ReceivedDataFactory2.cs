@@ -849,7 +849,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
             IEnumerable<SatelliteDetails> t = null;
             if (ts != null)
                 t = ts.Where(sat => SVID.IsSBASID(sat.ID));
-            sbasStatus = new RTCStatusSBAS(t.OrderByDescending(sat => sat.Bands[SVBandType.L1C].SNR).ToArray());
+            sbasStatus = new RTCStatusSBAS(t.OrderByDescending(sat => sat.Bands != null && sat.Bands.TryGetValue(SVBandType.L1C, out var band) ? band.SNR : 0).ToArray());
         }
         else 
         {
@@ -868,7 +868,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                     }
                 }    
             }
-            sbasStatus = new RTCStatusSBAS(sbasFromTS.OrderByDescending(sat => sat.Bands[SVBandType.L1C].SNR).ToArray());
+            sbasStatus = new RTCStatusSBAS(sbasFromTS.OrderByDescending(sat => sat.Bands != null && sat.Bands.TryGetValue(SVBandType.L1C, out var band) ? band.SNR : 0).ToArray());
         }
         HandleSBASStatus(sbasStatus);
     }
