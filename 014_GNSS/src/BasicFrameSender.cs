@@ -69,12 +69,12 @@ internal abstract class BasicFrameSender : Brimeto.GalneNix.Device.Framework.Bas
     /// </returns>
     public new T ConstructFrame<T>() where T : ChecksumFrame, new()
     {
-        ChecksumFrame frameData = new ChecksumFrame(Kind);
+        T frameData = (T)System.Activator.CreateInstance(typeof(T), Kind);
         frameData.WriteHeader();
         FillFrame(frameData);
         frameData.Complete();
 
-        return (T)frameData;
+        return frameData;
     }
     #endregion IFrameReceivedDataBase members
 
