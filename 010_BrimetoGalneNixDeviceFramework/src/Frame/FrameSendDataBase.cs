@@ -120,8 +120,10 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
             byte[] valueBytes = data;
             if (reverse)
             {
-                // Cloned so reversing never changes the caller's array.
-                valueBytes = (byte[])data.Clone();
+                // Copied so reversing never changes the caller's array; only the first length
+                // bytes are taken, before the reversal.
+                valueBytes = new byte[length];
+                Array.Copy(data, valueBytes, length);
                 Array.Reverse(valueBytes);
             }
 
