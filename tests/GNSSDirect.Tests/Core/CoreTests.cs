@@ -77,6 +77,24 @@ namespace GNSSDirect.Tests.Core
             Assert.Equal("receiver", ByteAccessor.GetStringOneByteCount(bytes, ref index));
         }
 
+        private sealed class OneByteAtATimeStream : MemoryStream
+        {
+            public OneByteAtATimeStream(byte[] bytes) : base(bytes) { }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 1)); }
+        }
+
+        [Fact]
+        public void StreamAccessorReadsNonAsciiTextAndBytesFromAStreamThatDeliversOneByteAtATime()
+        {
+            var stream = new MemoryStream();
+            StreamAccessor.WriteFull(stream, "Z\u00fcrich");
+            StreamAccessor.Write(stream, new byte[] { 1, 2, 3 });
+
+            var trickle = new OneByteAtATimeStream(stream.ToArray());
+            Assert.Equal("Z\u00fcrich", StreamAccessor.GetStringFull(trickle));
+            Assert.Equal(new byte[] { 1, 2, 3 }, StreamAccessor.GetBytes(trickle, 3));
+        }
+
         [Fact]
         public void FrameAccessorReadsFramedFieldsInTheFrameByteOrder()
         {
