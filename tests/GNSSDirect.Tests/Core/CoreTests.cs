@@ -31,6 +31,17 @@ namespace GNSSDirect.Tests.Core
         }
 
         [Fact]
+        public void WorkQueueStopRightAfterStartInterruptsTheWorker()
+        {
+            using (var queue = new WorkQueue("test"))
+            {
+                queue.Start();
+                queue.Stop();
+                Assert.True(queue.IsInterrupted);
+            }
+        }
+
+        [Fact]
         public void PublishReachesEverySubscriberAndCollectsTheirExceptions()
         {
             var got = new List<string>();
