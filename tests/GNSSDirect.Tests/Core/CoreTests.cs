@@ -42,6 +42,17 @@ namespace GNSSDirect.Tests.Core
         }
 
         [Fact]
+        public void LockedWaitHandleSetReleasesAThreadWaitingWithoutTimeout()
+        {
+            var handle = new LockedWaitHandle(new ManualResetEvent(false));
+            var waiter = new Thread(() => handle.WaitOne()) { IsBackground = true };
+            waiter.Start();
+            Thread.Sleep(100);
+            new Thread(handle.Set) { IsBackground = true }.Start();
+            Assert.True(waiter.Join(5000));
+        }
+
+        [Fact]
         public void PublishReachesEverySubscriberAndCollectsTheirExceptions()
         {
             var got = new List<string>();
