@@ -89,7 +89,7 @@ namespace Brimeto.GNSSDirect.Server.v2
             OnAuthorizationRequest( m_systemPacketConverter.ToAuthorizationRequest( packetData ) );
             break;
           case SystemPacketID.RequestClientClose:
-            OnPacketRevceived( systemPacketID );
+            OnPacketReceived( systemPacketID );
             break;
           // A None packet carries nothing and is dropped without a reply.
           case SystemPacketID.None:
@@ -708,7 +708,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 
     #region Event Handlers
 
-    private void OnPacketRevceived( SystemPacketID packetID )
+    private void OnPacketReceived( SystemPacketID packetID )
     {
       try
       {
