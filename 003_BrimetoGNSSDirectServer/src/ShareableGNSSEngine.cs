@@ -171,7 +171,7 @@ namespace Brimeto.GNSSDirect.Server
             }
         }
 
-        public void AcknowledgeOperationOccuringReceived()
+        public void AcknowledgeOperationOccurringReceived()
         {
             VerifyReadyState();
 
@@ -792,7 +792,7 @@ namespace Brimeto.GNSSDirect.Server
 
         private void OnOperationChangeHeld(ReceiverChangeRequest<IReceiverOperation> request)
         {
-            // The request is kept for AcknowledgeOperationOccuringReceived. The flag tells the
+            // The request is kept for AcknowledgeOperationOccurringReceived. The flag tells the
             // client whether it originated the operation.
             m_operationChangeRequest = request;
             OnOperationOccurring(request.Target, request.Requester == m_gnssEngineClient);

@@ -328,7 +328,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                     {
                         if (null != _shareableGNSSEngine)
                         {
-                            _shareableGNSSEngine.AcknowledgeOperationOccuringReceived();
+                            _shareableGNSSEngine.AcknowledgeOperationOccurringReceived();
                         }
                     }
                     catch (Exception ex)
@@ -911,7 +911,7 @@ namespace Brimeto.GNSSDirect.Server.v1
                                 // handlers make, so this depends on the event arriving only while
                                 // _shareableGNSSEngine is set. A NullReferenceException would be
                                 // logged by the catch block below.
-                                this._shareableGNSSEngine.AcknowledgeOperationOccuringReceived();
+                                this._shareableGNSSEngine.AcknowledgeOperationOccurringReceived();
                                 return;
                             }
                             break;

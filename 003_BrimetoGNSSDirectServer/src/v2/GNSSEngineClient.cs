@@ -457,7 +457,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                     try
                     {
                         if (_shareableGNSSEngine != null)
-                            _shareableGNSSEngine.AcknowledgeOperationOccuringReceived();
+                            _shareableGNSSEngine.AcknowledgeOperationOccurringReceived();
                     }
                     catch (Exception ex)
                     {
@@ -1090,7 +1090,7 @@ namespace Brimeto.GNSSDirect.Server.v2
                         {
                             // The engine field is used here without a null check, unlike the other
                             // handlers.
-                            _shareableGNSSEngine.AcknowledgeOperationOccuringReceived();
+                            _shareableGNSSEngine.AcknowledgeOperationOccurringReceived();
                             return;
                         }
                         break;
