@@ -367,7 +367,7 @@ namespace Brimeto.GNSSDirect.Server
             }
 
             var existingLBandEngineState = gnssEngineClient.HighAccuracyEnabled;
-            var existingMultiHzEngineSate = gnssEngineClient.MultiHzPositionsEnabled;
+            var existingMultiHzEngineState = gnssEngineClient.MultiHzPositionsEnabled;
 
             // Capabilities are cloned so that hiding features for this client does not change what
             // other clients sharing the receiver see.
@@ -381,8 +381,8 @@ namespace Brimeto.GNSSDirect.Server
                 adjustedCapabilities.SupportedLBand &= ~7u; // Remove the RTX bits from SupportedLBand if the user doesn't have RTX enabled.
             }
             // Multi-Hz capability also follows the client's entitlement.
-            // PositionFrequencySatisified reads this adjusted value through ReceiverCapabilities.
-            adjustedCapabilities.MultiHzPositionsCapable = existingMultiHzEngineSate;
+            // PositionFrequencySatisfied reads this adjusted value through ReceiverCapabilities.
+            adjustedCapabilities.MultiHzPositionsCapable = existingMultiHzEngineState;
             if (adjustedCapabilities.OmniSTARLBandCapable)
             {
                 adjustedCapabilities.LBandSettingsCapable = true;
@@ -434,7 +434,7 @@ namespace Brimeto.GNSSDirect.Server
                 m_epochAccum++;
             }
 
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -444,7 +444,7 @@ namespace Brimeto.GNSSDirect.Server
 
         protected override void OnTrackingStateReceived(ITrackingState trackingState)
         {
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -454,7 +454,7 @@ namespace Brimeto.GNSSDirect.Server
 
         protected override void OnPositionSolutionReceived(IPositionSolution status)
         {
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -533,7 +533,7 @@ namespace Brimeto.GNSSDirect.Server
 
         protected override void OnRTCStatusReceived(IRTCStatus rtcStatus)
         {
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -563,7 +563,7 @@ namespace Brimeto.GNSSDirect.Server
 
         protected override void OnSBASStatusReceived(IRTCStatusSBAS sbasStatus)
         {
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -573,7 +573,7 @@ namespace Brimeto.GNSSDirect.Server
 
         protected override void OnITRFEpochStatusReceived(IRTCStatusITRFEpoch itrfEpochStatus)
         {
-            if (!PositionFrequencySatisified())
+            if (!PositionFrequencySatisfied())
             {
                 return;
             }
@@ -811,7 +811,7 @@ namespace Brimeto.GNSSDirect.Server
         /// capable, everything passes. This reads m_epochAccum without changing it, so it relies on
         /// OnWeekTimeReceived having counted the current epoch first.
         /// </summary>
-        private bool PositionFrequencySatisified()
+        private bool PositionFrequencySatisfied()
         {
             var multiHz = ReceiverCapabilities.MultiHzPositionsCapable;
             if (PositionFrequency == PositionFrequencyType.Hz10)
