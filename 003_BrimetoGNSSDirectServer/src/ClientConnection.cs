@@ -51,7 +51,7 @@ namespace Brimeto.GNSSDirect.Server
         /// <summary>
         /// Incremented before use, so the first transaction ID is 0.
         /// </summary>
-        private int transctionID = -1;
+        private int transactionID = -1;
 
         #endregion
 
@@ -165,7 +165,7 @@ namespace Brimeto.GNSSDirect.Server
                 if (this.Connection != null &&
                     packetData != null)
                 {
-                    Transaction tr = new Transaction(++this.transctionID);
+                    Transaction tr = new Transaction(++this.transactionID);
                     tr.Enqueue(packetData);
                     Log.Instance<ClientConnection>(this).Trace($"ConnectionId #{this.ConnectionID} : transObj.Id #{tr.ID} Queued data");
 
@@ -243,7 +243,7 @@ namespace Brimeto.GNSSDirect.Server
                             // handler's disposal does not re-enter CloseClient through
                             // Connection_Closed.
                             dh.ClientClosed -= this.Connection_Closed;
-                            dh.UserPermissionRequired -= this.DataHandler_UserPermissionrequired;
+                            dh.UserPermissionRequired -= this.DataHandler_UserPermissionRequired;
                             dh.PingResponseReceived -= this.DataHandler_ResponseReceived;
                             dh.Dispose();
                             dh = null;
@@ -324,7 +324,7 @@ namespace Brimeto.GNSSDirect.Server
         /// Raised by the packet data handler when a user permission is required.
         /// </summary>
         /// <param name="userID"></param>
-        private void DataHandler_UserPermissionrequired(Guid userID)
+        private void DataHandler_UserPermissionRequired(Guid userID)
         {
             this.UserPermissionRequired.Publish(userID);
         }
@@ -603,7 +603,7 @@ namespace Brimeto.GNSSDirect.Server
                     if (this.packetDataHandler != null)
                     {
                         this.packetDataHandler.PingResponseReceived += this.DataHandler_ResponseReceived;
-                        this.packetDataHandler.UserPermissionRequired += this.DataHandler_UserPermissionrequired;
+                        this.packetDataHandler.UserPermissionRequired += this.DataHandler_UserPermissionRequired;
                         this.packetDataHandler.ClientClosed += this.Connection_Closed;
                     }
                 }
