@@ -62,7 +62,7 @@ namespace Brimeto.GNSSDirect.Server
         #endregion
 
         #region Private Fields
-        private readonly Dictionary<Uri, IShareableWrapper> m_Registery = new Dictionary<Uri, IShareableWrapper>();
+        private readonly Dictionary<Uri, IShareableWrapper> m_Registry = new Dictionary<Uri, IShareableWrapper>();
         private readonly object m_LockObject = new object();
 
         private readonly SchemeFactoryMapper<IConnectionFactory, ILicensedGNSSEngineFactory, bool> m_SchemeFactoryMapper;
@@ -129,7 +129,7 @@ namespace Brimeto.GNSSDirect.Server
                     Uri identifier = connectionFactory.ToIdentifier(uriParameters);
 
                     // Check to see if a receiver registry exist with same connection parameters
-                    if (m_Registery.TryGetValue(identifier, out registeredWrapper) == false)
+                    if (m_Registry.TryGetValue(identifier, out registeredWrapper) == false)
                     {
                         // No receiver exists with same connection parameters, so we will create one...
 
@@ -151,10 +151,10 @@ namespace Brimeto.GNSSDirect.Server
                         registeredWrapper.PositionSolutionReceived += OnPositionSolutionReceived;
 
                         // Add the receiver to our registry
-                        m_Registery.Add(identifier, registeredWrapper);
+                        m_Registry.Add(identifier, registeredWrapper);
                         // Published under the lock with the new receiver count, so handlers run
                         // while the lock is held.
-                        ReceiverRegistered.Publish(m_Registery.Count);
+                        ReceiverRegistered.Publish(m_Registry.Count);
 
                         // Record the latest factories
                         m_LatestConnectionFactory = connectionFactory;
@@ -225,10 +225,10 @@ namespace Brimeto.GNSSDirect.Server
                         // recently recorded connection factory, not the factory that created this
                         // wrapper; the removal only hits the registry when both factories map the
                         // same parameters to the same identifier.
-                        m_Registery.Remove(identifier);
+                        m_Registry.Remove(identifier);
                         // Published with the count after removal; like the other events this runs
                         // under the lock.
-                        ReceiverUnregistered.Publish(m_Registery.Count);
+                        ReceiverUnregistered.Publish(m_Registry.Count);
 
                         // Disposed only after its handlers are detached and it is out of the
                         // registry, so it can no longer forward events through this manager.
@@ -267,7 +267,7 @@ namespace Brimeto.GNSSDirect.Server
                     // field is null and the call throws, which is logged and rethrown.
                     Uri identifier = m_LatestConnectionFactory.ToIdentifier(uriParameters);
 
-                    if (m_Registery.TryGetValue(identifier, out wrapper) == false)
+                    if (m_Registry.TryGetValue(identifier, out wrapper) == false)
                         return;
 
                     // Record the total clients that the receiver is serving
@@ -313,7 +313,7 @@ namespace Brimeto.GNSSDirect.Server
             // held.
             return GetUserRequest<IReceiverOperation>(
                 requestId,
-                from device in m_Registery.Values select device.OperationPolicy
+                from device in m_Registry.Values select device.OperationPolicy
                 );
         }
 
@@ -323,7 +323,7 @@ namespace Brimeto.GNSSDirect.Server
         {
             return GetUserRequest<IReceiverConfiguration>(
                 requestId,
-                from device in m_Registery.Values select device.ConfigurationPolicy
+                from device in m_Registry.Values select device.ConfigurationPolicy
                 );
         }
 
