@@ -14,10 +14,10 @@ namespace Brimeto.GNSSDirect.Server.v2
         /// </summary>
         public INMEAOutputSettings Settings
         {
-            get { return os; }
-            internal set { os = value; }
+            get { return settings; }
+            internal set { settings = value; }
         }
-        INMEAOutputSettings os;
+        INMEAOutputSettings settings;
 
         /// <summary>
         /// Leaves Settings null; only the other constructor enforces a value.

@@ -8,16 +8,16 @@ namespace Brimeto.GNSSDirect.Server.v2
     /// </summary>
     public class ConfigurationChanging
     {
-        private IReceiverConfiguration ot;
+        private IReceiverConfiguration configuration;
         public IReceiverConfiguration Configuration
         {
             get
             {
-                return ot;
+                return configuration;
             }
             private set
             {
-                this.ot = value;
+                this.configuration = value;
             }
         }
         /// <summary>

@@ -10,17 +10,17 @@ namespace Brimeto.GNSSDirect.Server.v2
     {
         public IReceiverInfo Info
         {
-            get { return ou; }
-            set { ou = value; }
+            get { return info; }
+            set { info = value; }
         }
-        private IReceiverInfo ou;
+        private IReceiverInfo info;
 
         public IReceiverCapabilities Capabilities
         {
-            get { return ov; }
-            set { ov = value; }
+            get { return capabilities; }
+            set { capabilities = value; }
         }
-        private IReceiverCapabilities ov;
+        private IReceiverCapabilities capabilities;
 
         /// <summary>
         /// The default form leaves both values null, so set Capabilities before writing a packet.

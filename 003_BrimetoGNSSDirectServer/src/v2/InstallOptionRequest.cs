@@ -6,10 +6,10 @@ namespace Brimeto.GNSSDirect.Server.v2
     {
         public string OptionKey
         {
-            get { return ox; }
-            private set { ox = value; }
+            get { return optionKey; }
+            private set { optionKey = value; }
         }
-        private string ox;
+        private string optionKey;
 
         /// <summary>
         /// Leaves OptionKey null; only the other constructor validates it.
