@@ -34,13 +34,12 @@ namespace Brimeto.GNSSDirect.Server.v2
 		private IRTCStatusRTXSubscription mPreviousViewPointRTXSubscription;
 
 		//---------------------------------------------------------------------
-		private const byte cswingConverterVersion = 2;
 		/// <summary>
 		/// This value goes to the base constructor and sets the converter version for this wire
 		/// layout. Any change to the byte layout here needs it bumped so peers can tell the formats
 		/// apart.
 		/// </summary>
-		private static byte kconverterVersion { get { return cswingConverterVersion; } }
+		private const byte ConverterVersion = (byte)APIVersion.DirectServerV2;
 
 		//---------------------------------------------------------------------
 		protected enum WirePositionFrequencyType : int
@@ -365,7 +364,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 		//! Class Constructor
 		//---------------------------------------------------------------------
 		public GNSSPacketConverter() :
-			base(kconverterVersion)
+			base(ConverterVersion)
 		{
 
 		}
