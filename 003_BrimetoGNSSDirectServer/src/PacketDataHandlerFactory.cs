@@ -13,7 +13,7 @@ namespace Brimeto.GNSSDirect.Server
                 case 1:
                     result = new v1.PacketDataHandler(clientConnection, gnssEngineManager);
                     break;
-                case 2:
+                case (byte)APIVersion.DirectServerV2:
                     result = new v2.PacketDataHandler(clientConnection, gnssEngineManager);
                     break;
                 case 0:
