@@ -17,7 +17,7 @@ namespace Brimeto.GalneNix.Connections.Empower
 	/// <returns></returns>
         public static GNSSModuleProperties Convert(Dictionary<string, string> moduleProperties)
 	{
-	    GNSSModuleProperties modulePropeties = null;
+	    GNSSModuleProperties properties = null;
 	    List<GNSSModuleProperties.Resource> resources = null;
 
             // Stays -1 until gnssapicount parses to a positive value, and keys met before that are
@@ -36,23 +36,23 @@ namespace Brimeto.GalneNix.Connections.Empower
 			if(string.Compare(prop.Value.ToLower(), "tsc3") != 0)
 			    break;
 
-			modulePropeties = new GNSSModuleProperties();
+			properties = new GNSSModuleProperties();
 			break;
 
 		    // The serial id is stored in ProductShortName; the short name itself only gates
 		    // creation.
 		    case "productserialid" :
-			if(modulePropeties != null)
-			    modulePropeties.ProductShortName = prop.Value;
+			if(properties != null)
+			    properties.ProductShortName = prop.Value;
 			break;
 
 		    case "gnssservices" :
-			if(modulePropeties != null)
-			    modulePropeties.Capabilities = prop.Value;
+			if(properties != null)
+			    properties.Capabilities = prop.Value;
 			break;
 			
 		    case "gnssapicount" :
-			if(modulePropeties != null)
+			if(properties != null)
 			{
 			    int.TryParse(prop.Value, out count);
 
@@ -73,13 +73,13 @@ namespace Brimeto.GalneNix.Connections.Empower
 		}
 	    }
 
-	    if(modulePropeties != null)
+	    if(properties != null)
 	    {
 		// If no positive count was read, resources is null and an empty collection is used.
-		modulePropeties.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources ?? new List<GNSSModuleProperties.Resource>());
+		properties.Resources = new ReadOnlyCollection<GNSSModuleProperties.Resource>(resources ?? new List<GNSSModuleProperties.Resource>());
 	    }
 
-            return modulePropeties;
+            return properties;
         }
 
         /// <summary>
@@ -136,10 +136,10 @@ namespace Brimeto.GalneNix.Connections.Empower
 
 		    break;
 		case "availability":
-		    int avalibility = -1;
+		    int availability = -1;
 		    // Negative or non-numeric values leave Availability as before, Unavailable by default.
-		    if(int.TryParse(value, out avalibility) && avalibility > -1)
-			resource.Availability = (GNSSModuleProperties.Resource.AvailabilityType)avalibility;
+		    if(int.TryParse(value, out availability) && availability > -1)
+			resource.Availability = (GNSSModuleProperties.Resource.AvailabilityType)availability;
 		    break;
 	    }
         }
