@@ -49,8 +49,7 @@ namespace Brimeto.GalneNix.Connections.Empower
         /// </summary>
         static ModuleManagerConnectionFactory()
         {
-            var temp = new ConnectionScheme(ismdbaschemes);
-            scheme = temp;
+            scheme = new ConnectionScheme(ismdbaschemes);
         }
         #endregion
 
