@@ -54,19 +54,19 @@ namespace Brimeto.GNSSDirect.Server.Policies
 
 		public void ReleaseHold(ReceiverChangeRequest<T> heldRequest, IGNSSEngineClient client)
 		{
-			Log.Instance(this).TraceFormat(Resources.ReleasingHoldFormat, (object)heldRequest, (object)client);
+			Log.Instance(this).TraceFormat(Resources.ReleasingHoldFormat, heldRequest, client);
 			lock (this._SyncRoot)
 			{
 				// The identity check comes first, so a null heldRequest with nothing held passes
 				// it and reaches the null check below.
 				if (this._HeldRequest != heldRequest)
 				{
-					Log.Instance(this).WarnFormat(Resources.InvalidReleaseRequest, (object)heldRequest, (object)client, (object)this._HeldRequest);
+					Log.Instance(this).WarnFormat(Resources.InvalidReleaseRequest, heldRequest, client, this._HeldRequest);
 					return;
 				}
 				if (this._HeldRequest == null)
 				{
-					Log.Instance(this).WarnFormat(Resources.NoHeldRequestToReleaseForClientFormat, (object)client);
+					Log.Instance(this).WarnFormat(Resources.NoHeldRequestToReleaseForClientFormat, client);
 					return;
 				}
 				// Removing a client that is not holding is a no-op. A duplicate or stale release
@@ -87,7 +87,7 @@ namespace Brimeto.GNSSDirect.Server.Policies
 
 		public ReceiverChangeRequest<T> GetRequestForUser(Guid request)
 		{
-			Log.Instance(this).TraceFormat(Resources.RequestForUser, (object)request);
+			Log.Instance(this).TraceFormat(Resources.RequestForUser, request);
 			lock (this._SyncRoot)
 			{
 				if (this._QueuedRequest == null)
