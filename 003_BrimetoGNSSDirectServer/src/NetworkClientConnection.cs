@@ -54,7 +54,7 @@ namespace Brimeto.GNSSDirect.Server
             {
                 if (c != null)
                 {
-                    ((IDisposable)c).Dispose();
+                    c.Dispose();
                     c = null;
                 }
             }

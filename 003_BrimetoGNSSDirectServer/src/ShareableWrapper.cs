@@ -388,7 +388,7 @@ namespace Brimeto.GNSSDirect.Server
             // The client's configuration is cloned, so filling in defaults below never changes the
             // client's own object. The configuration type must implement ICloneable, or this cast
             // throws.
-            IReceiverConfiguration wish = (IReceiverConfiguration)((ICloneable)gnssEngineClient.ReceiverConfiguration).Clone();
+            IReceiverConfiguration wish = (IReceiverConfiguration)gnssEngineClient.ReceiverConfiguration.Clone();
             
             if (wish.RealtimeSettings == null)
             {
@@ -528,7 +528,7 @@ namespace Brimeto.GNSSDirect.Server
         /// </summary>
         public void Dispose()
         {
-            Log.Instance<ShareableWrapper>(this).TraceFormat("Disposing instance for URI: {0}", URIParameters != null ? (object)URIParameters : "<null>");
+            Log.Instance<ShareableWrapper>(this).TraceFormat("Disposing instance for URI: {0}", URIParameters != null ? URIParameters : "<null>");
             Dispose(true);
             GC.SuppressFinalize(this);
         }
@@ -810,7 +810,7 @@ namespace Brimeto.GNSSDirect.Server
                 }
 
                 Log.Instance<ShareableWrapper>(this).InfoFormat("Gnss Engine Client {0} sending initial empty request.", cid);
-                var tmp = (IReceiverConfiguration)((ICloneable)configuration).Clone();
+                var tmp = (IReceiverConfiguration)configuration.Clone();
                 if (tmp.RealtimeSettings == null)
                 {
                     Log.Instance<ShareableWrapper>(this).DebugFormat("Client {0} did not provide realtime settings.  Assigning existing settings by default.", cid);
