@@ -551,20 +551,20 @@ namespace Brimeto.GNSSDirect.Server.v1
 
             try
             {
-                stream.WriteTwoByteCount(((IDeviceInfo)dataObject.Info).DeviceID);
-                stream.WriteTwoByteCount(((IDeviceInfo)dataObject.Info).SerialID);
+                stream.WriteTwoByteCount(dataObject.Info.DeviceID);
+                stream.WriteTwoByteCount(dataObject.Info.SerialID);
                 // The two version slots are positional. With a reference version present, it comes
                 // first and the product version second. Without one, the product version takes the
                 // first slot and the second is an empty string, so a client reading slot two sees
                 // emptiness rather than a missing field.
-                if (((IDeviceInfo)dataObject.Info).ReferenceVersion != null)
+                if (dataObject.Info.ReferenceVersion != null)
                 {
-                    stream.WriteTwoByteCount(((IDeviceInfo)dataObject.Info).ReferenceVersion.ToString());
-                    stream.WriteTwoByteCount(((IDeviceInfo)dataObject.Info).ProductVersion.ToString());
+                    stream.WriteTwoByteCount(dataObject.Info.ReferenceVersion.ToString());
+                    stream.WriteTwoByteCount(dataObject.Info.ProductVersion.ToString());
                 }
                 else
                 {
-                    stream.WriteTwoByteCount(((IDeviceInfo)dataObject.Info).ProductVersion.ToString());
+                    stream.WriteTwoByteCount(dataObject.Info.ProductVersion.ToString());
                     stream.WriteTwoByteCount(String.Empty);
                 }
                 stream.Write(dataObject.Capabilities.PowerLevelCapable);
@@ -828,7 +828,7 @@ namespace Brimeto.GNSSDirect.Server.v1
         {
             try
             {
-                RealtimeSettingsMask settingsMask = (RealtimeSettingsMask)RealtimeSettingsMask.RealtimeSettingsMask_None;
+                RealtimeSettingsMask settingsMask = RealtimeSettingsMask.RealtimeSettingsMask_None;
 
                 if (dataObject.InternetSettings != null)
                 {
