@@ -655,7 +655,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 				}
 
 				// GBP AntennaType
-				UInt16 antennaMask = (UInt16)(ByteAccessor.GetUInt16(data, ref frameIndex));
+				UInt16 antennaMask = ByteAccessor.GetUInt16(data, ref frameIndex);
 				iRTCSettings.AntennaType = antennaMask;
 
 				return iRTCSettings;
@@ -2697,7 +2697,7 @@ namespace Brimeto.GNSSDirect.Server.v2
 
 				// Frequency bits are copied one by one into the wire flags, so the in-memory
 				// FrequencyType values may differ from the wire values.
-				StreamAccessor.Write(stream, (byte)_frequencyType);
+				StreamAccessor.Write(stream, _frequencyType);
 
 				ToAugmentationNetworkType(stream, dataObject.Network);
 
