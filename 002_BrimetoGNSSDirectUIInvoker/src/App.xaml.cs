@@ -179,11 +179,11 @@ namespace Brimeto.GNSSDirectUIInvoker
         /// already holds a mutex of that name. That is the only test made; the mutex is never
         /// waited on.
         /// </summary>
-        private static bool IsAnotherInstanceRunning(string identifer)
+        private static bool IsAnotherInstanceRunning(string identifier)
         {
             bool createdNew = true;
 
-            _mutex = new Mutex(true, identifer, out createdNew);
+            _mutex = new Mutex(true, identifier, out createdNew);
 
             return !createdNew;
         }
