@@ -348,12 +348,12 @@ namespace Brimeto.Empower.Manager
         /// <returns>Dictionary of name:value pairs for the modules properties. NOTE: If the dictionary has no size, check the modulebay ranges in the modulebayindex param above.</returns>
         public Dictionary<string, string> GetProperties(uint moduleBayIndex)
         {
-            Dictionary<string, string> keyValuePairChanges = new Dictionary<string, string>();
+            Dictionary<string, string> keyValuePairs = new Dictionary<string, string>();
             if (this.IsConnected)
             {
                 try
                 {
-                    this.ModuleManagerControl.GetProperties(moduleBayIndex, out keyValuePairChanges);
+                    this.ModuleManagerControl.GetProperties(moduleBayIndex, out keyValuePairs);
                 }
                 catch (Exception)
                 {
@@ -368,7 +368,7 @@ namespace Brimeto.Empower.Manager
                 throw new ModuleManagerException("Module Manager Service is unavailable");
             }
 
-            return keyValuePairChanges;
+            return keyValuePairs;
         }
 
         /// <summary>
