@@ -539,17 +539,17 @@ namespace Brimeto.GNSSDirect.Server
                 // is left running, so only a ping response cancels it.
                 this.StopClientTimer();
                 byte[] appData = null;
-                ushort packetRID = 0;
-                byte applePacketID = 0;
+                ushort packetID = 0;
+                byte packetVersion = 0;
                 PacketFramer pF = this.packetFramer;
 
                 // The framer collects bytes one at a time and returns true once a full packet is
                 // complete. The local copy guards against a concurrent CloseClient nulling the
                 // field.
                 if (pF != null &&
-                    pF.ReadPacket(data, ref packetRID, ref applePacketID, ref appData) == true)
+                    pF.ReadPacket(data, ref packetID, ref packetVersion, ref appData) == true)
                 {
-                    this.HandleIncomingPacket(packetRID, applePacketID, appData);
+                    this.HandleIncomingPacket(packetID, packetVersion, appData);
                 }
             }
             catch (Exception ex)
@@ -588,17 +588,17 @@ namespace Brimeto.GNSSDirect.Server
         }
 
         /// <summary>
-        /// The first packet's type picks the handler through the factory, and that handler serves
+        /// The first packet's version picks the handler through the factory, and that handler serves
         /// the rest of the connection. If the factory returns null, creation is retried on the next
         /// packet.
         /// </summary>
-        private void HandleIncomingPacket(ushort rid, byte packetType, byte[] packetData)
+        private void HandleIncomingPacket(ushort packetID, byte packetVersion, byte[] packetData)
         {
             try
             {
                 if (this.packetDataHandler == null)
                 {
-                    this.packetDataHandler = PacketDataHandlerFactory.Create(packetType, this, gnssEngineManager);
+                    this.packetDataHandler = PacketDataHandlerFactory.Create(packetVersion, this, gnssEngineManager);
 
                     if (this.packetDataHandler != null)
                     {
@@ -610,7 +610,7 @@ namespace Brimeto.GNSSDirect.Server
 
                 if (this.packetDataHandler != null)
                 {
-                    this.packetDataHandler.HandlePacketData(rid, packetType, packetData);
+                    this.packetDataHandler.HandlePacketData(packetID, packetVersion, packetData);
                 }
             }
             catch (Exception ex)
