@@ -9,7 +9,7 @@ using System.Collections.ObjectModel;
 /// Base for decoded frames. It binds each message to one FrameId and rejects frames that are
 /// invalid or carry another id.
 /// </summary>
-internal abstract class FrameMessageBase : PublishableBase, IBasicReceivedData<UBXFrameReceiver>, ReceivedData2, IBasicReceivedData, IBasicData
+internal abstract class FrameMessageBase : PublishableBase, IBasicReceivedData<UBXFrameReceiver>, IReceivedMessage, IBasicReceivedData, IBasicData
 {
     private FrameId _id;
 

@@ -7,22 +7,22 @@ using Brimeto.GalneNix.Device.Framework.Basic;
 /// each valid message on to DataReceived subscribers as well as through BasicDataReceived.
 /// </summary>
 internal sealed class InputConverter :
-    BasicInputConverter<UBXFrameReceiver, ReceivedData2>
+    BasicInputConverter<UBXFrameReceiver, IReceivedMessage>
 {
-    private ProtectedEventHandler<ReceivedData2> dataReceived;
+    private ProtectedEventHandler<IReceivedMessage> dataReceived;
 
-    public InputConverter(IBasicReceivedDataFactory<UBXFrameReceiver, ReceivedData2> factory)
+    public InputConverter(IBasicReceivedDataFactory<UBXFrameReceiver, IReceivedMessage> factory)
         : base(factory)
     {
     }
 
-    public event ProtectedEventHandler<ReceivedData2> DataReceived
+    public event ProtectedEventHandler<IReceivedMessage> DataReceived
     {
         add { dataReceived += value; }
         remove { dataReceived -= value; }
     }
 
-    protected override void OnDataReceived(ReceivedData2 data)
+    protected override void OnDataReceived(IReceivedMessage data)
     {
         base.OnDataReceived(data);
         if (data == null || !data.IsValid)

@@ -243,7 +243,7 @@ internal sealed class InternetCorrectionsOutput : GNSSOutputBuilderBase, IDispos
         }
     }
 
-    public void IgnoreMessage(ReceivedData2 message)
+    public void IgnoreMessage(IReceivedMessage message)
     {
         _ = message.Id;
     }

@@ -51,7 +51,7 @@ internal sealed class ReceiverStartStep : PollJob
         // The frame handler is attached before polling begins so that an early reply is not lost.
         // Cancel detaches it again. Removal works with a fresh delegate because delegates to the
         // same method on the same target compare equal.
-        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<IReceivedMessage>(HandleData);
 
         if (Owner.Job.Request.IsEnabled)
         {
@@ -63,12 +63,12 @@ internal sealed class ReceiverStartStep : PollJob
     public override void Cancel()
     {
         Owner.StopTimer();
-        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<IReceivedMessage>(HandleData);
 
         Brimeto.GalneNix.Core.Log.Instance<ReceiverStartStep>(this).Debug(ResourceText.bao(15902));
     }
 
-    private void HandleData(ReceivedData2 data)
+    private void HandleData(IReceivedMessage data)
     {
         FrameId frameId = data.Id;
 
@@ -197,7 +197,7 @@ internal sealed class DeviceInfoStep : PollJob
 
         // The handler is attached before the id is derived and sent, so replies to that send reach
         // HandleData.
-        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.Job.Request.Owner.DataReceived += new ProtectedEventHandler<IReceivedMessage>(HandleData);
         if (Owner.Job.Request.IsEnabled)
         {
             Owner.StartTimer(BitReader.bas(36));
@@ -215,12 +215,12 @@ internal sealed class DeviceInfoStep : PollJob
     public override void Cancel()
     {
         Owner.StopTimer();
-        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<ReceivedData2>(HandleData);
+        Owner.Job.Request.Owner.DataReceived -= new ProtectedEventHandler<IReceivedMessage>(HandleData);
 
         Brimeto.GalneNix.Core.Log.Instance<DeviceInfoStep>(this).Debug(ResourceText.bao(15938));
     }
 
-    private void HandleData(ReceivedData2 data)
+    private void HandleData(IReceivedMessage data)
     {
         // The two model checks are made again for every frame and compare the upper-cased id. Any
         // id that matches neither follows the path that needs no zone list.

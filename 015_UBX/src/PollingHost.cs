@@ -18,7 +18,7 @@ internal sealed class PollingHost
 
     public event ProtectedEventHandler Completed;
 
-    public event ProtectedEventHandler<ReceivedData2> DataReceived;
+    public event ProtectedEventHandler<IReceivedMessage> DataReceived;
     #endregion
 
     #region Commands
@@ -129,7 +129,7 @@ internal sealed class PollingHost
         Completed.Publish();
     }
 
-    public void RaiseDataReceived(ReceivedData2 data)
+    public void RaiseDataReceived(IReceivedMessage data)
     {
         // Pass the event on
         DataReceived.Publish(data);

@@ -11,9 +11,9 @@ using Brimeto.GalneNix.Device.Framework.Basic;
 /// check, and publishes the rest to DataReceived subscribers.
 /// </summary>
 internal sealed class ReceivedDataFactory :
-    IBasicReceivedDataFactory<UBXFrameReceiver, ReceivedData2>
+    IBasicReceivedDataFactory<UBXFrameReceiver, IReceivedMessage>
 {
-    public event ProtectedEventHandler<ReceivedData2>
+    public event ProtectedEventHandler<IReceivedMessage>
         DataReceived;
 
     public ReceivedDataFactory ()
@@ -22,7 +22,7 @@ internal sealed class ReceivedDataFactory :
 
     public void OnDataReceived (UBXFrameReceiver frame)
     {
-        ReceivedData2 m = null;
+        IReceivedMessage m = null;
 
         try
         {

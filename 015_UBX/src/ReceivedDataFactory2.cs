@@ -13,7 +13,7 @@ using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.Device;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 
-internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFrameReceiver, ReceivedData2>, IReceiverStatusEvents, IEpochDataEvents, IRealtimeStatusEvents
+internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFrameReceiver, IReceivedMessage>, IReceiverStatusEvents, IEpochDataEvents, IRealtimeStatusEvents
 {
 
 	#region IReceiverStatusEvents
@@ -104,7 +104,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 	/// ChannelStatusFrame, GroupedFrameMessage, then TrackMessage and SatelliteReport in either
 	/// order. Each case demands that every earlier slot is filled and every later slot is empty.
 	/// </summary>
-	public override void OnDataReceived(ReceivedData2 receivedData)
+	public override void OnDataReceived(IReceivedMessage receivedData)
 	{
         if (capabilities == null)
             return;

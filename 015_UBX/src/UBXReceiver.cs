@@ -252,7 +252,7 @@ internal sealed partial class UBXReceiver : GNSSReceiverBase
         Close();
     }
 
-    private void OnDataReceived(ReceivedData2 data)
+    private void OnDataReceived(IReceivedMessage data)
     {
         System.Threading.Timer initialisationTimer = this.timerInitialisation;
         // The field is cleared first, so a later timer callback finds null and does not publish a

@@ -3,7 +3,7 @@ using Brimeto.GalneNix.Device.Framework.Basic;
 /// <summary>
 /// A decoded UBX message, built from one UBXFrameReceiver frame; FrameMessageBase implements it.
 /// </summary>
-internal interface ReceivedData2 : IBasicReceivedData<UBXFrameReceiver>
+internal interface IReceivedMessage : IBasicReceivedData<UBXFrameReceiver>
 {
     /// <summary>
     /// The message id the decoder is bound to.
