@@ -24,7 +24,7 @@ internal sealed partial class UBXReceiver : GNSSReceiverBase
     private ICorrectionEngine correctionEngine;
     private GNSSDataFactoryStateData gnssDataFactoryStateData;
     private ReceivedDataFactory receivedDataFactory;
-    private ReceivedDataFactory2 dataFactory;
+    private ReceiverDataFactory dataFactory;
     private InputConverter deviceDataConverter = null;
     private InternetCorrectionsOutput correctionsOutput = null;
     private PollingHost pollingHost = null;
@@ -39,7 +39,7 @@ internal sealed partial class UBXReceiver : GNSSReceiverBase
         this.correctionEngine = correctionEngine;
         this.gnssDataFactoryStateData = new GNSSDataFactoryStateData();
         this.receivedDataFactory = new ReceivedDataFactory();
-        this.dataFactory = new ReceivedDataFactory2(this.gnssDataFactoryStateData);
+        this.dataFactory = new ReceiverDataFactory(this.gnssDataFactoryStateData);
     }
 
     public override void Open(IConnection connection)

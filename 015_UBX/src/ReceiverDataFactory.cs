@@ -13,7 +13,7 @@ using Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData;
 using Brimeto.GalneNix.GNSS.System.GNSS.Device;
 using Brimeto.GalneNix.GNSS.System.GNSS.Data;
 
-internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFrameReceiver, IReceivedMessage>, IReceiverStatusEvents, IEpochDataEvents, IRealtimeStatusEvents
+internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrameReceiver, IReceivedMessage>, IReceiverStatusEvents, IEpochDataEvents, IRealtimeStatusEvents
 {
 
 	#region IReceiverStatusEvents
@@ -86,7 +86,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 
     #region constructor
 
-    public ReceivedDataFactory2(GNSSDataFactoryStateData receiverStateData)
+    public ReceiverDataFactory(GNSSDataFactoryStateData receiverStateData)
 	{
         this.receiverStateData = receiverStateData;
         ResetCachedReceivedData();
@@ -156,7 +156,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				// Ordering violation: the marker is set before the reset so the remaining frames
 				// of this broken epoch are skipped rather than each logging another error.
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug("Invalid epoch sequence at NAV_SVINFO: Too many packets of certain types after NAV_SVINFO (GROUP_B before or after NAV_SVINFO).");
+				Log.Instance<ReceiverDataFactory>(this).Debug("Invalid epoch sequence at NAV_SVINFO: Too many packets of certain types after NAV_SVINFO (GROUP_B before or after NAV_SVINFO).");
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -177,7 +177,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14941));
+				Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14941));
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -198,7 +198,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(15352));
+				Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(15352));
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -219,7 +219,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug("Invalid epoch sequence at NAV_DOP: Too many packets of certain types after NAV_DOP (GROUP_B before NAV_DOP).");
+				Log.Instance<ReceiverDataFactory>(this).Debug("Invalid epoch sequence at NAV_DOP: Too many packets of certain types after NAV_DOP (GROUP_B before NAV_DOP).");
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -240,7 +240,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug("Invalid epoch sequence at NAV_POSECEF: Too many packets of certain types after NAV_VELNED (GROUP_B before or after NAV_VELNED).");
+				Log.Instance<ReceiverDataFactory>(this).Debug("Invalid epoch sequence at NAV_POSECEF: Too many packets of certain types after NAV_VELNED (GROUP_B before or after NAV_VELNED).");
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -261,7 +261,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14729));
+				Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14729));
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -282,7 +282,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 				groupedFrameMessage != null)
 			{
 				dataMarker = true;
-				Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14819));
+				Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14819));
 				ResetEpochOfReceivedData();
 				return;
 			}
@@ -303,7 +303,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                 groupedFrameMessage != null)
             {
                 dataMarker = true;
-                Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14111));
+                Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14111));
                 ResetEpochOfReceivedData();
                 return;
             }
@@ -324,7 +324,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                 groupedFrameMessage != null)
             {
                 dataMarker = true;
-                Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14520));
+                Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14520));
                 ResetEpochOfReceivedData();
                 return;
             }
@@ -349,7 +349,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                 trackMessage != null)
             {
                 dataMarker = true;
-                Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14194));
+                Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14194));
                 ResetEpochOfReceivedData();
                 return;
             }
@@ -371,7 +371,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
                 satelliteReport != null)
             {
                 dataMarker = true;
-                Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(14288));
+                Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(14288));
                 ResetEpochOfReceivedData();
                 return;
             }
@@ -452,13 +452,13 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 			(positionFrame.Data.Kind & BitReader.bas(25)) != BitReader.bas(25) ||
 			positionFrame.Data.Version == 0)
 		{
-			Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(13879));
+			Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(13879));
 			return false;
 		}
 
 		if (positionFrame.Data.Offset == -1 || positionFrame.Data.Offset == 0)
 		{
-			Log.Instance<ReceivedDataFactory2>(this).Debug(ResourceText.bao(13946));
+			Log.Instance<ReceiverDataFactory>(this).Debug(ResourceText.bao(13946));
 			return false;
 		}
 
@@ -917,7 +917,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
 	/// </summary>
 	void ResetEpochOfReceivedData()
 	{
-        Log.Instance<ReceivedDataFactory2>(this).Debug("Resetting epoch of received data");
+        Log.Instance<ReceiverDataFactory>(this).Debug("Resetting epoch of received data");
         ResetCachedReceivedData();
         HandleTrackingState(new TrackingState());
         HandlePositionSolution(new PositionSolution());
@@ -945,7 +945,7 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
         receiverStateData.HardwareStatus = hs;
         HardwareStatusReceived.Publish(hs);
 
-        Log.Instance<ReceivedDataFactory2>(this).DebugFormat("{0}External, power-{1}%, battery low-{2}%, battery dead-{3}%, charging-{4}, highaccuracy-{5}",
+        Log.Instance<ReceiverDataFactory>(this).DebugFormat("{0}External, power-{1}%, battery low-{2}%, battery dead-{3}%, charging-{4}, highaccuracy-{5}",
                 hs.ExternalAntenna ? "yes" : "no",
                 hs.PowerPercent,
                 hs.BatteryLowPercent,
@@ -976,9 +976,9 @@ internal sealed class ReceivedDataFactory2 : GNSSReceivedDataFactoryBase<UBXFram
         PositionSolutionReceived.Publish(receiverStateData.PositionSolution);
 
         if (ps.WeekTime == null)
-            Log.Instance<ReceivedDataFactory2>(this).Debug("IPositionSolution received: WeekTime is null");
+            Log.Instance<ReceiverDataFactory>(this).Debug("IPositionSolution received: WeekTime is null");
         else
-            Log.Instance<ReceivedDataFactory2>(this).DebugFormat("IPositionSolution received(week, timeOfWeek, time): {0}, {1}, {2}",
+            Log.Instance<ReceiverDataFactory>(this).DebugFormat("IPositionSolution received(week, timeOfWeek, time): {0}, {1}, {2}",
                 ps.WeekTime.Week,
                 ps.WeekTime.TimeOfWeekMS,
                 ps.WeekTime.TimeMS);
