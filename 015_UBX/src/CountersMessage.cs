@@ -3,16 +3,16 @@ using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Framing;
 
 /// <summary>
-/// Decodes a fixed-size frame of eight counter fields into a Counters2 record.
+/// Decodes a fixed-size frame of eight counter fields into a CountersData record.
 /// </summary>
 internal sealed class CountersMessage : FrameMessageBase
 {
-  private Counters2 counters;
+  private CountersData counters;
 
   /// <summary>
   /// Gets packaged data information 
   /// </summary>
-  public Counters2 Counters
+  public CountersData Counters
   {
     get
     {
@@ -46,7 +46,7 @@ internal sealed class CountersMessage : FrameMessageBase
       ushort delay = FrameAccessor.GetUInt16Value(frame);
       ushort window = FrameAccessor.GetUInt16Value(frame);
 
-      Counters2 countersInfo = new Counters2(serial, gain, offset, scale, bias, limit, delay, window);
+      CountersData countersInfo = new CountersData(serial, gain, offset, scale, bias, limit, delay, window);
 
       Counters = countersInfo;
       // The timestamp is stamped only after every field has been read.
@@ -62,7 +62,7 @@ internal sealed class CountersMessage : FrameMessageBase
   /// This is an immutable set of counter values. Its constructor parameters follow the same order
   /// as the frame fields.
   /// </summary>
-  public class Counters2
+  public class CountersData
   {
     private uint serial;
     private ushort gain;
@@ -169,7 +169,7 @@ internal sealed class CountersMessage : FrameMessageBase
       }
     }
 
-    public Counters2(uint serial, ushort gain, ushort offset, ushort scale, ushort bias, ushort limit, ushort delay, ushort window)
+    public CountersData(uint serial, ushort gain, ushort offset, ushort scale, ushort bias, ushort limit, ushort delay, ushort window)
     {
       Serial = serial;
       Gain = gain;

@@ -5,17 +5,17 @@ using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Framing;
 
 /// <summary>
-/// Decodes a grouped-readings frame into a Group2 record that holds a header and a list of
+/// Decodes a grouped-readings frame into a GroupData record that holds a header and a list of
 /// per-channel items.
 /// </summary>
 internal sealed class GroupedFrameMessage : FrameMessageBase
 {
-  private Group2 group;
+  private GroupData group;
 
   /// <summary>
   /// Gets packaged data information 
   /// </summary>
-  public Group2 Group
+  public GroupData Group
   {
     get
     {
@@ -51,7 +51,7 @@ internal sealed class GroupedFrameMessage : FrameMessageBase
       FrameAccessor.GetUInt16Value(frame);
       // The list is presized from the header count. If the frame holds fewer bytes than that count
       // implies, a read fails and the whole message is abandoned.
-      List<Group2.GroupItem> items = new List<Group2.GroupItem>(itemCount);
+      List<GroupData.GroupItem> items = new List<GroupData.GroupItem>(itemCount);
 
       // These initial values are overwritten on every pass of the loop before they are used.
       byte channel = (byte)BitReader.bas(2);
@@ -70,11 +70,11 @@ internal sealed class GroupedFrameMessage : FrameMessageBase
         itemValue = FrameAccessor.GetSingleValue(frame);
         weight = FrameAccessor.GetSingleValue(frame);
 
-        items.Add(new Group2.GroupItem(channel, slot, code, itemValue, weight));
+        items.Add(new GroupData.GroupItem(channel, slot, code, itemValue, weight));
       }
 
       // Items are exposed read-only, so consumers cannot add or remove entries after decoding.
-      Group2 groupInfo = new Group2(tag, epoch, major, minor, flags, new ReadOnlyCollection<Group2.GroupItem>(items));
+      GroupData groupInfo = new GroupData(tag, epoch, major, minor, flags, new ReadOnlyCollection<GroupData.GroupItem>(items));
 
       Group = groupInfo;
       // The timestamp is set only after a full, successful decode.
@@ -90,7 +90,7 @@ internal sealed class GroupedFrameMessage : FrameMessageBase
   /// This is an immutable snapshot of one grouped frame. All setters are private and are assigned
   /// only in the constructor.
   /// </summary>
-  public class Group2
+  public class GroupData
   {
     private uint tag;
     private int epoch;
@@ -177,7 +177,7 @@ internal sealed class GroupedFrameMessage : FrameMessageBase
       }
     }
 
-    public Group2(uint tag, int epoch, short major, short minor, byte flags, ReadOnlyCollection<GroupItem> items)
+    public GroupData(uint tag, int epoch, short major, short minor, byte flags, ReadOnlyCollection<GroupItem> items)
     {
       Tag = tag;
       Epoch = epoch;

@@ -3,16 +3,16 @@ using Brimeto.GalneNix.Core;
 using Brimeto.GalneNix.Core.Framing;
 
 /// <summary>
-/// Decodes a fixed-layout position fix into a Position2 record.
+/// Decodes a fixed-layout position fix into a PositionFix record.
 /// </summary>
 internal sealed class PositionMessage : FrameMessageBase
 {
-  private Position2 position;
+  private PositionFix position;
 
   /// <summary>
   /// Gets the packaged position data information 
   /// </summary>
-  public Position2 Position
+  public PositionFix Position
   {
     get
     {
@@ -45,7 +45,7 @@ internal sealed class PositionMessage : FrameMessageBase
       uint status = FrameAccessor.GetUInt32Value(frame);
       uint quality = FrameAccessor.GetUInt32Value(frame);
 
-      Position2 positionInfo = new Position2(sequence, latitude, longitude, altitude, heading, status, quality);
+      PositionFix positionInfo = new PositionFix(sequence, latitude, longitude, altitude, heading, status, quality);
       Position = positionInfo;
       // The timestamp is set only on a complete decode.
       SetTimestamp(frame.Timestamp);
@@ -59,7 +59,7 @@ internal sealed class PositionMessage : FrameMessageBase
   /// <summary>
   /// This is an immutable position fix. Its values are set once in the constructor.
   /// </summary>
-  public class Position2
+  public class PositionFix
   {
     private uint sequence;
     private int latitude;
@@ -153,7 +153,7 @@ internal sealed class PositionMessage : FrameMessageBase
       }
     }
 
-    public Position2(uint sequence, int latitude, int longitude, int altitude, int heading, uint status, uint quality)
+    public PositionFix(uint sequence, int latitude, int longitude, int altitude, int heading, uint status, uint quality)
     {
       Sequence = sequence;
       Latitude = latitude;

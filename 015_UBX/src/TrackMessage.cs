@@ -6,16 +6,16 @@ using Brimeto.GalneNix.Core.Framing;
 
 /// <summary>
 /// Decodes a track frame, made of a header followed by a counted list of timed points, into a
-/// Track2 record.
+/// TrackData record.
 /// </summary>
 internal sealed class TrackMessage : FrameMessageBase
 {
-  private Track2 track;
+  private TrackData track;
 
   /// <summary>
   /// Gets packaged data information 
   /// </summary>
-  public Track2 Track
+  public TrackData Track
   {
     get
     {
@@ -44,7 +44,7 @@ internal sealed class TrackMessage : FrameMessageBase
       byte pointCount = FrameAccessor.GetValue(frame);
       // This byte is read and discarded so that the points start at the right position.
       FrameAccessor.GetValue(frame);
-      List<Track2.TrackPoint> points = new List<Track2.TrackPoint>(pointCount);
+      List<TrackData.TrackPoint> points = new List<TrackData.TrackPoint>(pointCount);
 
       // These initial values are replaced inside the loop before each point is built.
       double latitude = BitReader.bav(0);
@@ -68,11 +68,11 @@ internal sealed class TrackMessage : FrameMessageBase
         second = FrameAccessor.GetValue(frame);
         quality = FrameAccessor.GetValue(frame);
 
-        points.Add(new Track2.TrackPoint(latitude, longitude, elevation, hour, minute, second, quality));
+        points.Add(new TrackData.TrackPoint(latitude, longitude, elevation, hour, minute, second, quality));
       }
 
       // Points are wrapped read-only and kept in frame order.
-      Track2 trackInfo = new Track2(identifier, channel, new ReadOnlyCollection<Track2.TrackPoint>(points));
+      TrackData trackInfo = new TrackData(identifier, channel, new ReadOnlyCollection<TrackData.TrackPoint>(points));
 
       Track = trackInfo;
       // The timestamp is set only after all points have been read successfully.
@@ -87,7 +87,7 @@ internal sealed class TrackMessage : FrameMessageBase
   /// <summary>
   /// This is an immutable track of timed points for one identifier and channel.
   /// </summary>
-  public class Track2
+  public class TrackData
   {
     private uint identifier;
     private short channel;
@@ -132,7 +132,7 @@ internal sealed class TrackMessage : FrameMessageBase
       }
     }
 
-    public Track2(uint identifier, short channel, ReadOnlyCollection<TrackPoint> points)
+    public TrackData(uint identifier, short channel, ReadOnlyCollection<TrackPoint> points)
     {
       Identifier = identifier;
       Channel = channel;
