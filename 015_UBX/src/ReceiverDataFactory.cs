@@ -571,13 +571,13 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrame
                 return;
             case PositionFrame.PositionMode.Fix2D:
             case PositionFrame.PositionMode.GnssDeadReckoning:
-                ps.SolutionMode = PositionSolutionModeType.DGPS;
+                ps.SolutionMode = PositionSolutionModeType.Position2D;
                 return;
             case PositionFrame.PositionMode.Fix3D:
-                ps.SolutionMode = PositionSolutionModeType.RTKFloat;
+                ps.SolutionMode = PositionSolutionModeType.Position3D;
                 return;
             case PositionFrame.PositionMode.TimeOnly:
-                ps.SolutionMode = PositionSolutionModeType.Single;
+                ps.SolutionMode = PositionSolutionModeType.ClockOnly;
                 return;
             default:
                 ps.SolutionMode = PositionSolutionModeType.None;
