@@ -448,7 +448,7 @@ internal sealed class InternetCorrectionsOutput : GNSSOutputBuilderBase, IDispos
         // Recording the settings means a later flush will not queue default ReceiverSettings.
         this.receiverConfiguration.ReceiverSettings = receiverSettings;
         SettingsCommand.SettingsOption option = (SettingsCommand.SettingsOption)BitReader.bas(16);
-        SettingsCommand.SettingsMode mode = (SettingsCommand.SettingsMode)0;
+        SettingsCommand.SettingsMode mode = SettingsCommand.SettingsMode.Off;
         SettingsCommand.SettingsFlags flags = (SettingsCommand.SettingsFlags)(ushort)BitReader.bas(50);
 
         // This needs DeriveCapabilities, so it is only valid once Attach has set them. Before
