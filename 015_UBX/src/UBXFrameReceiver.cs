@@ -202,12 +202,12 @@ internal class UBXFrameReceiver : FrameReceivedDataBase, ReceivedFrame
 
     /// <summary>
     /// Checks a buffer expectation and logs it when it is not met.
-    /// <param name="b">boolean value of the assert state.</param>
-    /// <param name="s">string for the assertion, to help with debugging</param>
+    /// <param name="condition">boolean value of the assert state.</param>
+    /// <param name="message">string for the assertion, to help with debugging</param>
     /// </summary>
-    protected virtual void AssertCondition(bool b, string s)
+    protected virtual void AssertCondition(bool condition, string message)
     {
-        if (b)
+        if (condition)
         {
             return;
         }
@@ -215,7 +215,7 @@ internal class UBXFrameReceiver : FrameReceivedDataBase, ReceivedFrame
         // start-up noise out of the log.
         if (CompletedFramesCount != 0)
         {
-            Log.Instance(this).Debug("assert:" + s);
+            Log.Instance(this).Debug("assert:" + message);
         }
     }
 }
