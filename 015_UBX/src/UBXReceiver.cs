@@ -290,13 +290,13 @@ internal sealed partial class UBXReceiver : GNSSReceiverBase
     {
         // Each field is swapped to null before use, so repeated Close or Dispose calls do nothing
         // a second time.
-        System.Threading.Timer @this = this.timerInitialisation;
+        System.Threading.Timer initialisationTimer = this.timerInitialisation;
         this.timerInitialisation = null;
 
-        if(@this != null)
+        if(initialisationTimer != null)
         {
-            @this.Dispose();
-            @this = null;
+            initialisationTimer.Dispose();
+            initialisationTimer = null;
         }
 
         IConnection connection = base.Connection;
