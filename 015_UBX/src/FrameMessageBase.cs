@@ -30,7 +30,7 @@ internal abstract class FrameMessageBase : PublishableBase, IBasicReceivedData<U
     public FrameMessageBase(ReceivedFrame frameData, FrameId id)
     {
         this.Id = id;
-        if (!((IPublishable) frameData).IsValid)
+        if (!frameData.IsValid)
         {
             throw new System.Exception(ResourceText.bao(16176));
         }
@@ -38,7 +38,7 @@ internal abstract class FrameMessageBase : PublishableBase, IBasicReceivedData<U
         {
             throw new System.Exception(ResourceText.bao(16196));
         }
-        ((IFrameData) frameData).Index = frameData.PayloadStartIndex;
+        frameData.Index = frameData.PayloadStartIndex;
     }
 
     /// <summary>

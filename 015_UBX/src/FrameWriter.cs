@@ -23,12 +23,12 @@ internal class FrameWriter : FrameSendDataBase, BitFrame
     /// </summary>
     public void WriteHeader()
     {
-        base.Add((byte)0xB5);
-        base.Add((byte)0x62);
+        base.Add(0xB5);
+        base.Add(0x62);
         base.Add((byte)((ushort)code >> 8));
         base.Add((byte)code);
-        base.Add((byte)0);
-        base.Add((byte)0);
+        base.Add(0);
+        base.Add(0);
     }
 
     void BitFrame.Add(ushort value)

@@ -154,7 +154,7 @@ internal sealed class ReceivedDataFactory :
         // Messages that parsed but report IsValid false are logged with their frame ID and
         // discarded instead of published.
         if ((m != null) &&
-            (!((IBasicData) m).IsValid))
+            (!m.IsValid))
         {
             Log.Instance<ReceivedDataFactory> (this).
                 ErrorFormat (

@@ -500,28 +500,28 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrame
 				case GNSSType.QZS:
 					if (point.Yaw != 0)
 					{
-						band = new SVBandDetails((double) point.Yaw, true, multibandAvailable);
+						band = new SVBandDetails(point.Yaw, true, multibandAvailable);
 						sat.SetBand(SVBandType.L1C, band);
 					}
 					break;
 				case GNSSType.GLN:
 					if (point.Yaw != 0)
 					{
-						band = new SVBandDetails((double) point.Yaw, true, multibandAvailable);
+						band = new SVBandDetails(point.Yaw, true, multibandAvailable);
 						sat.SetBand(SVBandType.G1, band);
 					}
 					break;
 				case GNSSType.GAL:
 					if (point.Yaw != 0)
 					{
-						band = new SVBandDetails((double) point.Yaw, true, multibandAvailable);
+						band = new SVBandDetails(point.Yaw, true, multibandAvailable);
 						sat.SetBand(SVBandType.E1, band);
 					}
 					break;
 				case GNSSType.BDS:
 					if (point.Yaw != 0)
 					{
-						band = new SVBandDetails((double) point.Yaw, true, multibandAvailable);
+						band = new SVBandDetails(point.Yaw, true, multibandAvailable);
 						sat.SetBand(SVBandType.B1, band);
 					}
 					break;
@@ -831,14 +831,14 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrame
     {
         if (groupedFrameMessage == null || channelStatusFrame == null)
         {
-            HandleSBASStatus(new RTCStatusSBAS((SatelliteDetails[]) null));
+            HandleSBASStatus(new RTCStatusSBAS(null));
             return;
         }
 
         if (channelStatusFrame.Status.Channel == 0 ||
             (channelStatusFrame.Status.Flags & 2) != 2)
         {
-            HandleSBASStatus(new RTCStatusSBAS((SatelliteDetails[]) null));
+            HandleSBASStatus(new RTCStatusSBAS(null));
             return;
         }
 
@@ -989,7 +989,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrame
         // An unchanged status is neither timestamped nor republished, so the timestamp marks the
         // last change, not the last epoch.
         if (Equals(rs, receiverStateData.RTCStatus)) return;
-        ((IPublishable)rs).Timestamp = new Timestamp();
+        rs.Timestamp = new Timestamp();
         receiverStateData.RTCStatus = rs;
         RTCStatusReceived.Publish(receiverStateData.RTCStatus);
     }
@@ -999,7 +999,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<UBXFrame
         // Same rule as the correction status: only a changed SBAS status is timestamped and
         // published.
         if (Equals(ss, receiverStateData.SBASStatus)) return;
-        ((IPublishable) ss).Timestamp = new Timestamp();
+        ss.Timestamp = new Timestamp();
         receiverStateData.SBASStatus = ss;
         SBASStatusReceived.Publish(receiverStateData.SBASStatus);
     }
