@@ -16,6 +16,6 @@ internal abstract class CallbackBase<T0>
 /// <summary>
 /// Base of the callbacks that carry two event arguments.
 /// </summary>
-internal abstract class CallbackBase2<T0, T1>
+internal abstract class CallbackBase<T0, T1>
 {
 }

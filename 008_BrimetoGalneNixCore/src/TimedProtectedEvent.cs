@@ -54,7 +54,7 @@ internal sealed class EventCallback<T0> : CallbackBase<T0>, ICallback
 /// Two-argument form of EventCallback. Both values are stored at construction and passed in order
 /// when Execute runs.
 /// </summary>
-internal sealed class EventCallback2<T0, T1> : CallbackBase2<T0, T1>, ICallback
+internal sealed class EventCallback<T0, T1> : CallbackBase<T0, T1>, ICallback
 {
     #region Fields
     private ProtectedEventHandler<T0, T1> action;
@@ -63,7 +63,7 @@ internal sealed class EventCallback2<T0, T1> : CallbackBase2<T0, T1>, ICallback
     #endregion
 
     #region Public Interface
-    public EventCallback2(ProtectedEventHandler<T0, T1> ac, T0 val1, T1 val2)
+    public EventCallback(ProtectedEventHandler<T0, T1> ac, T0 val1, T1 val2)
     {
         action = ac;
         value1 = val1;

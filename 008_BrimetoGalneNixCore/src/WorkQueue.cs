@@ -317,7 +317,7 @@ namespace Brimeto.GalneNix.Core
                     ItemQueue = new Queue<Pair<ICallback, EventWaitHandle>>();
                 }
 
-                this.ItemQueue.Enqueue(new Pair<ICallback, EventWaitHandle>(new EventCallback2<Param1Type, Param2Type>(invoker, param1, param2), null));
+                this.ItemQueue.Enqueue(new Pair<ICallback, EventWaitHandle>(new EventCallback<Param1Type, Param2Type>(invoker, param1, param2), null));
 
                 if (this.hItemAddedEvent != null)
                 {
