@@ -36,7 +36,7 @@ namespace Brimeto.GalneNix.Core
       public static ILogger Instance<T>(this T instance)
       {
           // The instance argument is never read; only its static type T selects the cached logger.
-          return TypedLoggerHolder<T>.Instance2;
+          return TypedLoggerHolder<T>.Instance;
       }
 
       /// <summary>
@@ -47,7 +47,7 @@ namespace Brimeto.GalneNix.Core
       /// <returns>an appropriate Logger instance.</returns>
       public static ILogger Instance<T>()
       {
-          return TypedLoggerHolder<T>.Instance2;
+          return TypedLoggerHolder<T>.Instance;
       }
 
       /// <summary>
@@ -58,7 +58,7 @@ namespace Brimeto.GalneNix.Core
       {
           private static readonly ILogger logger = LoggerFactory.Create(typeof(T));
 
-          public static ILogger Instance2
+          public static ILogger Instance
           {
               get { return logger; }
           }
