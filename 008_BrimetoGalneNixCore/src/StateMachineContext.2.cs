@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.Core
 	{
 		#region Private Implmentation
 
-		IStateMachineState<ParamType> state2 = null;
+		IStateMachineState<ParamType> state = null;
 
 		#endregion
 
@@ -16,8 +16,8 @@ namespace Brimeto.GalneNix.Core
 
 		public IStateMachineState<ParamType> State
 		{
-			get { return state2; }
-			set { state2 = value; }
+			get { return state; }
+			set { state = value; }
 		}
 
 		#endregion
