@@ -260,8 +260,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		/// <returns>Provides the GPSDateTime instance that contains information equivallent to the provided System.DateTime instance.</returns>
 		public static GPSDateTime FromUTC(DateTime dateTime)
 		{
-			GPSDateTime gpsD2t = new GPSDateTime(dateTime);
-			return gpsD2t;
+			return new GPSDateTime(dateTime);
 		}
 		/// <summary>
 		/// Provides an interface for providing new GPS date and time information for a new instance.
@@ -272,8 +271,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		/// <returns>Provides a new instance containing the GPS date/time information that was provided.</returns>
 		public static GPSDateTime FromGPS(ushort gpsWeek, uint gpsTimeOfWeekMS, ushort utcOffset)
 		{
-			GPSDateTime gpsD2t = new GPSDateTime(gpsWeek, gpsTimeOfWeekMS, utcOffset);
-			return gpsD2t;
+			return new GPSDateTime(gpsWeek, gpsTimeOfWeekMS, utcOffset);
 		}
 		/// <summary>
 		/// Provides an interface for providing new GPS date and time information for a new instance.
@@ -285,8 +283,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		/// <returns>Provides a new instance containing the GPS date/time information that was provided.</returns>
 		public static GPSDateTime FromGLONASSDay(ushort gpsWeek, uint gpsTimeOfWeekMS, ushort utcOffset, ushort glonassDay)
 		{
-			GPSDateTime gpsD2t = new GPSDateTime(gpsWeek, gpsTimeOfWeekMS, utcOffset, glonassDay);
-			return gpsD2t;
+			return new GPSDateTime(gpsWeek, gpsTimeOfWeekMS, utcOffset, glonassDay);
 		}
 		/// <summary>
 		/// Interface for generating an instance that represents a provided date and time that has been deduced from provided UTC time and NMEA date infomration.
@@ -318,7 +315,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			TimeSpan span = (DateTime.UtcNow - GPSStartDateUTC);
 			double daysInWholeWeeks = span.Days % 7;
 			uint msInExtraDays = (uint)(MsInDay * daysInWholeWeeks);
-			GPSDateTime gpsD2t = new GPSDateTime
+			return new GPSDateTime
 			(
 				(ushort) (span.Days / DaysInWeek), 
 				(uint)msInExtraDays + 
@@ -328,7 +325,6 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 				(uint)span.Milliseconds, 
 				OffsetSeconds
 			);
-			return gpsD2t;
 		}
 
 		/// <summary>
