@@ -353,128 +353,112 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
         public short GetInt16Value()
         {
             byte[] valueBytes = this.GetValue(2, false);
-            var value = BitConverter.ToInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt16(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public short GetInt16Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(2, reverse);
-            var value = BitConverter.ToInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt16(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public ushort GetUInt16Value()
         {
             byte[] valueBytes = this.GetValue(2, false);
-            var value = BitConverter.ToUInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt16(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public ushort GetUInt16Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(2, reverse);
-            var value = BitConverter.ToUInt16(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt16(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public int GetInt32Value()
         {
             byte[] valueBytes = this.GetValue(4, false);
-            var value = BitConverter.ToInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt32(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public int GetInt32Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(4, reverse);
-            var value = BitConverter.ToInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt32(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public uint GetUInt32Value()
         {
             byte[] valueBytes = this.GetValue(4, false);
-            var value = BitConverter.ToUInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt32(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public uint GetUInt32Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(4, reverse);
-            var value = BitConverter.ToUInt32(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt32(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public long GetInt64Value()
         {
             byte[] valueBytes = this.GetValue(8, false);
-            var value = BitConverter.ToInt64(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt64(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public long GetInt64Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(8, reverse);
-            var value = BitConverter.ToInt64(valueBytes, 0);
-            return value;
+            return BitConverter.ToInt64(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public ulong GetUInt64Value()
         {
             byte[] valueBytes = this.GetValue(8, false);
-            var value = BitConverter.ToUInt64(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt64(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public ulong GetUInt64Value(bool reverse)
         {
             byte[] valueBytes = this.GetValue(8, reverse);
-            var value = BitConverter.ToUInt64(valueBytes, 0);
-            return value;
+            return BitConverter.ToUInt64(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public float GetSingleValue()
         {
             byte[] valueBytes = this.GetValue(4, false);
-            var value = BitConverter.ToSingle(valueBytes, 0);
-            return value;
+            return BitConverter.ToSingle(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public float GetSingleValue(bool reverse)
         {
             byte[] valueBytes = this.GetValue(4, reverse);
-            var value = BitConverter.ToSingle(valueBytes, 0);
-            return value;
+            return BitConverter.ToSingle(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public double GetDoubleValue()
         {
             byte[] valueBytes = this.GetValue(8, false);
-            var value = BitConverter.ToDouble(valueBytes, 0);
-            return value;
+            return BitConverter.ToDouble(valueBytes, 0);
         }
 
         /// <inheritdoc/>
         public double GetDoubleValue(bool reverse)
         {
             byte[] valueBytes = this.GetValue(8, reverse);
-            var value = BitConverter.ToDouble(valueBytes, 0);
-            return value;
+            return BitConverter.ToDouble(valueBytes, 0);
         }
 
         #endregion
