@@ -1623,21 +1623,21 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 
 			long timeConnected = 0;
-			long bytesReover = 0;
+			long bytesReceived = 0;
 
 			// Time and byte totals are reported only while the connection is open and timed.
 			// Otherwise both are 0.
 			if (IsRunning && (m_connectionTimer != null))
 			{
 				timeConnected = (long)m_connectionTimer.Elapsed.TotalSeconds;
-				bytesReover = m_totalBytesReceived;
+				bytesReceived = m_totalBytesReceived;
 			}
 
 			var status = new Status(
 				serverConfiguration.ServerType,
 				IsRunning,
 				lastError,
-				bytesReover,
+				bytesReceived,
 				timeConnected);
 
 			log.TraceFormat("Sending Status {0}", status);
