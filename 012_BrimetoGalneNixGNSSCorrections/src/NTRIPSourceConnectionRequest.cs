@@ -411,18 +411,18 @@ namespace Brimeto.GalneNix.GNSS.Corrections
             }
             else
             {
-                MemoryStream responsStream = m_RespStream;
-                if (responsStream == null)
+                MemoryStream responseStream = m_RespStream;
+                if (responseStream == null)
                 {
                     return;
                 }
                 // Bytes accumulate across callbacks. The stream is rewound to read the first line,
                 // then returned to the end so that later chunks append.
-                responsStream.Write(eventArgument, 0, eventArgument.Length);
-                responsStream.Seek(0, SeekOrigin.Begin);
-                StreamReader streamReader = new StreamReader(responsStream);
+                responseStream.Write(eventArgument, 0, eventArgument.Length);
+                responseStream.Seek(0, SeekOrigin.Begin);
+                StreamReader streamReader = new StreamReader(responseStream);
                 String responseReceived = streamReader.ReadLine();
-                responsStream.Seek(0, SeekOrigin.End);
+                responseStream.Seek(0, SeekOrigin.End);
 
                 // Nothing is done until the first line holds text, so a partial chunk waits for
                 // more data.
@@ -445,13 +445,13 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
                     m_RespStream = null;
                     CleanUp(connection);
-                    CloseResponseStream(responsStream);
+                    CloseResponseStream(responseStream);
 
                     return;
                 }
 
 
-                CloseResponseStream(responsStream);
+                CloseResponseStream(responseStream);
                 m_RespStream = null;
                 // On success the connection is handed to SourceConnectionReceived subscribers, and
                 // the field is cleared afterwards so that disposing this object does not close it.
