@@ -1246,11 +1246,11 @@ namespace Brimeto.GalneNix.GNSS.Engine
                 // The first name is the file as opened with the placeholder serial, and the second
                 // uses the serial number currently known; the move renames the one to the other.
                 string tempFileName = String.Format(lastReplayFileName, "Unknown");
-                string trytFileName = String.Format(lastReplayFileName, serialNumber);
+                string finalFileName = String.Format(lastReplayFileName, serialNumber);
 
                 try
                 {
-                    File.Move(tempFileName, trytFileName);
+                    File.Move(tempFileName, finalFileName);
                 }
                 catch (Exception ex)
                 {
@@ -1259,7 +1259,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
                     Log.Instance(this).Error(ex.Message, ex);
                 }
 
-                loggingStopped.Publish(tempFileName, trytFileName);
+                loggingStopped.Publish(tempFileName, finalFileName);
             }
             catch (Exception exception)
             {
