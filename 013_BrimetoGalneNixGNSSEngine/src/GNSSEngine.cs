@@ -1208,9 +1208,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
                 lastReplayFileName = fileName;
 
                 string filePath = String.Format(fileName, serialNumber);
-                GNSSReplayFileWriter antaraFileWriter = new GNSSReplayFileWriter(filePath);
-
-                replayFileWriter = antaraFileWriter;
+                replayFileWriter = new GNSSReplayFileWriter(filePath);
 
                 loggingStarted.Publish(filePath);
             }
