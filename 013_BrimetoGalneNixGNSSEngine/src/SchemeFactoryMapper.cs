@@ -169,8 +169,8 @@ namespace Brimeto.GalneNix.GNSS.Engine
                 throw new ArgumentNullException("container");
             }
 
-            ISchemeEntry entry1 = null;
-            if (!_schemeFactoryMap.TryGetValue(new ConnectionScheme(connectionUri.Scheme.ToLower(CultureInfo.InvariantCulture)), out entry1))
+            ISchemeEntry entry = null;
+            if (!_schemeFactoryMap.TryGetValue(new ConnectionScheme(connectionUri.Scheme.ToLower(CultureInfo.InvariantCulture)), out entry))
             {
                 connection = null;
                 gnssEngine = null;
@@ -178,8 +178,8 @@ namespace Brimeto.GalneNix.GNSS.Engine
             }
             // With "as", a resolved object that does not implement the expected factory interface
             // becomes null instead of throwing here.
-            var connection_factory = this.Container.Resolve(entry1.ConnectionFactoryType) as IConnectionFactory;
-            var gnssengine_factory = this.Container.Resolve(entry1.GNSSEngineFactoryType) as IGNSSEngineFactory;
+            var connection_factory = this.Container.Resolve(entry.ConnectionFactoryType) as IConnectionFactory;
+            var gnssengine_factory = this.Container.Resolve(entry.GNSSEngineFactoryType) as IGNSSEngineFactory;
             // One parsed parameter dictionary is passed to both factories, so the connection and
             // the engine see the same URI parameters.
             IDictionary<string, string> p = UriParameters.Parse(connectionUri);
@@ -227,13 +227,13 @@ namespace Brimeto.GalneNix.GNSS.Engine
             /// </summary>
             public Type GNSSEngineFactoryType { get; private set; }
 
-            public T3 ExtraData2 { get; private set; }
+            public T3 Data { get; private set; }
 
             public GenericSchemeEntry(Type connFactory, Type gnssEngFactory, T3 data)
             {
                 this.ConnectionFactoryType = connFactory;
                 this.GNSSEngineFactoryType = gnssEngFactory;
-                this.ExtraData2 = data;
+                this.Data = data;
             }
         }
 
@@ -274,7 +274,7 @@ namespace Brimeto.GalneNix.GNSS.Engine
             var entry = schemeEntry as GenericSchemeEntry<ExtraData>;
             if (entry == null)
                 throw new InvalidOperationException("No scheme entry. Please register scheme first!");
-            data = entry.ExtraData2;
+            data = entry.Data;
         }
     }
 
