@@ -12,7 +12,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
         RTKRadioStateType RTKStatus { get; set; }
 
         /// <summary>The reason that no positions are being generated (RadioLinkDown, LessThan4CommonSatellites, etc.)</summary>
-        RTKRadioNoPositionReasonType NoPositonReason { get; set; }
+        RTKRadioNoPositionReasonType NoPositionReason { get; set; }
 
         /// <summary>The reason that we cannot search (if the RTKStatus is set to UnableToSearch)</summary>
         RTKRadioCannotSearchReasonType CannotSearchReason { get; set; }

@@ -35,7 +35,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
             }
         }
 
-        public RTKRadioNoPositionReasonType NoPositonReason
+        public RTKRadioNoPositionReasonType NoPositionReason
         {
             get
             {
@@ -113,7 +113,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
         public RTCStatusRTKRadio()
         {
             this.RTKStatus = RTKRadioStateType.InitializingWaitNextRound;
-            this.NoPositonReason = RTKRadioNoPositionReasonType.None;
+            this.NoPositionReason = RTKRadioNoPositionReasonType.None;
             this.CannotSearchReason = RTKRadioCannotSearchReasonType.None;
             this.SearchCounter = -1;
             this.InitCounter = -1;
@@ -140,7 +140,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
             // RTKStatus is read first and assigned later; the order does not change the copied
             // values.
             RTKRadioStateType rTKStatus = other.RTKStatus;
-            NoPositonReason = other.NoPositonReason;
+            NoPositionReason = other.NoPositionReason;
             CannotSearchReason = other.CannotSearchReason;
             SearchCounter = other.SearchCounter;
             RTKStatus = rTKStatus;
