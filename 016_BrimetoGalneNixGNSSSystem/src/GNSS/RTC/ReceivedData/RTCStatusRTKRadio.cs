@@ -11,7 +11,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
     {
         private RTKRadioStateType _rtKStatus;
 
-        private RTKRadioNoPositionReasonType _noPositionRea;
+        private RTKRadioNoPositionReasonType _noPositionReason;
 
         private RTKRadioCannotSearchReasonType _cannotSearch;
 
@@ -39,11 +39,11 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.ReceivedData
         {
             get
             {
-                return this._noPositionRea;
+                return this._noPositionReason;
             }
             set
             {
-                this._noPositionRea = value;
+                this._noPositionReason = value;
             }
         }
 
