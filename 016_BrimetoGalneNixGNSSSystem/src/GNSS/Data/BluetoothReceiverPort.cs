@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		public BluetoothReceiverPort(int portIndex) : base(portIndex)
 		{ }
 
-		public BluetoothReceiverPort(int portIndex, PortCapabilitiesType capabilties) : base(portIndex, capabilties)
+		public BluetoothReceiverPort(int portIndex, PortCapabilitiesType capabilities) : base(portIndex, capabilities)
 		{ }
 
 		public override object Clone()

@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		public IAP2ReceiverPort(int portIndex) : base(portIndex)
 		{ }
 
-		public IAP2ReceiverPort(int portIndex, PortCapabilitiesType capabilties) : base(portIndex, capabilties)
+		public IAP2ReceiverPort(int portIndex, PortCapabilitiesType capabilities) : base(portIndex, capabilities)
 		{ }
 
 		public override object Clone()

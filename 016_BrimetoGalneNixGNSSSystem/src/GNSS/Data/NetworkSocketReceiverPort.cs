@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		public NetworkSocketReceiverPort(int portIndex) : base(portIndex)
 		{ }
 
-		public NetworkSocketReceiverPort(int portIndex, PortCapabilitiesType capabilties) : base(portIndex, capabilties)
+		public NetworkSocketReceiverPort(int portIndex, PortCapabilitiesType capabilities) : base(portIndex, capabilities)
 		{ }
 
 		public override object Clone()

@@ -109,10 +109,10 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 			PortCapabilities = PortCapabilitiesType.None;
 		}
 
-		protected ReceiverPort(int portIndex, PortCapabilitiesType capabilties)
+		protected ReceiverPort(int portIndex, PortCapabilitiesType capabilities)
 		{
 			PortIndex = portIndex;
-			PortCapabilities = capabilties;
+			PortCapabilities = capabilities;
 		}
 
 		public abstract object Clone();

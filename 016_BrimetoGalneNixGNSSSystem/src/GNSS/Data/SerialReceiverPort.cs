@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		public SerialReceiverPort(int portIndex) : base(portIndex)
 		{ }
 
-		public SerialReceiverPort(int portIndex, PortCapabilitiesType capabilties) : base(portIndex, capabilties)
+		public SerialReceiverPort(int portIndex, PortCapabilitiesType capabilities) : base(portIndex, capabilities)
 		{ }
 
 		public override object Clone()

@@ -8,7 +8,7 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.Data
 		public USBReceiverPort(int portIndex) : base(portIndex)
 		{ }
 
-		public USBReceiverPort(int portIndex, PortCapabilitiesType capabilties) : base(portIndex, capabilties)
+		public USBReceiverPort(int portIndex, PortCapabilitiesType capabilities) : base(portIndex, capabilities)
 		{ }
 
 		public override object Clone()
