@@ -62,13 +62,13 @@ namespace Brimeto.GalneNix.Connections.Serial
                             // key, group 3 is its last digit, and group 4 is the trailing
                             // identifier after the underscore. An ID that does not match skips the
                             // device entirely.
-                            Match btMtach = Regex.Match(PnpDeviceId, @"BTHENUM\\(DEV_\w+)\\(\d+&\w+&\d+&(\d))_(\w+)");
-                            if (!btMtach.Success)
+                            Match btMatch = Regex.Match(PnpDeviceId, @"BTHENUM\\(DEV_\w+)\\(\d+&\w+&\d+&(\d))_(\w+)");
+                            if (!btMatch.Success)
                                 continue;
 
-                            string dev_id = btMtach.Result("$1").ToLower();
-                            string addr = btMtach.Result("$2").ToLower();
-                            string enum_uid = btMtach.Result("$3").ToLower();
+                            string dev_id = btMatch.Result("$1").ToLower();
+                            string addr = btMatch.Result("$2").ToLower();
+                            string enum_uid = btMatch.Result("$3").ToLower();
 
                             string cDeviceName = "";
                             string cPortFriendlyName = "";
