@@ -55,27 +55,27 @@ namespace Brimeto.GalneNix.Connections
 				// Lock-free subscribe. The delegate field is swapped only if no other thread
 				// changed it since it was read; otherwise the loop retries with the newer value,
 				// so concurrent add and remove calls never lose a handler.
-				ProtectedEventHandler protectedEventHandler = opened;
-				ProtectedEventHandler protectedEventHandler2;
+				ProtectedEventHandler current = opened;
+				ProtectedEventHandler original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler value2 = (ProtectedEventHandler)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref opened, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler updated = (ProtectedEventHandler)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref opened, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler protectedEventHandler = opened;
-				ProtectedEventHandler protectedEventHandler2;
+				ProtectedEventHandler current = opened;
+				ProtectedEventHandler original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler value2 = (ProtectedEventHandler)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref opened, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler updated = (ProtectedEventHandler)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref opened, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -83,27 +83,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler protectedEventHandler = closed;
-				ProtectedEventHandler protectedEventHandler2;
+				ProtectedEventHandler current = closed;
+				ProtectedEventHandler original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler value2 = (ProtectedEventHandler)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref closed, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler updated = (ProtectedEventHandler)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref closed, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler protectedEventHandler = closed;
-				ProtectedEventHandler protectedEventHandler2;
+				ProtectedEventHandler current = closed;
+				ProtectedEventHandler original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler value2 = (ProtectedEventHandler)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref closed, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler updated = (ProtectedEventHandler)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref closed, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -111,27 +111,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<byte> protectedEventHandler = dataReceived;
-				ProtectedEventHandler<byte> protectedEventHandler2;
+				ProtectedEventHandler<byte> current = dataReceived;
+				ProtectedEventHandler<byte> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<byte> value2 = (ProtectedEventHandler<byte>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref dataReceived, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<byte> updated = (ProtectedEventHandler<byte>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref dataReceived, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<byte> protectedEventHandler = dataReceived;
-				ProtectedEventHandler<byte> protectedEventHandler2;
+				ProtectedEventHandler<byte> current = dataReceived;
+				ProtectedEventHandler<byte> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<byte> value2 = (ProtectedEventHandler<byte>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref dataReceived, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<byte> updated = (ProtectedEventHandler<byte>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref dataReceived, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -139,27 +139,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<byte[]> protectedEventHandler = dataBufferReceived;
-				ProtectedEventHandler<byte[]> protectedEventHandler2;
+				ProtectedEventHandler<byte[]> current = dataBufferReceived;
+				ProtectedEventHandler<byte[]> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<byte[]> value2 = (ProtectedEventHandler<byte[]>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref dataBufferReceived, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<byte[]> updated = (ProtectedEventHandler<byte[]>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref dataBufferReceived, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<byte[]> protectedEventHandler = dataBufferReceived;
-				ProtectedEventHandler<byte[]> protectedEventHandler2;
+				ProtectedEventHandler<byte[]> current = dataBufferReceived;
+				ProtectedEventHandler<byte[]> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<byte[]> value2 = (ProtectedEventHandler<byte[]>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref dataBufferReceived, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<byte[]> updated = (ProtectedEventHandler<byte[]>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref dataBufferReceived, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -167,27 +167,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<ConnectionStatus> protectedEventHandler = statusChanged;
-				ProtectedEventHandler<ConnectionStatus> protectedEventHandler2;
+				ProtectedEventHandler<ConnectionStatus> current = statusChanged;
+				ProtectedEventHandler<ConnectionStatus> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<ConnectionStatus> value2 = (ProtectedEventHandler<ConnectionStatus>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref statusChanged, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<ConnectionStatus> updated = (ProtectedEventHandler<ConnectionStatus>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref statusChanged, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<ConnectionStatus> protectedEventHandler = statusChanged;
-				ProtectedEventHandler<ConnectionStatus> protectedEventHandler2;
+				ProtectedEventHandler<ConnectionStatus> current = statusChanged;
+				ProtectedEventHandler<ConnectionStatus> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<ConnectionStatus> value2 = (ProtectedEventHandler<ConnectionStatus>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref statusChanged, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<ConnectionStatus> updated = (ProtectedEventHandler<ConnectionStatus>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref statusChanged, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -195,27 +195,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<int> protectedEventHandler = transactionCompleted;
-				ProtectedEventHandler<int> protectedEventHandler2;
+				ProtectedEventHandler<int> current = transactionCompleted;
+				ProtectedEventHandler<int> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<int> value2 = (ProtectedEventHandler<int>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref transactionCompleted, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<int> updated = (ProtectedEventHandler<int>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref transactionCompleted, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<int> protectedEventHandler = transactionCompleted;
-				ProtectedEventHandler<int> protectedEventHandler2;
+				ProtectedEventHandler<int> current = transactionCompleted;
+				ProtectedEventHandler<int> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<int> value2 = (ProtectedEventHandler<int>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref transactionCompleted, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<int> updated = (ProtectedEventHandler<int>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref transactionCompleted, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -223,27 +223,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<int> protectedEventHandler = transactionFailed;
-				ProtectedEventHandler<int> protectedEventHandler2;
+				ProtectedEventHandler<int> current = transactionFailed;
+				ProtectedEventHandler<int> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<int> value2 = (ProtectedEventHandler<int>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref transactionFailed, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<int> updated = (ProtectedEventHandler<int>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref transactionFailed, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<int> protectedEventHandler = transactionFailed;
-				ProtectedEventHandler<int> protectedEventHandler2;
+				ProtectedEventHandler<int> current = transactionFailed;
+				ProtectedEventHandler<int> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<int> value2 = (ProtectedEventHandler<int>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref transactionFailed, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<int> updated = (ProtectedEventHandler<int>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref transactionFailed, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
@@ -251,27 +251,27 @@ namespace Brimeto.GalneNix.Connections
 		{
 			add
 			{
-				ProtectedEventHandler<bool> protectedEventHandler = endOfConnection;
-				ProtectedEventHandler<bool> protectedEventHandler2;
+				ProtectedEventHandler<bool> current = endOfConnection;
+				ProtectedEventHandler<bool> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<bool> value2 = (ProtectedEventHandler<bool>)Delegate.Combine(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref endOfConnection, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<bool> updated = (ProtectedEventHandler<bool>)Delegate.Combine(original, value);
+					current = Interlocked.CompareExchange(ref endOfConnection, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 			remove
 			{
-				ProtectedEventHandler<bool> protectedEventHandler = endOfConnection;
-				ProtectedEventHandler<bool> protectedEventHandler2;
+				ProtectedEventHandler<bool> current = endOfConnection;
+				ProtectedEventHandler<bool> original;
 				do
 				{
-					protectedEventHandler2 = protectedEventHandler;
-					ProtectedEventHandler<bool> value2 = (ProtectedEventHandler<bool>)Delegate.Remove(protectedEventHandler2, value);
-					protectedEventHandler = Interlocked.CompareExchange(ref endOfConnection, value2, protectedEventHandler2);
+					original = current;
+					ProtectedEventHandler<bool> updated = (ProtectedEventHandler<bool>)Delegate.Remove(original, value);
+					current = Interlocked.CompareExchange(ref endOfConnection, updated, original);
 				}
-				while (protectedEventHandler != protectedEventHandler2);
+				while (current != original);
 			}
 		}
 
