@@ -78,7 +78,7 @@ namespace Brimeto.GalneNix.Connections.Network
         {
             // Unsupported schemes and unresolvable hosts are both reported here as
             // UriFormatException, thrown from ToIdentifier.
-            Uri converted = ToIdentifier(connectionUri) as Uri;
+            Uri converted = ToIdentifier(connectionUri);
             if (converted == null)
             {
                 throw new UriFormatException("Unable to create NetworkConnection with the given connection uri.");

@@ -77,8 +77,8 @@ namespace Brimeto.GalneNix.Connections.Replay
 		        timestamp = ByteOrdering.Convert(BitConverter.ToUInt32(header, 0),
 		            ByteOrderType.LittleEndian);
 		        // A zero length makes the read below return 0, which is reported as end of stream.
-		        connectionData = new byte[(int) length];
-		        bytesRead = Stream.Read(connectionData, 0, (int) length);
+		        connectionData = new byte[length];
+		        bytesRead = Stream.Read(connectionData, 0, length);
 		        if (bytesRead == 0)
 		        {
 		            throw new EndOfStreamException("End of stream reached while reading the replay data.");
@@ -87,7 +87,7 @@ namespace Brimeto.GalneNix.Connections.Replay
 		        {
 		            throw new IOException("Failed to read the replay data.");
 		        }
-		        if ((int) length != bytesRead)
+		        if (length != bytesRead)
 		        {
 		            // Trims the buffer when the stream delivered fewer bytes than the header
 		            // promised.

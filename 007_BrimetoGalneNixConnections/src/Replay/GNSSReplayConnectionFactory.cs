@@ -49,7 +49,7 @@ namespace Brimeto.GalneNix.Connections.Replay
             // FileMode.Open throws if the file is missing; the stream is handed over with the true
             // flag.
             FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new GNSSReplayConnection((Stream)fs, true);
+            return new GNSSReplayConnection(fs, true);
         }
 
         public IConnection Create(System.Collections.Generic.IDictionary<string, string> uriParameters)
@@ -74,7 +74,7 @@ namespace Brimeto.GalneNix.Connections.Replay
             }
 
             FileStream fs = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            return new GNSSReplayConnection((Stream)fs, true);
+            return new GNSSReplayConnection(fs, true);
         }
 
         /// <summary>
