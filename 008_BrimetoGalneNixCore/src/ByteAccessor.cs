@@ -455,7 +455,7 @@ namespace Brimeto.GalneNix.Core
 
             // For bytes {3,'a','b','c'} the result is "abc" and index ends at 4; for {0} the
             // result is null and index ends at 1.
-            if (length != (Byte)0)
+            if (length != 0)
             {
                 // The count is in bytes, not characters, so multibyte UTF-8 text yields fewer
                 // chars than the length.

@@ -977,7 +977,7 @@ namespace Brimeto.GalneNix.Core
             // are truncated to 16 bits.
             ushort length = !string.IsNullOrEmpty(data) ? (ushort)Encoding.UTF8.GetByteCount(data) : (ushort)0;
 
-            byte[] array = BitConverter.GetBytes((ushort)length);
+            byte[] array = BitConverter.GetBytes(length);
 
             stream.Write(array, 0, array.Length);
 

@@ -136,28 +136,28 @@ namespace Brimeto.GalneNix.Core.Framing
         public static sbyte GetFieldSByte(IFrameData frame, byte index, NumberStyles style)
         {
             // An empty field returns 0, so an empty field cannot be told apart from a real zero.
-            sbyte data = (sbyte)0;
+            sbyte data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
 
         public static byte GetFieldByte(IFrameData frame, byte index, NumberStyles style)
         {
-            byte data = (byte)0;
+            byte data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
 
         public static short GetFieldInt16(IFrameData frame, byte index, NumberStyles style)
         {
-            short data = (short)0;
+            short data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
 
         public static ushort GetFieldUInt16(IFrameData frame, byte index, NumberStyles style)
         {
-            ushort data = (ushort)0;
+            ushort data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
@@ -171,21 +171,21 @@ namespace Brimeto.GalneNix.Core.Framing
 
         public static uint GetFieldUInt32(IFrameData frame, byte index, NumberStyles style)
         {
-            uint data = (uint)0;
+            uint data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
 
         public static Single GetFieldSingle(IFrameData frame, byte index, NumberStyles style)
         {
-            Single data = (Single)0;
+            Single data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
 
         public static double GetFieldDouble(IFrameData frame, byte index, NumberStyles style)
         {
-            double data = (double)0;
+            double data = 0;
             GetField(frame, index, ref data, style);
             return data;
         }
