@@ -469,7 +469,7 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
         protected FrameReceivedDataBase(FrameReceivedDataBase other)
             : base(other)
         {
-            if ((object)other == null)
+            if (other == null)
             {
                 throw new ArgumentNullException("other");
             }
