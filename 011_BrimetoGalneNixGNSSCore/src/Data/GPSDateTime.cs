@@ -167,7 +167,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		{
 			uint yearNum = 0;
 			// Calculate the whole epoch number from the GPS date-time
-			uint epochNumber = (uint) (gpsWeek) * DaysInWeek + gpsTimeOfWeekMS / MsInDay + (uint) (GPSStartDate.DayOfYear - 1);
+			uint epochNumber = gpsWeek * DaysInWeek + gpsTimeOfWeekMS / MsInDay + (uint) (GPSStartDate.DayOfYear - 1);
 			// Calculate the year number in which the given days falls.
 			yearNum = dayOfYear(epochNumber);
 			uint dayNumber = 0;
@@ -318,7 +318,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			return new GPSDateTime
 			(
 				(ushort) (span.Days / DaysInWeek), 
-				(uint)msInExtraDays + 
+				msInExtraDays + 
 				(uint)(span.Hours * MsInHour) + 
 				(uint)(span.Minutes * MsInMinute) + 
 				(uint)(span.Seconds * MsInSecond) + 

@@ -349,7 +349,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
             // Packs PRN into bits 8–15 and System into bits 0–7, for example PRN 5 with system
             // value 3 gives 0x0503. GetFromHashCode reverses this, which holds only while GNSSType
             // values fit in a byte.
-            Int32 code = ( (Int32)( this.PRN << 8 ) );
+            Int32 code = ( this.PRN << 8 );
             code |= (Byte)this.System;
             return code;
         }
