@@ -269,7 +269,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 				{
 					connection.Close();
 					connection.Disconnect();
-					((IDisposable)connection).Dispose();
+					connection.Dispose();
 				}
 			}
 

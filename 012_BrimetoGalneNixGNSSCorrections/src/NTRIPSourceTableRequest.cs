@@ -65,7 +65,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			{
 				// The busy flag is released if queuing fails, so a later Start can still run.
 				_operationWaiter.Reset();
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 			return false;
 		}
@@ -95,21 +95,21 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			catch (Exception ex)
 			{
 				_operationWaiter.Reset();
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 			return false;
 		}
 
 		public void Dispose()
 		{
-			Log.Instance(this).Trace((object)"Disposing");
+			Log.Instance(this).Trace("Disposing");
 			Dispose(disposing: true);
 			GC.SuppressFinalize(this);
 		}
 
 		private bool DoRead(INetworkConnection connection)
 		{
-			Log.Instance(this).Trace((object)"");
+			Log.Instance(this).Trace("");
 			MemoryStream memoryStream = null;
 			try
 			{
@@ -121,7 +121,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 					existingConnection.Close();
 					_startedInternal = false;
 				}
-				Log.Instance(this).Debug((object)"Warning: Aborting existing connection");
+				Log.Instance(this).Debug("Warning: Aborting existing connection");
 				memoryStream = new MemoryStream();
 				// The buffer is installed before Setup because data can arrive as soon as the
 				// handlers are attached.
@@ -138,8 +138,8 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 			catch (Exception ex)
 			{
-				Log.Instance(this).Debug((object)"Error / NTRIP Source Table Request Exception");
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Debug("Error / NTRIP Source Table Request Exception");
+				Log.Instance(this).Error(ex.Message, ex);
 				this.RequestCompleted?.Publish(NTRIPRequestResponse.RequestFailed, ex.Message);
 				_receiveBufferStream = null;
 				CleanupAfterCorrectionsTransfer(memoryStream);
@@ -150,7 +150,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 		private void Read(INetworkConnection connection)
 		{
 			// Each request runs on a pool thread, and any failure releases the busy flag.
-			Log.Instance(this).Trace((object)"NTRIP Corrections Stream Exception next retry in {0} seconds.");
+			Log.Instance(this).Trace("NTRIP Corrections Stream Exception next retry in {0} seconds.");
 			try
 			{
 				if (DoRead(connection))
@@ -165,7 +165,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			catch (Exception ex)
 			{
 				_operationWaiter.Reset();
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 		}
 
@@ -207,7 +207,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 			catch (Exception ex)
 			{
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 			this.RequestCompleted?.Publish(NTRIPRequestResponse.ConnectFailed, "");
 			return false;
@@ -239,7 +239,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 			catch (Exception ex)
 			{
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 			// The flags are cleared even when Disconnect or Close throws.
 			_startedInternal = false;
@@ -260,13 +260,13 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 			catch (Exception ex)
 			{
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 		}
 
 		private void ParseTableResponse(string response)
 		{
-			Log.Instance(this).TraceFormat("Response [{0}]", (object)response);
+			Log.Instance(this).TraceFormat("Response [{0}]", response);
 			// A reply made only of whitespace counts as a failed request.
 			if (string.IsNullOrEmpty(response.Trim().ToLower(CultureInfo.InvariantCulture)))
 			{
@@ -291,7 +291,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 			catch (Exception ex)
 			{
-				Log.Instance(this).Error((object)ex.Message, ex);
+				Log.Instance(this).Error(ex.Message, ex);
 			}
 			this.HTTPStatusReceived?.Publish((HttpStatusCode)result);
 			// Every reply that reaches this point, other than a table, is reported as
@@ -301,19 +301,19 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
 		private void SendTableRequest()
 		{
-			Log.Instance(this).Trace((object)"");
+			Log.Instance(this).Trace("");
 			INetworkConnection connection = _connection;
 			if (connection == null)
 			{
 				return;
 			}
 			string s = "GET / HTTP/1.0\r\nUser-Agent: NTRIP Brimeto/1.0\r\n\r\n";
-			((IConnection)connection).SendData(Encoding.ASCII.GetBytes(s));
+			connection.SendData(Encoding.ASCII.GetBytes(s));
 		}
 
 		private void ParseTableEntries(StreamReader reader)
 		{
-			Log.Instance(this).Trace((object)"");
+			Log.Instance(this).Trace("");
 			List<NTRIPSourceTableEntry> list = new List<NTRIPSourceTableEntry>();
 			bool flag = true;
 			string text;
@@ -329,7 +329,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 					this.RequestCompleted?.Publish(NTRIPRequestResponse.ConnectFailed, ex.Message);
 					text = null;
 					flag = false;
-					Log.Instance(this).Error((object)ex.Message, ex);
+					Log.Instance(this).Error(ex.Message, ex);
 				}
 				if (text != null)
 				{
@@ -359,7 +359,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
 		private void ParseStreamResponse(StreamReader reader)
 		{
-			Log.Instance(this).Trace((object)"");
+			Log.Instance(this).Trace("");
 			string text = null;
 			while (true)
 			{
@@ -371,7 +371,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 				{
 					Log.Instance(this).DebugFormat("stream ended/closed by user/disconnected/timed out");
 					this.RequestCompleted?.Publish(NTRIPRequestResponse.RequestFailed, ex.Message);
-					Log.Instance(this).Error((object)ex.Message, ex);
+					Log.Instance(this).Error(ex.Message, ex);
 					break;
 				}
 				if (text == null)
@@ -403,7 +403,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
 		private void DoReceiverConnectionStatusUpdate(ConnectionStatus data)
 		{
-			Log.Instance(this).TraceFormat("DoReceiverConnectionStatusUpdate=[{0}]", (object)((object)data).ToString());
+			Log.Instance(this).TraceFormat("DoReceiverConnectionStatusUpdate=[{0}]", data.ToString());
 			// An idle timeout is handled like a closed connection, and the buffered reply is
 			// parsed.
 			if (data.IdleStatus == ConnectionStatus.ConnectionIdleTimeoutStatus)
@@ -414,7 +414,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
 		private void DoReceiverConnectionEndOfConnection(bool response)
 		{
-			Log.Instance(this).TraceFormat("DoReceiverConnectionEndOfConnection=[{0}]", (object)response);
+			Log.Instance(this).TraceFormat("DoReceiverConnectionEndOfConnection=[{0}]", response);
 			if (response)
 			{
 				Log.Instance(this).DebugFormat("");
@@ -449,7 +449,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 
 		private void Dispose(bool disposing)
 		{
-			Log.Instance(this).TraceFormat("Dispose [{0}]", (object)disposing);
+			Log.Instance(this).TraceFormat("Dispose [{0}]", disposing);
 			if (!disposing)
 			{
 				return;

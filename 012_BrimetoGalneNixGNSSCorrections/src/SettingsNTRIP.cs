@@ -29,7 +29,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
         /// <returns>The NTRIP configuration settings as a string.</returns>
         public override string ToString()
         {
-            return string.Format(CultureInfo.InvariantCulture, "SourceDetails: {0}, Username: {1}, Password: {2}", (SourceDetails != null) ? SourceDetails : (object)"(null)", (Username != null) ? Username : "(null)", (Password != null) ? "********" : "(null)");
+            return string.Format(CultureInfo.InvariantCulture, "SourceDetails: {0}, Username: {1}, Password: {2}", (SourceDetails != null) ? SourceDetails : "(null)", (Username != null) ? Username : "(null)", (Password != null) ? "********" : "(null)");
         }
 
         ///<overloads>
