@@ -19,7 +19,7 @@ namespace Brimeto.GalneNix.GNSS.System.Core
                 Major = (int)value;
                 // Only four decimal places survive: 1.23456 gives Minor 2345 and the last digit is
                 // dropped.
-                decimal decimalPart = (decimal)((value % 1) * 10000);
+                decimal decimalPart = (value % 1) * 10000;
                 Minor = (int)decimalPart;
             }
         }
@@ -27,7 +27,7 @@ namespace Brimeto.GalneNix.GNSS.System.Core
         /// <inheritdoc />
         public double DoubleValue
         {
-            get { return (double)Major + ((double)Minor / 10000.0); }
+            get { return Major + (Minor / 10000.0); }
             set
             {
                 Major = (int)value;

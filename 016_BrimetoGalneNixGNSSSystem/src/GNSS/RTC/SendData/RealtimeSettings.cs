@@ -171,12 +171,12 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.SendData
     SBASSettings = {3}
     RTKRadioSettings = {4}
     ITRFEpochSettings = {5}",
-                                 (RTCSettings != null) ? (object)RTCSettings : "null",
-                                 (InternetSettings != null) ? (object)InternetSettings : "null",
-                                 (OmniSTARSettings != null) ? (object)OmniSTARSettings : "null",
-                                 (SBASSettings != null) ? (object)SBASSettings : "null",
-                                 (RTKRadioSettings != null) ? (object)RTKRadioSettings : "null",
-                                 (ITRFEpochSettings != null) ? (object)ITRFEpochSettings : "null");
+                                 (RTCSettings != null) ? RTCSettings : "null",
+                                 (InternetSettings != null) ? InternetSettings : "null",
+                                 (OmniSTARSettings != null) ? OmniSTARSettings : "null",
+                                 (SBASSettings != null) ? SBASSettings : "null",
+                                 (RTKRadioSettings != null) ? RTKRadioSettings : "null",
+                                 (ITRFEpochSettings != null) ? ITRFEpochSettings : "null");
         }
         #endregion
 

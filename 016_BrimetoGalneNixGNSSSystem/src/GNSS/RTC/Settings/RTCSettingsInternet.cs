@@ -74,8 +74,8 @@ namespace Brimeto.GalneNix.GNSS.System.GNSS.RTC.Settings
 			{
 				Server,
 				SourceBase,
-				(Uri == null) ? (object)"<null>" : Uri,
-				(NTRIPSettings == null) ? (object)"<null>" : NTRIPSettings
+				(Uri == null) ? "<null>" : Uri,
+				(NTRIPSettings == null) ? "<null>" : NTRIPSettings
 			});
 		}
 
