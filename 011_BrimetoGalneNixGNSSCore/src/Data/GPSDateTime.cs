@@ -218,7 +218,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 			TimeSpan span = dateTime - GPSStartDate;
 			// Whole weeks come from the day count and the remaining days are added to the time of
 			// week. For example, 10 days and 1 hour gives week 1 and TOW 3 * 86400000 + 3600000.
-			double daysInWholeWeeks = span.Days % 7;
+			double daysInWholeWeeks = span.Days % DaysInWeek;
 			uint msInExtraDays = (uint)(MsInDay * daysInWholeWeeks);
 			FromGPSInternal
 			(
@@ -313,7 +313,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data
 		{
 			// GPSStartDateUTC already holds the leap-second offset, so the elapsed span is GPS time.
 			TimeSpan span = (DateTime.UtcNow - GPSStartDateUTC);
-			double daysInWholeWeeks = span.Days % 7;
+			double daysInWholeWeeks = span.Days % DaysInWeek;
 			uint msInExtraDays = (uint)(MsInDay * daysInWholeWeeks);
 			return new GPSDateTime
 			(
