@@ -126,7 +126,7 @@ namespace Brimeto.GalneNix.Device.Framework.Frame
         /// Initializes a new instance of the FrameReceivedDataBase class.
         /// </summary>
         public FrameReceivedDataBase()
-            : base((ByteOrderType)1)
+            : base(ByteOrderType.LittleEndian)
         {
             // -1 marks ID, payload start and length as not yet assigned by a derived frame.
             this.ID = -1;
