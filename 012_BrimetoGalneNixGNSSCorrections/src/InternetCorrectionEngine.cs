@@ -1540,7 +1540,7 @@ namespace Brimeto.GalneNix.GNSS.Corrections
 			}
 
 			// Only an IdleStatus value of 1 is acted on. Every other status change is ignored.
-			if ((int)status.IdleStatus != 1)
+			if (status.IdleStatus != IdleStatus.Idle)
 			{
 				return;
 			}
