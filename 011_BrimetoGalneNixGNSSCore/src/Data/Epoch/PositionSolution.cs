@@ -25,7 +25,7 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 		private Clock _clock = null;
 		private Augmentation _augmentation = null;
 		private SVID[] _svids = null;
-		private bool _bDitherTest = false;
+		private bool _ditheredPosition = false;
 		#endregion
 
 		#region Member Properties
@@ -161,8 +161,8 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 		/// </summary>
 		public bool DitheredPosition
 		{
-			get { return _bDitherTest; }
-			set { _bDitherTest = value; }
+			get { return _ditheredPosition; }
+			set { _ditheredPosition = value; }
 		}
 		#endregion
 
