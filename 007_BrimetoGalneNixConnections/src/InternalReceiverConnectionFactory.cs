@@ -48,11 +48,10 @@ namespace Brimeto.GalneNix.Connections
 				throw new UriFormatException("Missing port parameter");
 			}
 			// Both the port and the connection settings use 115200 baud, 8 data bits, no parity.
-			var connection = new SerialConnection(
+			return new SerialConnection(
 				new SerialPort(parameters["port"], 115200),
 				new SerialConnectionSettings(115200, Parity.None, 8)
 				);
-			return connection;
 		}
 
 		/// <summary>
@@ -138,11 +137,10 @@ namespace Brimeto.GalneNix.Connections
 				// detected at all.
 				throw new InvalidOperationException("No serial ports detected");
 			}
-			var parameters = new Dictionary<string, string>
+			return new Dictionary<string, string>
 			{
 				{ "port", port.Name }
 			};
-			return parameters;
 		}
 	}
 }
