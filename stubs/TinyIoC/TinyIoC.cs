@@ -1,5 +1,5 @@
 // Stand-in for the TinyIoC dependency container, which no package registry serves. It holds only
-// the members that 013's SchemeFactoryMapper and the program's start call, written from those
+// the members that the engine's SchemeFactoryMapper and the program's start call, written from those
 // callers: registered instances, types registered under an interface (shared when marked
 // AsSingleton), and resolution of a concrete type through its constructor's dependencies.
 using System;

@@ -1,5 +1,5 @@
 // Stands in for Vernacular's Catalog (the localisation library is not served by the NuGet
-// registry). Only the members the UI invoker (002) calls: the installed Implementation,
+// registry). Only the members the UI invoker calls: the installed Implementation,
 // GetString with and without a translator comment, and Format.
 using System;
 using System.Globalization;

@@ -90,7 +90,7 @@ namespace GNSSDirect.Tests.Start
         /// <summary>
         /// Without a validated key no session exists to send a connect request from, so the
         /// nearest path is the client's shareable engine on the program's engine manager: the
-        /// receiver engine needs 005's licence and is refused before any receiver is opened.
+        /// receiver engine needs the v2 authorization's licence and is refused before any receiver is opened.
         /// </summary>
         [Fact]
         public void ConnectForAReceiverThatCannotBeOpenedEndsInConnectFailed()
@@ -109,7 +109,7 @@ namespace GNSSDirect.Tests.Start
 
         /// <summary>
         /// Real clients need a validated key, so two clients stand in for them; the receiver's
-        /// engine is still refused (005's licence), and the manager keeps one receiver wrapper per
+        /// engine is still refused (the v2 authorization's licence), and the manager keeps one receiver wrapper per
         /// connection identity.
         /// </summary>
         [Fact]

@@ -8,7 +8,7 @@ using Brimeto.GalneNix.GNSS.System.DeviceDetection;
 using Xunit;
 using UBXProtocol = ubx::Brimeto.GalneNix.GNSS.System.Protocols.UBX.UBXProtocol;
 
-// 015 is referenced under the alias "ubx": its classes are in the global namespace and share
+// The UBX protocol assembly is referenced under the alias "ubx": its classes are in the global namespace and share
 // names with the DCOL part.
 namespace GNSSDirect.Tests.UBX
 {
