@@ -22,7 +22,7 @@ internal sealed class DiagnosticsTask : ViewBase
     public override void Enter()
     {
         Log.Instance<DiagnosticsTask>(this).Debug(StringTable.GetString2(31296));
-        TraceHelper.__n258cf5fc0db750e348b7ab62();
+        TraceHelper.FlushTrace();
         Log.Instance<DiagnosticsTask>(this).Debug(StringTable.GetString2(31332));
     }
 }
