@@ -64,7 +64,7 @@ internal sealed class ResponseHandler : FrameDataBase
         try
         {
             ShortResponse result = new ShortResponse();
-            result.Code4 = ResponseCode.Short;
+            result.Code = ResponseCode.Short;
             result.Status = FrameAccessor.GetValue(i);
             result.Flags = FrameAccessor.GetValue(i);
             result.Address = FrameAccessor.GetUInt32Value(i);
@@ -87,7 +87,7 @@ internal sealed class ResponseHandler : FrameDataBase
         try
         {
             LongResponse result = new LongResponse();
-            result.Code9 = ResponseCode.Long;
+            result.Code = ResponseCode.Long;
             result.Status = FrameAccessor.GetValue(i);
             result.Mode = FrameAccessor.GetValue(i);
             result.Channel = FrameAccessor.GetValue(i);
@@ -110,7 +110,7 @@ internal sealed class ResponseHandler : FrameDataBase
         try
         {
             TextResponse result = new TextResponse();
-            result.Code10 = ResponseCode.Text;
+            result.Code = ResponseCode.Text;
             // The string length excludes the code byte, which has already been read from the
             // frame.
             result.Text = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
@@ -128,7 +128,7 @@ internal sealed class ResponseHandler : FrameDataBase
         try
         {
             NamedTextResponse result = new NamedTextResponse();
-            result.Code15 = ResponseCode.NamedText;
+            result.Code = ResponseCode.NamedText;
             result.Name = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
             return result;
         }
@@ -158,7 +158,7 @@ internal sealed class ResponseHandler : FrameDataBase
 
     public class ShortResponse : IResponse
     {
-        private ResponseCode code4;
+        private ResponseCode code;
         private byte status;
         private byte flags;
         private uint address;
@@ -168,15 +168,15 @@ internal sealed class ResponseHandler : FrameDataBase
         /// The reader sets this field, and IResponse.Code reports it. A ShortResponse built
         /// elsewhere without it reports the default code.
         /// </summary>
-        public ResponseCode Code4
+        public ResponseCode Code
         {
-            get { return code4; }
-            set { code4 = value; }
+            get { return code; }
+            set { code = value; }
         }
 
         ResponseCode IResponse.Code
         {
-            get { return code4; }
+            get { return code; }
         }
 
         public byte Status
@@ -220,7 +220,7 @@ internal sealed class ResponseHandler : FrameDataBase
 
     public class LongResponse : IResponse
     {
-        private ResponseCode code9;
+        private ResponseCode code;
         private byte status;
         private byte mode;
         private byte channel;
@@ -230,15 +230,15 @@ internal sealed class ResponseHandler : FrameDataBase
         private ushort interval;
         private byte checksum;
 
-        public ResponseCode Code9
+        public ResponseCode Code
         {
-            get { return code9; }
-            set { code9 = value; }
+            get { return code; }
+            set { code = value; }
         }
 
         ResponseCode IResponse.Code
         {
-            get { return code9; }
+            get { return code; }
         }
 
         public byte Status
@@ -327,18 +327,18 @@ internal sealed class ResponseHandler : FrameDataBase
 
     public class TextResponse : IResponse
     {
-        private ResponseCode code10;
+        private ResponseCode code;
         private string text;
 
-        public ResponseCode Code10
+        public ResponseCode Code
         {
-            get { return code10; }
-            set { code10 = value; }
+            get { return code; }
+            set { code = value; }
         }
 
         ResponseCode IResponse.Code
         {
-            get { return code10; }
+            get { return code; }
         }
 
         public string Text
@@ -350,18 +350,18 @@ internal sealed class ResponseHandler : FrameDataBase
 
     public class NamedTextResponse : IResponse
     {
-        private ResponseCode code15;
+        private ResponseCode code;
         private string name;
 
-        public ResponseCode Code15
+        public ResponseCode Code
         {
-            get { return code15; }
-            set { code15 = value; }
+            get { return code; }
+            set { code = value; }
         }
 
         ResponseCode IResponse.Code
         {
-            get { return code15; }
+            get { return code; }
         }
 
         public string Name
