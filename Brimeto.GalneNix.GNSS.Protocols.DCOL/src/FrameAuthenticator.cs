@@ -91,17 +91,17 @@ internal sealed class FrameAuthenticator
     /// <summary>
     /// Identifies the key kind.
     /// </summary>
-    private KeyKind serialNumber = KeyKind.Unset;
+    private KeyKind keyKind = KeyKind.Unset;
 
     /// <summary>
     /// Initializes a new instance of the <see cref="FrameAuthenticator"/> class.
     /// </summary>
-    /// <param name="n">The key number.</param>
-    /// <param name="i">The key kind to configure.</param>
-    public FrameAuthenticator(byte n, KeyKind i)
+    /// <param name="keyIndex">The key number.</param>
+    /// <param name="keyKind">The key kind to configure.</param>
+    public FrameAuthenticator(byte keyIndex, KeyKind keyKind)
     {
-        this.keyIndex = n;
-        this.serialNumber = i;
+        this.keyIndex = keyIndex;
+        this.keyKind = keyKind;
         this.TransferKey = null;
         this.Output = null;
         this.Tag = null;
@@ -141,7 +141,7 @@ internal sealed class FrameAuthenticator
         byte b = 0;
         int y = 0;
         int z = 0;
-        uint data = (uint)this.serialNumber;
+        uint data = (uint)this.keyKind;
         // Above the threshold the sequence number is reduced to a row index and the full value
         // becomes the addend. Below it, the number is used as the row index and the addend keeps
         // its initial value.
