@@ -99,10 +99,10 @@ internal abstract class BasicFrameSender : Brimeto.GalneNix.Device.Framework.Bas
     /// <summary>
     /// Copy constructor.
     /// </summary>
-    protected BasicFrameSender(BasicFrameSender bsdb) : base(bsdb)
+    protected BasicFrameSender(BasicFrameSender other) : base(other)
     {
         // The copy shares the command code so the copy builds the same kind of frame.
-        this.Kind = bsdb.Kind;
+        this.Kind = other.Kind;
     }
 
     #endregion Protected methods

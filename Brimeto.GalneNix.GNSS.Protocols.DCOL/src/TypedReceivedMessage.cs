@@ -52,15 +52,15 @@ internal abstract class TypedReceivedMessage : ReceivedMessageBase, IBasicData, 
     /// <summary>
     /// Copy constructor.
     /// </summary>
-    protected TypedReceivedMessage(TypedReceivedMessage brdb) : base(brdb)
+    protected TypedReceivedMessage(TypedReceivedMessage other) : base(other)
     {
         // The base constructor runs before this check, so a null argument may fail there first.
-        if (brdb == null)
+        if (other == null)
         {
             throw new ArgumentNullException(StringTable.GetString2(32063));
         }
 
-        MessageId = brdb.MessageId;
+        MessageId = other.MessageId;
     }
 
     #endregion Protected methods
