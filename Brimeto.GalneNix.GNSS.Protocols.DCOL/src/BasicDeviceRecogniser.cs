@@ -36,7 +36,7 @@ internal sealed class BasicDeviceRecogniser : DeviceRecogniserBase
 
         // Received frames reach OnBasicDataReceived only through this converter, so it must be
         // added before the read-only view is exposed.
-        _basicInputConverters.Add(new ReceivedDataConverter(_breFactory));
+        _basicInputConverters.Add(new ReceivedDataConverter(_receivedDataFactory));
 
         // The wrapper reflects the list live, so converters added later would show through
         // InputConverters.
@@ -119,6 +119,6 @@ internal sealed class BasicDeviceRecogniser : DeviceRecogniserBase
     #region Fields
     private readonly List<IBasicInputConverter> _basicInputConverters = new List<IBasicInputConverter>();
     private readonly ReadOnlyCollection<IBasicInputConverter> _basicInputConverters_ReadOnly;
-    private readonly ReceivedDataFactory2 _breFactory = new ReceivedDataFactory2();
+    private readonly ReceivedDataFactory2 _receivedDataFactory = new ReceivedDataFactory2();
     #endregion Fields
 }
