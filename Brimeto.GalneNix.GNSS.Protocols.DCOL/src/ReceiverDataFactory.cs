@@ -662,7 +662,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             return;
         }
-        pos.SolutionMode = (PositionSolutionModeType)0;
+        pos.SolutionMode = PositionSolutionModeType.NoFix;
         byte level = PendingStatus.Status.Level;
         // The checks run in rising order, so the last matching bit wins; several bits need Mode
         // above 2, which looks like a satellite-count threshold.
@@ -894,7 +894,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         {
             rtk.RTCAge = -1;
         }
-        rtk.RTXError = (RTXErrorType)0;
+        rtk.RTXError = RTXErrorType.None;
         if ((PendingSensor.Sensor.Mode & ConstantTable.Get(18)) == ConstantTable.Get(18))
         {
             rtk.RTXError = (RTXErrorType)1;
@@ -1040,7 +1040,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         switch (value)
         {
             case 3:
-                return (RTXExemptionType)0;
+                return RTXExemptionType.None;
             case 2:
                 return (RTXExemptionType)1;
             case 1:
@@ -1048,7 +1048,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
             case 0:
                 return (RTXExemptionType)3;
             default:
-                return (RTXExemptionType)0;
+                return RTXExemptionType.None;
         }
     }
 
@@ -1096,7 +1096,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void SetObservationMode(IPositionSolution pos, ObservationMessage observation)
     {
-        pos.SolutionMode = (PositionSolutionModeType)0;
+        pos.SolutionMode = PositionSolutionModeType.NoFix;
         switch ((int)observation.Result.Header.Sequence)
         {
             case 0:
@@ -1122,7 +1122,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
     {
         // No fix, or mode 2, leaves position, DOP, satellites, augmentation and QA unset, so they
         // carry no stale values.
-        if (pos.SolutionMode == (PositionSolutionModeType)0 || (int)pos.SolutionMode == 2)
+        if (pos.SolutionMode == PositionSolutionModeType.NoFix || pos.SolutionMode == PositionSolutionModeType.ClockOnly)
         {
             return;
         }
@@ -1143,7 +1143,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void SetObservationDop(IPositionSolution pos, ObservationMessage observation)
     {
-        if (pos.SolutionMode == (PositionSolutionModeType)0 || (int)pos.SolutionMode == 2)
+        if (pos.SolutionMode == PositionSolutionModeType.NoFix || pos.SolutionMode == PositionSolutionModeType.ClockOnly)
         {
             return;
         }
@@ -1161,7 +1161,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void SetObservationSatellites(IPositionSolution pos, ObservationMessage observation)
     {
-        if (pos.SolutionMode == (PositionSolutionModeType)0 || (int)pos.SolutionMode == 2)
+        if (pos.SolutionMode == PositionSolutionModeType.NoFix || pos.SolutionMode == PositionSolutionModeType.ClockOnly)
         {
             return;
         }
@@ -1184,7 +1184,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void SetObservationAugmentation(IPositionSolution pos, ObservationMessage observation)
     {
-        if (pos.SolutionMode == (PositionSolutionModeType)0 || (int)pos.SolutionMode == 2)
+        if (pos.SolutionMode == PositionSolutionModeType.NoFix || pos.SolutionMode == PositionSolutionModeType.ClockOnly)
         {
             return;
         }
@@ -1297,7 +1297,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
 
     private void SetObservationQaqc(IPositionSolution pos, ObservationMessage observation)
     {
-        if (pos.SolutionMode == (PositionSolutionModeType)0 || (int)pos.SolutionMode == 2)
+        if (pos.SolutionMode == PositionSolutionModeType.NoFix || pos.SolutionMode == PositionSolutionModeType.ClockOnly)
         {
             return;
         }
@@ -1338,7 +1338,7 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
     {
         // The service is reset first so an unknown code reports service type 0 rather than the
         // previous one.
-        OmniStarService = (OmniSTARServiceType)0;
+        OmniStarService = OmniSTARServiceType.Off;
         switch ((int)(ResponseHandler.ShortResponse.ShortResponseCode)response.Status)
         {
             case 2:
@@ -1374,8 +1374,8 @@ internal sealed class ReceiverDataFactory : GNSSReceivedDataFactoryBase<FramePar
         // The long response uses the service from the last short response, so the order in which
         // the two arrive matters.
         status.Service = OmniStarService;
-        status.Status = (OmniSTARStatusType)0;
-        status.SVID = (OmniSTARSatelliteType)0;
+        status.Status = OmniSTARStatusType.None;
+        status.SVID = OmniSTARSatelliteType.AutoSelect;
         int command = (byte)(ResponseHandler.LongResponse.LongResponseCommand)response.Mode;
         // Commands are split at a threshold and mapped as offsets within each range; unlisted ones
         // keep satellite type 0.
