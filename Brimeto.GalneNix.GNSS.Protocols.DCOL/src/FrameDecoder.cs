@@ -26,31 +26,31 @@ internal sealed class FrameDecoder
     #endregion
 
     #region Public methods
-    public bool ReadHeader(IFrameSource d)
+    public bool ReadHeader(IFrameSource frame)
     {
         // The header values start at offset 4, so position is forced there whatever the source
         // index was before.
-        d.Index = 4;
+        frame.Index = 4;
 
-        byte frameID = d.GetValue();
+        byte frameID = frame.GetValue();
 
-        byte data_size = d.GetValue();
+        byte data_size = frame.GetValue();
 
-        int type_ID = d.GetValue();
+        int type_ID = frame.GetValue();
 
         // Check validity of the Frame
         if (ValidateHeader(frameID, data_size, type_ID, this.firstIndex, this.secondIndex, this.thirdIndex) == false)
             return false;
 
         // Update property for new bytes
-        int byteRequired = d.PayloadLength - 3;
+        int byteRequired = frame.PayloadLength - 3;
         this.commandData = new byte[byteRequired];
 
         int cmptr = 0;
 
         while (cmptr < byteRequired)
         {
-            this.commandData[cmptr] = d.GetValue();
+            this.commandData[cmptr] = frame.GetValue();
             cmptr += 1;
         }
 

@@ -264,13 +264,13 @@ internal sealed class ReceiveSettings
     /// <summary>
     /// Initializes a new instance of the <see cref="ReceiveSettings"/> class.
     /// </summary>
-    /// <param name="d">if set to <c>true</c> the settings are valid.</param>
-    public ReceiveSettings(bool d)
+    /// <param name="isValid">if set to <c>true</c> the settings are valid.</param>
+    public ReceiveSettings(bool isValid)
     {
         // The validity flag is fixed here because its setter is private. Every object reference
         // starts null, and the counters and byte fields get their defaults from the constant
         // table.
-        this.IsValid = d;
+        this.IsValid = isValid;
         this.Sequence = ConstantTable.Get(6);
         this.Header = null;
         this.Config = null;

@@ -11,8 +11,8 @@ internal sealed class ReceivedDataConverter :
 {
     private ProtectedEventHandler<IBasicDataSource> dataReceived;
 
-    public ReceivedDataConverter(IBasicReceivedDataFactory<FrameParser, IBasicDataSource> d)
-        : base(d) { }
+    public ReceivedDataConverter(IBasicReceivedDataFactory<FrameParser, IBasicDataSource> factory)
+        : base(factory) { }
 
     public event ProtectedEventHandler<IBasicDataSource> DataReceived
     {

@@ -169,11 +169,11 @@ internal sealed class ReceivedDataFactory2 : IBasicReceivedDataFactory<FramePars
     /// <summary>
     /// Assembles a message that is spread over several frames.
     /// </summary>
-    /// <param name="d">The frame, which may require extra assembly.</param>
-    private void AssembleActiveMessage(FrameParser d)
+    /// <param name="frame">The frame, which may require extra assembly.</param>
+    private void AssembleActiveMessage(FrameParser frame)
     {
         // These messages require assembling before being returned out.
-        if (this.Assembler.ReadHeader(d))
+        if (this.Assembler.ReadHeader(frame))
         {
             // One header may complete several messages. Assemble is drained until it returns null,
             // so none stays queued until the next frame.
@@ -189,15 +189,15 @@ internal sealed class ReceivedDataFactory2 : IBasicReceivedDataFactory<FramePars
     /// <summary>
     /// Reassembles a split frame.
     /// </summary>
-    /// <param name="d">The frame, which may require extra assembly.</param>
-    private void ReassembleMessage(FrameParser d)
+    /// <param name="frame">The frame, which may require extra assembly.</param>
+    private void ReassembleMessage(FrameParser frame)
     {
         // ReceiveFrame returns null while parts are still missing. Only a completed message is
         // published.
-        IBasicDataSource frame = this.Reassembler.ReceiveFrame(d);
-        if (frame != null)
+        IBasicDataSource message = this.Reassembler.ReceiveFrame(frame);
+        if (message != null)
         {
-            this.DataReceived.Publish(frame);
+            this.DataReceived.Publish(message);
         }
     }
 }

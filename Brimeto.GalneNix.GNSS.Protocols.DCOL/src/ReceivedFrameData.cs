@@ -23,11 +23,11 @@ internal abstract class ReceivedFrameData : ReceivedDataBase, IBasicData, IBasic
 
     public DataSourceKind Kind { get; private set; }
 
-    protected ReceivedFrameData(ReceivedFrameData i): base(i)
+    protected ReceivedFrameData(ReceivedFrameData other): base(other)
     {
-        if (i == null)
+        if (other == null)
             throw new System.ArgumentNullException(StringTable.GetString2(29167));
 
-        Kind = i.Kind;
+        Kind = other.Kind;
     }
 }

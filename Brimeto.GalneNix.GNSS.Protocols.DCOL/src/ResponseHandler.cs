@@ -59,16 +59,16 @@ internal sealed class ResponseHandler : FrameDataBase
     /// Short layout is status, flags, a 32-bit address and a 16-bit length, read in that order.
     /// Reordering these reads would shift every later field.
     /// </summary>
-    private IResponse ReadShortResponse(IFrameSource i)
+    private IResponse ReadShortResponse(IFrameSource frame)
     {
         try
         {
             ShortResponse result = new ShortResponse();
             result.Code = ResponseCode.Short;
-            result.Status = FrameAccessor.GetValue(i);
-            result.Flags = FrameAccessor.GetValue(i);
-            result.Address = FrameAccessor.GetUInt32Value(i);
-            result.Length = FrameAccessor.GetUInt16Value(i);
+            result.Status = FrameAccessor.GetValue(frame);
+            result.Flags = FrameAccessor.GetValue(frame);
+            result.Address = FrameAccessor.GetUInt32Value(frame);
+            result.Length = FrameAccessor.GetUInt16Value(frame);
             return result;
         }
         catch (Exception e)
@@ -82,20 +82,20 @@ internal sealed class ResponseHandler : FrameDataBase
     /// Long layout is four single bytes, a 32-bit serial, two 16-bit values and a trailing checksum
     /// byte, read in sequence from the frame.
     /// </summary>
-    private IResponse ReadLongResponse(IFrameSource i)
+    private IResponse ReadLongResponse(IFrameSource frame)
     {
         try
         {
             LongResponse result = new LongResponse();
             result.Code = ResponseCode.Long;
-            result.Status = FrameAccessor.GetValue(i);
-            result.Mode = FrameAccessor.GetValue(i);
-            result.Channel = FrameAccessor.GetValue(i);
-            result.Sequence = FrameAccessor.GetValue(i);
-            result.Serial = FrameAccessor.GetUInt32Value(i);
-            result.Timeout = FrameAccessor.GetUInt16Value(i);
-            result.Interval = FrameAccessor.GetUInt16Value(i);
-            result.Checksum = FrameAccessor.GetValue(i);
+            result.Status = FrameAccessor.GetValue(frame);
+            result.Mode = FrameAccessor.GetValue(frame);
+            result.Channel = FrameAccessor.GetValue(frame);
+            result.Sequence = FrameAccessor.GetValue(frame);
+            result.Serial = FrameAccessor.GetUInt32Value(frame);
+            result.Timeout = FrameAccessor.GetUInt16Value(frame);
+            result.Interval = FrameAccessor.GetUInt16Value(frame);
+            result.Checksum = FrameAccessor.GetValue(frame);
             return result;
         }
         catch (Exception e)
@@ -105,7 +105,7 @@ internal sealed class ResponseHandler : FrameDataBase
         return null;
     }
 
-    private IResponse ReadTextResponse(IFrameSource i)
+    private IResponse ReadTextResponse(IFrameSource frame)
     {
         try
         {
@@ -113,7 +113,7 @@ internal sealed class ResponseHandler : FrameDataBase
             result.Code = ResponseCode.Text;
             // The string length excludes the code byte, which has already been read from the
             // frame.
-            result.Text = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
+            result.Text = FrameAccessor.GetStringValue(frame, frame.PayloadLength - 1);
             return result;
         }
         catch (Exception e)
@@ -123,13 +123,13 @@ internal sealed class ResponseHandler : FrameDataBase
         return null;
     }
 
-    private IResponse ReadNamedTextResponse(IFrameSource i)
+    private IResponse ReadNamedTextResponse(IFrameSource frame)
     {
         try
         {
             NamedTextResponse result = new NamedTextResponse();
             result.Code = ResponseCode.NamedText;
-            result.Name = FrameAccessor.GetStringValue(i, i.PayloadLength - 1);
+            result.Name = FrameAccessor.GetStringValue(frame, frame.PayloadLength - 1);
             return result;
         }
         catch (Exception e)
