@@ -66,8 +66,8 @@ namespace Brimeto.GalneNix.Core
                 sb.Length -= 0x2;
                 sbAscii.Length -= 0x2;
             }
-            // The two rows are joined with backslashes in front of each row, not with a newline.
-            return string.Format(@"\{0}\{1}", sb, sbAscii);
+            // Each row starts on a line of its own, so the text row stands above the hex row.
+            return string.Format("\n{0}\n{1}", sb, sbAscii);
         }
     }
 }
