@@ -55,6 +55,17 @@ namespace GNSSDirect.Tests.GNSSCore
         }
 
         [Fact]
+        public void ACopiedSolutionKeepsItsSmoothedCeaBesideTheQualityInfo()
+        {
+            var solution = new PositionSolution { QAQCInfo = new Axis3D(2, 2, 3) };
+            solution.CEA = new Axis2D(0.5, 0.7);
+            var copy = (PositionSolution)solution.Clone();
+            Assert.Equal(0.5, copy.CEA.Horizontal);
+            Assert.Equal(solution.RawCEA.Horizontal, copy.RawCEA.Horizontal);
+            Assert.Equal(3, copy.QAQCInfo.Up);
+        }
+
+        [Fact]
         public void ReceiverPrnNumbersMapToSystemsAndOutOfRangeIdsAreRefused()
         {
             Assert.Equal(new SVID(6, GNSSType.BeiDou), SVID.GetFromUBXPRN(33));

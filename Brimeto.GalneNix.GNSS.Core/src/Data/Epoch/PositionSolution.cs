@@ -322,11 +322,10 @@ namespace Brimeto.GalneNix.GNSS.Core.Data.Epoch
 				CEA = new Axis2D(position.CEA);
 			if (position.DOPInfo != null)
 				DOPInfo = new DOPInfo(position.DOPInfo);
-			// QAQCInfo is copied after CEA, and its setter recalculates RawCEA and CEA from the
-			// copied info. When the source has quality info, the clone's CEA is therefore the
-			// recalculated raw value, not a copied smoothed one.
+			// QAQCInfo is copied into its field, as its setter would recalculate RawCEA and CEA and
+			// so replace a smoothed CEA copied above.
 			if (position.QAQCInfo != null)
-				QAQCInfo = new Axis3D(position.QAQCInfo);
+				_qaqcInfo = new Axis3D(position.QAQCInfo);
 			if (position.Clock != null)
 				Clock = new Clock(position.Clock);
 			if (position.Augmentation != null)
