@@ -29,8 +29,7 @@ namespace Brimeto.GalneNix.Core
         }
 
         /// <summary>
-        /// Reads one byte and widens it to a char. Write(Stream, char) emits two bytes, so a char
-        /// written by this class does not round-trip through this reader.
+        /// Reads the two bytes that Write(Stream, char) emits.
         /// </summary>
         public static char GetChar(Stream stream)
         {
@@ -289,16 +288,17 @@ namespace Brimeto.GalneNix.Core
 
             value = '\0';
 
-            // ReadByte returns -1 at the end of the stream. That case is told apart before the
-            // cast, because after the cast it could not be seen.
-            var data = stream.ReadByte();
+            // A char is two bytes, as Write(Stream, char) and ByteAccessor give it.
+            const int size = sizeof(char);
 
-            if (data == -1)
+            byte[] buffer = new byte[size];
+
+            if (ReadFull(stream, buffer, size) != size)
             {
                 return false;
             }
 
-            value = (char)data;
+            value = BitConverter.ToChar(buffer, 0);
             return true;
         }
 
@@ -801,7 +801,6 @@ namespace Brimeto.GalneNix.Core
                 return;
             }
 
-            // BitConverter.GetBytes(char) yields two bytes, but GetChar consumes only one.
             byte[] buffer = BitConverter.GetBytes(data);
 
             stream.Write(buffer, 0, buffer.Length);
