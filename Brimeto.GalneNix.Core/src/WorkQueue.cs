@@ -575,7 +575,14 @@ namespace Brimeto.GalneNix.Core
                 handle = null;
             }
 
-            // Items not yet run are dropped.
+            // Items not yet run are dropped, and a caller waiting on one of them is released.
+            if (this.ItemQueue != null)
+            {
+                foreach (Pair<ICallback, EventWaitHandle> item in this.ItemQueue)
+                {
+                    item.Second?.Set();
+                }
+            }
             this.ItemQueue = null;
         }
 
