@@ -42,6 +42,18 @@ namespace GNSSDirect.Tests.Core
         }
 
         [Fact]
+        public void WorkQueueDisposedBeforeAnItemRunsReleasesItsWaiter()
+        {
+            var queue = new WorkQueue("test");
+            using (var done = new ManualResetEvent(true))
+            {
+                queue.Enqueue(() => { }, done);
+                queue.Dispose();
+                Assert.True(done.WaitOne(0));
+            }
+        }
+
+        [Fact]
         public void LockedWaitHandleSetReleasesAThreadWaitingWithoutTimeout()
         {
             var handle = new LockedWaitHandle(new ManualResetEvent(false));
@@ -77,6 +89,7 @@ namespace GNSSDirect.Tests.Core
             StreamAccessor.Write(stream, 123456789u);
             StreamAccessor.Write(stream, 2.5);
             StreamAccessor.WriteOneByteCount(stream, "receiver");
+            StreamAccessor.Write(stream, '\u20ac');
             StreamAccessor.Write(stream, (byte)7);
             stream.Position = 0;
 
@@ -85,6 +98,7 @@ namespace GNSSDirect.Tests.Core
             Assert.True(StreamAccessor.Get(stream, out u));
             Assert.True(StreamAccessor.Get(stream, out d));
             Assert.True(StreamAccessor.GetOneByteCount(stream, out text));
+            Assert.Equal('\u20ac', StreamAccessor.GetChar(stream));
             Assert.Equal(-2, s);
             Assert.Equal(123456789u, u);
             Assert.Equal(2.5, d);
@@ -97,6 +111,7 @@ namespace GNSSDirect.Tests.Core
             Assert.Equal(123456789u, ByteAccessor.GetUInt32(bytes, ref index));
             Assert.Equal(2.5, ByteAccessor.GetDouble(bytes, ref index));
             Assert.Equal("receiver", ByteAccessor.GetStringOneByteCount(bytes, ref index));
+            Assert.Equal('\u20ac', ByteAccessor.GetChar(bytes, ref index));
         }
 
         private sealed class OneByteAtATimeStream : MemoryStream
@@ -115,6 +130,12 @@ namespace GNSSDirect.Tests.Core
             var trickle = new OneByteAtATimeStream(stream.ToArray());
             Assert.Equal("Z\u00fcrich", StreamAccessor.GetStringFull(trickle));
             Assert.Equal(new byte[] { 1, 2, 3 }, StreamAccessor.GetBytes(trickle, 3));
+        }
+
+        [Fact]
+        public void PrettyPrintPutsTheTextRowAboveTheHexRow()
+        {
+            Assert.Equal("\n A  \\n\n41  0A", new byte[] { 0x41, 0x0A }.PrettyPrint());
         }
 
         [Fact]
