@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Xml;
+using System.Globalization;
 using System.IO;
 
 using Brimeto.GalneNix.Core;
@@ -94,9 +95,9 @@ namespace Brimeto.GalneNix.Data.XBO
                     string elementName = xmlReader.Name;
                     string elementValue = null;
                     bool emptyElement = xmlReader.IsEmptyElement;
-                    // For an empty element such as <a/>, Read moves to the next sibling, which is
-                    // why its Value is not taken.
-                    success = xmlReader.Read();
+                    // An empty element such as <a/> has no content, so the reader stays on it and
+                    // the next sibling is left for SkipNonStartElement to find.
+                    success = emptyElement || xmlReader.Read();
                     // Only the first child node supplies the text. If that node is an element or
                     // carries no value, the value stays null.
                     if (!emptyElement && xmlReader.HasValue)
@@ -496,10 +497,10 @@ namespace Brimeto.GalneNix.Data.XBO
         /// <returns></returns>
         private ResultType WriteFloatValue(Stream stream, XBOSchemaValue value, string valueString)
         {
-            // The culture matters here too: "1,5" reads as 1.5 under a comma-decimal culture and
-            // fails or differs elsewhere. Four bytes are written.
+            // Decimal numbers are read as XML writes them, with a point, whatever the machine's
+            // culture. Four bytes are written.
             Single parsedValue = 0;
-            if (!Single.TryParse(valueString, out parsedValue))
+            if (!Single.TryParse(valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedValue))
             {
                 return ResultType.ValueFormatError;
             }
@@ -520,7 +521,7 @@ namespace Brimeto.GalneNix.Data.XBO
         private ResultType WriteDoubleValue(Stream stream, XBOSchemaValue value, string valueString)
         {
             Double parsedValue = 0;
-            if (!Double.TryParse(valueString, out parsedValue))
+            if (!Double.TryParse(valueString, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out parsedValue))
             {
                 return ResultType.ValueFormatError;
             }

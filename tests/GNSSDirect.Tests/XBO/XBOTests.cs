@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using Brimeto.GalneNix.Core;
@@ -75,6 +76,41 @@ namespace GNSSDirect.Tests.XBO
             child.Add(new XBODataValue<byte>(XBODataSet.ValueType.UInt8Value, "Duration", 30));
             expected.Add(new XBODataValue("Receiver", child));
             Assert.True(expected.Equals(values));
+        }
+
+        [Fact]
+        public void AnEmptyElementRightBeforeItsSiblingLeavesTheSiblingConverted()
+        {
+            XBOSchema schema = ReadSchema();
+            byte[] data = Convert(schema, "<Product>\n <Receiver/><Name>Rover</Name>\n</Product>", XMLToXBODataConverter.ResultType.Success);
+
+            XBODataSet values;
+            Assert.True(new XBODataReader().Read(new MemoryStream(data), schema, out values));
+            Assert.Equal("Rover", values.ValueByName("Name").ToSpecifcValue<string>());
+        }
+
+        [Fact]
+        public void DecimalNumbersAreReadTheSameUnderACommaCulture()
+        {
+            var s = new MemoryStream();
+            Field(s, 1, "Height", 11);
+            s.Position = 0;
+            XBOSchema schema;
+            Assert.True(new XBOSchemaReader().Read(s, out schema));
+
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                byte[] data = Convert(schema, "<P>\n <Height>2.5</Height>\n</P>", XMLToXBODataConverter.ResultType.Success);
+                XBODataSet values;
+                Assert.True(new XBODataReader().Read(new MemoryStream(data), schema, out values));
+                Assert.Equal(2.5, values.ValueByName("Height").ToSpecifcValue<double>());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
