@@ -203,8 +203,8 @@ internal sealed class DeviceInfoStep : PollJob
             Owner.StartTimer(BitReader.bas(36));
         }
 
-        // The derived id may be empty when the text reply matches no known layout.
-        // ReceiverInfoStep rejects an empty id with ArgumentException.
+        // The derived id may be empty when the text reply matches no known layout; HandleData
+        // then ends polling.
         IDeviceInfo deviceInfo = DeviceInfoFactory.BuildDeviceInfo(Text);
         DeviceId = deviceInfo.DeviceID;
         ProductVersion = deviceInfo.ProductVersion;
@@ -245,9 +245,15 @@ internal sealed class DeviceInfoStep : PollJob
         }
 
         // For all other models the text frame alone is enough, and the report is built without
-        // zone data.
+        // zone data. A reply that matched no known layout gives no id, and polling then ends
+        // through StopStep, which the receiver takes as a failed initialisation.
         if (!isFirstModel && !isSecondModel)
         {
+            if (string.IsNullOrEmpty(DeviceId))
+            {
+                Owner.Schedule(new StopStep(), Request);
+                return;
+            }
             Owner.Schedule(new ReceiverInfoStep(DeviceId, ProductVersion, Text, Track), Request);
             return;
         }
@@ -657,7 +663,7 @@ internal static class DeviceInfoFactory
         // With enough extension entries, the id comes from one extension field. That field is
         // split on two separators, and two of its pieces are joined with a fixed string and
         // upper-cased.
-        if (extensions != null && message.Block.Tags.Count >= BitReader.bas(23))
+        if (extensions != null && message.Block.Tags.Count > BitReader.bas(23))
         {
             string extension = message.Block.Tags[BitReader.bas(23)];
 
