@@ -95,9 +95,10 @@ namespace Brimeto.GalneNix.Data.XBO
                     string elementName = xmlReader.Name;
                     string elementValue = null;
                     bool emptyElement = xmlReader.IsEmptyElement;
-                    // An empty element such as <a/> has no content, so the reader stays on it and
-                    // the next sibling is left for SkipNonStartElement to find.
-                    success = emptyElement || xmlReader.Read();
+                    // An empty element such as <a/>, or one the schema does not name (its children are
+                    // read in this loop), gives no value, so the reader stays on it and the next start
+                    // element, sibling or child, is left for SkipNonStartElement to find.
+                    success = emptyElement || schema.ValueByName(elementName) == null || xmlReader.Read();
                     // Only the first child node supplies the text. If that node is an element or
                     // carries no value, the value stays null.
                     if (!emptyElement && xmlReader.HasValue)

@@ -79,13 +79,14 @@ namespace GNSSDirect.Tests.XBO
         }
 
         [Fact]
-        public void AnEmptyElementRightBeforeItsSiblingLeavesTheSiblingConverted()
+        public void ElementsWrittenWithoutWhitespaceBetweenThemAreAllConverted()
         {
             XBOSchema schema = ReadSchema();
-            byte[] data = Convert(schema, "<Product>\n <Receiver/><Name>Rover</Name>\n</Product>", XMLToXBODataConverter.ResultType.Success);
+            byte[] data = Convert(schema, "<Product><Receiver/><Name>Rover</Name></Product>", XMLToXBODataConverter.ResultType.Success);
 
             XBODataSet values;
             Assert.True(new XBODataReader().Read(new MemoryStream(data), schema, out values));
+            Assert.Equal(XBODataSet.ValueType.ObjectValue, values.ValueByName("Receiver").Type);
             Assert.Equal("Rover", values.ValueByName("Name").ToSpecifcValue<string>());
         }
 
@@ -102,7 +103,7 @@ namespace GNSSDirect.Tests.XBO
             try
             {
                 CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-                byte[] data = Convert(schema, "<P>\n <Height>2.5</Height>\n</P>", XMLToXBODataConverter.ResultType.Success);
+                byte[] data = Convert(schema, "<P><Height>2.5</Height></P>", XMLToXBODataConverter.ResultType.Success);
                 XBODataSet values;
                 Assert.True(new XBODataReader().Read(new MemoryStream(data), schema, out values));
                 Assert.Equal(2.5, values.ValueByName("Height").ToSpecifcValue<double>());
